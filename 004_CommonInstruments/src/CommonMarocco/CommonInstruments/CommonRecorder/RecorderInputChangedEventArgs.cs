@@ -1,0 +1,12 @@
+namespace CommonInstruments.CommonRecorder
+{
+	public class RecorderInputChangedEventArgs
+	{
+		public bool HasValidInput { get; private set; }
+
+		public RecorderInputChangedEventArgs(bool hasValidInput)
+		{
+			HasValidInput = hasValidInput;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace CommonInstruments.CommonSpikeDetector
+{
+    /// <summary>
+    /// Defines slope detection type
+    /// </summary>
+    public enum SlopeDetectionType
+    {
+        /// <summary>
+        /// Peak-to-peak
+        /// </summary>
+        SlopeAmplitude,
+
+        /// <summary>
+        /// Standard deviation
+        /// </summary>
+        SlopeStdDev,
+    }
+}

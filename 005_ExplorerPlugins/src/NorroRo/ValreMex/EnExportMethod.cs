@@ -1,0 +1,8 @@
+namespace ExplorerPlugins.ValreMex {
+    public enum EnExportMethod {
+        AroundEvents,
+        BetweenEvents,
+        BetweenPairedEvents,
+        EventTimestamps
+    }
+}

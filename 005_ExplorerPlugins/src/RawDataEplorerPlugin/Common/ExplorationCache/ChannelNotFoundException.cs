@@ -1,0 +1,11 @@
+using System;
+
+namespace ExplorerPlugins.Common.ExplorationCache
+{
+    public class ChannelNotFoundException : Exception
+    {
+        public ChannelNotFoundException()
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyriVan.ChannelSelectControl
+{
+    public interface IChannelIdentifier
+    {
+        int ID { get; }
+        string Label { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GalteLio.InstrumentManagement
+{
+    public interface IEventGenerator
+    {
+        event Action<GeneratedEventArgs> EvtGeneratedEvent;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GalteLio.InstrumentManagement
+{
+    public interface IExperimentTimer
+    {
+        event Action<ExperimentTimerChangedEventArgs> EvtTimerEnabled;
+        
+        void AllowTimer(bool allow);
+    }
+}

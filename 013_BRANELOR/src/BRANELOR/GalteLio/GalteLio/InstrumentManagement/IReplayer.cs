@@ -1,0 +1,7 @@
+namespace GalteLio.InstrumentManagement
+{
+    public interface IReplayer
+    {
+        void SetDataPath(string pathToReplayerDataFiles);
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalteLio.Parameter
+{
+    public enum EnSpikeAnalyzerParameter
+    {
+        [ParameterDescription("Isi", 1000d, "ms", 2)]
+        Isi = 0,
+        [ParameterDescription("Frequency", 1d, "Hz", 3)]
+        Frequency = 1,
+    }
+}

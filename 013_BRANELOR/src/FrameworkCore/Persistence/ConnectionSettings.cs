@@ -1,0 +1,6 @@
+namespace GalteLio.Persistance
+{
+    public class ConnectionSettings
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalteLio.IPC.DigitalOut
+{
+    public enum EnSharedMemoryChangedActionForDigitalOut
+    {
+        DigitalOutSelectionChanged = 0,
+        DeviceRemove = 1
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace MellaNo.PriveLia
+{
+    public partial class OfflineSpikeSorterUI : UserControl
+    {
+        public OfflineSpikeSorterUI()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelraTra.Plots.Axes
+{
+    public enum AxisAlignment
+    {
+        Right,
+        Left
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelraTra.Plots
+{
+    public interface IInvalidatable
+    {
+        /// <summary>
+        /// Possibly suppressed Invalidation.
+        /// </summary>
+        void Invalidate();
+    }    
+}

@@ -1,0 +1,7 @@
+namespace WelraTra.Plots.Numerics
+{
+    internal interface INiceScale
+    {
+        DoubleAxisDelta TickSpacing { get; }
+    }
+}

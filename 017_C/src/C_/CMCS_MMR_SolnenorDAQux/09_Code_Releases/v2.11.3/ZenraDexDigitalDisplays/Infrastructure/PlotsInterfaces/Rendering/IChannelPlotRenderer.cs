@@ -1,0 +1,7 @@
+namespace WelraTra.Plots.Rendering
+{
+    public interface IChannelPlotRenderer
+    {
+        void RenderLoop();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WelraTra.Plots.Rendering
+{
+    public interface IInvalidatableElement
+    {
+        void InvalidateElement();
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelraTra.Plots.Series
+{
+    public enum ChannelSeriesType
+    {
+        SampledData,
+        EventData
+    }
+}

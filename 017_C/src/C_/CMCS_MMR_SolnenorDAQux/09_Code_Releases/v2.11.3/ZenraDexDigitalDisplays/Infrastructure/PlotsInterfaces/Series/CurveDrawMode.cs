@@ -1,0 +1,8 @@
+namespace WelraTra.Plots.Series
+{
+    public enum CurveDrawMode
+    {
+        Closed = 0,
+        Gaps = 1
+    }
+}

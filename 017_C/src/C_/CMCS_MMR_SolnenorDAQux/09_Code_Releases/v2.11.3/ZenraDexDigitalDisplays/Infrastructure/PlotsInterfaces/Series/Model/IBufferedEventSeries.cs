@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Branelor.DataStream;
+
+namespace WelraTra.Plots.Series.Model
+{
+    public interface IBufferedEventSeries : IBufferedSeries
+    {
+        Dictionary<int, List<long>> GetAllBufferedEventTimeStamps();
+    }
+}

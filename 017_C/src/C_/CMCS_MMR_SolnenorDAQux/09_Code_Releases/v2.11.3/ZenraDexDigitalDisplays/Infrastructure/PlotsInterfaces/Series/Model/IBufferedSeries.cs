@@ -1,0 +1,7 @@
+namespace WelraTra.Plots.Series.Model
+{
+    public interface IBufferedSeries
+    {
+        decimal BufferLength { get; set; }
+    }
+}

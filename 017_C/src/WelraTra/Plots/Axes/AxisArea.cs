@@ -1,0 +1,11 @@
+namespace WelraTra.Plots.Axes
+{
+  using System.Windows.Controls;
+
+  public class AxisArea : StackPanel
+  {
+    public AxisArea()
+    {
+    }
+  }
+}

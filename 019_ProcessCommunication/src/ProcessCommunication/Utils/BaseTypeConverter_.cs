@@ -1,0 +1,92 @@
+using System;
+
+namespace Branelor.ProcessCommunication.Utils
+{
+    public abstract class BaseTypeConverter : ITypeConverter
+    {
+        public bool TryEncode(object parameter, out byte[] array)
+        {
+            try
+            {
+                array = Encode(parameter);
+                return true;
+            }
+            catch (Exception)
+            {
+                array = null;
+            }
+            return false;
+        }
+
+        public abstract byte[] Encode(object parameter);
+
+        public bool TryDecode(byte[] array, ref int offset, out object result)
+        {
+            try
+            {
+                result = Decode(array, ref offset);
+                return true;
+            }
+            catch (Exception)
+            {
+                result = null;
+            }
+            return false;
+        }
+
+        public abstract object Decode(byte[] array, ref int offset);
+    }
+
+
+    internal class IntConverter : BaseTypeConverter
+    {
+        public override byte[] Encode(object parameter)
+        {
+            return ByteConverter.IntToArray(Convert.ToInt32(parameter));
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            return ByteConverter.ArrayToInt(array, ref offset);
+        }
+    }
+
+    internal class DoubleConverter : BaseTypeConverter
+    {
+        public override byte[] Encode(object parameter)
+        {
+            return ByteConverter.DoubleToArray(Convert.ToDouble(parameter));
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            return ByteConverter.ArrayToDouble(array, ref offset);
+        }
+    }
+
+    internal class LongConverter : BaseTypeConverter
+    {
+        public override byte[] Encode(object parameter)
+        {
+            return ByteConverter.LongToArray(Convert.ToInt64(parameter));
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            return ByteConverter.ArrayToLong(array, ref offset);
+        }
+    }
+
+    internal class StringConverter : BaseTypeConverter
+    {
+        public override byte[] Encode(object parameter)
+        {
+            return ByteConverter.StringToArray(Convert.ToString(parameter));
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            return ByteConverter.ArrayToString(array, ref offset);
+        }
+    }
+}

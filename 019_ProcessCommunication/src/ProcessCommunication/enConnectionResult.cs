@@ -1,0 +1,21 @@
+namespace Branelor.ProcessCommunication
+{
+  /// <summary>
+  /// Connection result enumeration
+  /// </summary>
+  public enum enConnectionResult
+  {
+    /// <summary>
+    /// Successfully connected
+    /// </summary>
+    Connected,
+    /// <summary>
+    /// Connection was cancelled
+    /// </summary>
+    Cancelled,
+    /// <summary>
+    /// Error occurred while connecting
+    /// </summary>
+    Error
+  }
+}

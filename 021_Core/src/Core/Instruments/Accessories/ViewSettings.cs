@@ -1,0 +1,6 @@
+namespace NorneMex.Core.Instruments.Accessories
+{
+    public abstract class ViewSettings : Settings
+    {
+    }
+}

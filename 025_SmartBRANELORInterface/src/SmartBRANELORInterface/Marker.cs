@@ -1,0 +1,8 @@
+namespace SmartBRANELORInterface
+{
+    public class Marker
+    {
+        public int StartTime { get; set; }
+        public int Duration { get; set; }
+    }
+}
