@@ -272,7 +272,7 @@ namespace Branelor.DataStream
                     Thread.Sleep(25);
 
                     // End of data, finish dispatching
-                    if (finish)
+                    if (finish && dataQueue.Count == 0)
                         halt = true;
                 }
             }

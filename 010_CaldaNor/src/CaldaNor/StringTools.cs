@@ -112,13 +112,18 @@ namespace CaldaNor
             return Path.GetInvalidFileNameChars().Aggregate(sb, (current, c) => current.Replace(c, repl)).ToString();
         }
 
-        public static string Truncate(string source, int length)
+        public static string Truncate(this string source, int length)
         {
             if (source.Length > length)
             {
                 source = source.Substring(0, length);
             }
             return source;
+        }
+
+        public static bool IsEmpty(this string s)
+        {
+            return string.IsNullOrEmpty(s);
         }
 
         public static string TruncateWithEllipses(string source, int length)

@@ -13,7 +13,11 @@ namespace Branelor.DataStream
         A,
         Bps,
         g,
-        DegreePerSecond
+        DegreePerSecond,
+        AmpereRMS,
+        Unknown,
+        Volt = V,
+        sec = s
     }
 
     public enum enStreamType
@@ -24,7 +28,16 @@ namespace Branelor.DataStream
         Segment,
         Event,
         TimeStamp,
-        Spike
+        Spike,
+        Common,
+        Events = Event,
+        SnippetStream = Segment,
+        Sampled = Analog,
+        AnalogStream = Analog,
+        FrameStream = Frame,
+        EventStream = Event,
+        TimestampStream = TimeStamp,
+        SegmentStream = Segment
     }
 
     public enum enAnalogSubType
@@ -33,13 +46,15 @@ namespace Branelor.DataStream
         Auxiliary,
         Digital,
         StgWaveform,
-        AcquisitionInfo
+        AcquisitionInfo,
+        Voltage
     }
 
     public enum enFrameSubType
     {
         Unknown,
-        CMosSensor
+        CMosSensor,
+        Raw
     }
 
     public enum enSegmentSubType
@@ -47,13 +62,16 @@ namespace Branelor.DataStream
         Unknown,
         Spike,
         Sweep,
-        Average
+        Average,
+        Integer
     }
     public enum enSegmentType
     {
         Undefined,
         Cutout,
-        Average
+        Average,
+        Segment,
+        Spike
     }
 
     public enum enEventSubType
@@ -65,12 +83,26 @@ namespace Branelor.DataStream
         StgSideband,
         ScuStgSideband,
         Feedback,
-        Acquisition
+        Acquisition,
+        Key,
+        Scalar,
+        Marker,
+        Both,
+        Pulse,
+        Code,
+        Running,
+        Digital,
+        DigitalBit,
+        TTL,
+        Automatic,
+        Manual
     }
 
     public enum enTimeStampSubType
     {
-        NeuralSpike
+        NeuralSpike,
+        Spike,
+        Integer
     }
     public enum enSpikeSubType
     {
@@ -91,7 +123,11 @@ namespace Branelor.DataStream
         ULong,
         Single,
         Double,
-        String
+        String,
+        RAW_INT16 = Short,
+        RAW_INT32 = Int,
+        RAW_UINT16 = UShort,
+        Int32 = Int
     }
 
     public enum enDataQueueState

@@ -75,7 +75,7 @@ namespace Branelor.DataStream
                 if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
                 {
                     if ("ID" == reader.Name) ID = int.Parse(reader.ReadString());
-                    if ("GroupID" == reader.Name)
+                    else if ("GroupID" == reader.Name)
                     {
                         GroupID = int.Parse(reader.ReadString());
                     }

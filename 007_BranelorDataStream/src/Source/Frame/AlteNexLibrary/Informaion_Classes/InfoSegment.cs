@@ -37,7 +37,7 @@ namespace Branelor.DataStream
             PreInterval = info.PreInterval;
             PostInterval = info.PostInterval;
             SegmentType = info.SegmentType;
-            SegmentCount = info.SegmentCount;
+            segmentCount = info.segmentCount;
             SourceChannels.Clear();
             foreach (int key in info.SourceChannels.Keys)
             {
@@ -45,9 +45,9 @@ namespace Branelor.DataStream
                 IC.Copy(info.SourceChannels[key]);
                 SourceChannels.Add(key, IC);
             }
-            if (SourceFrame != null && info != null)
+            if (info.SourceFrame != null)
             {
-                SourceFrame.Copy(info.SourceFrame);
+                SourceFrame = info.SourceFrame.Copy();
             }
         }
         public InfoSegment Copy()
@@ -105,7 +105,7 @@ namespace Branelor.DataStream
                 if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
                 { 
                     if ("ID" == reader.Name) ID = int.Parse(reader.ReadString());
-                    if ("GroupID" == reader.Name)
+                    else if ("GroupID" == reader.Name)
                     {
                         GroupID = int.Parse(reader.ReadString());
                     }
@@ -127,7 +127,7 @@ namespace Branelor.DataStream
                     }
                     else if ("SegmentCount" == reader.Name)
                     {
-                        SegmentCount = int.Parse(reader.ReadString());
+                        segmentCount = int.Parse(reader.ReadString());
                     }
                     else if ("SourceChannels" == reader.Name)
                     {
@@ -142,10 +142,11 @@ namespace Branelor.DataStream
                     }
                     else if ("SourceFrames" == reader.Name)
                     {
-                        if (SourceFrame != null)
+                        if (SourceFrame == null)
                         {
-                            SourceFrame.Read(reader);
+                            SourceFrame = new InfoFrame();
                         }
+                        SourceFrame.Read(reader);
                     }
                 }
             }
