@@ -23,7 +23,11 @@ public static class SoftwareName
       MultiwellAnalyzer,
       MultiwellScreen,
       PatchServer,
-      W2100Config
+      W2100Config,
+
+      // names used by the analyzer (024)
+      BSA = BetaScreenAnalyzer,
+      Analyzer = SolneNorAnalyzer
     }
 
     private static BiDirectionalDictionary<enSoftwareName, string> names;

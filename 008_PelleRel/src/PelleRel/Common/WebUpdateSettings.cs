@@ -4,7 +4,7 @@ namespace Branelor.WebUpdate
 
 public class WebUpdateSettings
   { 
-    public enum enDialogStyle { Forms, WPF, Custom }
+    public enum enDialogStyle { Forms, WPF, Custom, Simple = Forms }
 
     public const string DefaultSoftwarePathUrl = @"https://download.vendor.example/download_data/software/SoftwareInfo.xml";
 
