@@ -1,6 +1,7 @@
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
+using MathNet.Numerics.Providers.LinearAlgebra;
 
 namespace Branelor.MathTools.MathNetHelpers
 {
@@ -21,7 +22,7 @@ namespace Branelor.MathTools.MathNetHelpers
             lock (svdLock)
             {
                 var vT = new DenseMatrix(matrix.ColumnCount);
-                Control.LinearAlgebraProvider.SingularValueDecomposition(
+                LinearAlgebraControl.Provider.SingularValueDecomposition(
                     true,
                     ((DenseMatrix)svdMatrix).Values,
                     svdMatrix.RowCount,

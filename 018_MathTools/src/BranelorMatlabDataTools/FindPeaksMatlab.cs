@@ -444,7 +444,7 @@ namespace Branelor.MathTools.PeakDetection
                 }
                 else
                 {
-                    rightBound = Linterp(x[rightIntercept], x[rightIntercept + 1], data[rightIntercept], data[rightIntercept + 1], data[peaks[i].Index], baseline[i]);
+                    rightBound = Linterp(x[rightIntercept], x[rightIntercept - 1], data[rightIntercept], data[rightIntercept - 1], data[peaks[i].Index], baseline[i]);
                 }
                 peaks[i].LeftBound = leftBound;
                 peaks[i].RightBound = rightBound;

@@ -77,7 +77,7 @@ namespace Branelor.MathTools.FeatureSpace
         /// <param name="data">Data matrix (rows: samples, columns: dimension of row vectors in column space)</param>
         public void AddDataMatrix(Matrix<double> data)
         {
-            this.data = this.data == null ? data : this.data.Append(data);
+            this.data = this.data == null ? data : this.data.Stack(data);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace Branelor.MathTools.Analysis.PCA
                 q = new DenseMatrix(matrix.RowCount);
 
                 // Compute
-                var provider = new ManagedLinearAlgebraProvider();
+                var provider = LinearAlgebraControl.Provider;
                 provider.QRFactor(((DenseMatrix)r).Values, matrix.RowCount, matrix.ColumnCount, ((DenseMatrix)q).Values, tau);
             }
 
@@ -115,7 +115,7 @@ namespace Branelor.MathTools.Analysis.PCA
                 r = new DenseMatrix(matrix.ColumnCount);
 
                 // Compute
-                var provider = new ManagedLinearAlgebraProvider();
+                var provider = LinearAlgebraControl.Provider;
                 provider.ThinQRFactor(((DenseMatrix)q).Values, matrix.RowCount, matrix.ColumnCount, ((DenseMatrix)r).Values, tau);
             }
         }
