@@ -197,7 +197,7 @@ namespace Branelor.RawDataFileIO
 
             return retVal;
         }
-        internal long GetEntityTick(Guid stream, int id)
+        internal long GetSampleInterval(Guid stream, int id)
         {
             if(AnalogStreams.ContainsKey(stream))
             {
@@ -262,7 +262,7 @@ namespace Branelor.RawDataFileIO
 
             return ids;
         }
-        internal bool ContainsEntity(Guid stream, int id)
+        internal bool CheckEntityID(Guid stream, int id)
         {
             if(AnalogStreams.ContainsKey(stream))
             {
@@ -291,7 +291,7 @@ namespace Branelor.RawDataFileIO
 
             return false;
         }
-        internal int GetRawDataBytes(Guid stream, int id)
+        internal int GetChunkLength(Guid stream, int id)
         {
             if(AnalogStreams.ContainsKey(stream))
             {
@@ -327,7 +327,7 @@ namespace Branelor.RawDataFileIO
             return -1;
         }
 
-        internal long GetFPosFirstEntityChunk(int entityKey)
+        internal long GetFirstEntityChunk(int entityKey)
         {
             long fpos = -1;
             if(FPosFirstEntityChunk.ContainsKey(entityKey))

@@ -412,7 +412,7 @@ namespace Branelor.RawDataFileIO
 
                     switch (reader.RecordingHdr[dispatchRecording].GetStreamType(stream))
                     {
-                        case enStreamType.Event:
+                        case enStreamType.TimeStamp:
                             frameTimeStamps[stream] = dispatchFrom;
                             break;
                         case enStreamType.Segment:
@@ -442,7 +442,7 @@ namespace Branelor.RawDataFileIO
                                 case enStreamType.Frame:
                                     ret = ReadDispatchPacketFrame(dispatchRecording, stream, dataPacketDuration);
                                     break;
-                                case enStreamType.Event:
+                                case enStreamType.TimeStamp:
                                     if (dispatchChannels == null)
                                         ret = ReadDispatchPacketEvent(dispatchRecording, stream, frameTimeStamps[stream]);
                                     else
@@ -650,7 +650,7 @@ namespace Branelor.RawDataFileIO
                     data.Add(infoChannel.ID, values);
                     frameLen = values.Data.Length * infoChannel.Tick;
 
-                    if (values.Last == true || values.TimeStamp + frameLen + infoChannel.Tick >= dispatchTo)
+                    if (values.Last == true || values.TimeStamp + frameLen + infoChannel.Tick > dispatchTo)
                     {
                         ret = false;
                         values.SetLast();
