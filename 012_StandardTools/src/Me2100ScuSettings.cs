@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Branelor.Usb;
 
 namespace Branelor.DeviceTools
 {
@@ -158,6 +157,11 @@ namespace Branelor.DeviceTools
                 {
                     string version = reader.GetAttribute("Version");
                     Version = Int32.Parse(version);
+                }
+                if (reader.Name == "MultiHeadstageMode")
+                {
+                    string value = reader.ReadElementString();
+                    MultiHeadstageMode = Boolean.Parse(value);
                 }
                 if (reader.Name == "IsMe2100MultiInstanceMode")
                 {

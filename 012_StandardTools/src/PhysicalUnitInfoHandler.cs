@@ -130,8 +130,8 @@ namespace Branelor.DeviceTools
             }
             reader.ReadStartElement("PhysicalUnitInfoHandler");
             ConversionFactors.Read(reader);
-            SampleRate = reader.ReadElementContentAsInt("SampleRate", string.Empty);
-            UserDefinedGain = reader.ReadElementContentAsInt("UserDefinedGain", string.Empty);
+            SampleRate = decimal.Parse(reader.ReadElementContentAsString("SampleRate", string.Empty));
+            UserDefinedGain = decimal.Parse(reader.ReadElementContentAsString("UserDefinedGain", string.Empty));
 
             if (version > 0)
             {

@@ -68,6 +68,12 @@ namespace Branelor.DeviceTools
             MEA_2_252_2_6Well = 10, // MEA 2x 3x2 (252 Pin 6 Well configuration device)
             MEA_2_252_2_9Well = 11, // MEA 2x 3x3 (252 Pin 9 Well configuration device)
             MEA_2_252_2_Test = 12,  // MEA 2x extern Testbox Configuration ,
+            MEA_AlternateGain_1 = 13,
+            MEA_AlternateGain_2 = 14,
+            MEA_AlternateGain_3 = 15,
+            MEA_AlternateGain_4 = 16,
+            MEA_AlternateGain_5 = 17,
+            MEA_AlternateGain_6 = 18,
             Ci4600Intan = 20,
 
             TBSI5 = 1000,
@@ -206,8 +212,8 @@ namespace Branelor.DeviceTools
             id.PropDeviceConfig = new PropertyDeviceConfig();
             id.DeviceUsbInfo = new DeviceUsbInfo();
             
-            id.VendorID = Convert.ToUInt16(nameWithDeviceID.Substring(0, 4), 16);
-            id.ProductID = Convert.ToUInt16(nameWithDeviceID.Substring(4, 4), 16);
+            id.VendorID = System.Convert.ToUInt16(nameWithDeviceID.Substring(0, 4), 16);
+            id.ProductID = System.Convert.ToUInt16(nameWithDeviceID.Substring(4, 4), 16);
             try
             {
                 id.SerialNumber = nameWithDeviceID.Substring(8, 7).Split(new[]{"__"}, StringSplitOptions.None)[0].Replace('_', '-');
@@ -1144,7 +1150,7 @@ namespace Branelor.DeviceTools
             writer.WriteElementString("BusType", BusType.ToString());
 
             if(PropDeviceConfig != null)
-                PropDeviceConfig.Write(writer);
+                PropDeviceConfig.ToXml(writer);
             if(Me2100Settings != null)
                 Me2100Settings.Write(writer);
 
@@ -1185,7 +1191,7 @@ namespace Branelor.DeviceTools
                     if (reader.Name == "DeviceConfiguration")
                     {
                         PropDeviceConfig = new PropertyDeviceConfig();
-                        PropDeviceConfig.Read(reader);
+                        PropDeviceConfig.FromXml2(reader);
                     }
                     if (reader.Name == "Me2100Settings")
                     {

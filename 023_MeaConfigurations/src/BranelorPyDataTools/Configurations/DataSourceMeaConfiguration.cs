@@ -107,33 +107,33 @@ namespace Branelor.MeaConfigurations
                                         numberOfChannels = 256;
 
                                         if (
-                                            deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_256_ELECTRODES_MEA2100 ||
-                                            deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_256_ELECTRODES_MEA2100
+                                            deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA256 ||
+                                            deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA252
                                         )
                                         {
                                             adapterTypeCheckOk = connectorType == "BRANELOR_MEA2100-256";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_SINGLE_6_MEAS_252_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA_2_252_2)
                                         {
                                             adapterTypeCheckOk = connectorType == "BRANELOR_MEA2100-2_252_2";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_SINGLE_6_MEAS_1TO4_252_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA_2_252_2_6Well)
                                         {
                                             adapterTypeCheckOk = connectorType == "BRANELOR_MEA2100-2_252_2_6Well";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_SINGLE_9_MEAS_1TO4_252_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA_2_252_2_9Well)
                                         {
                                             adapterTypeCheckOk = connectorType == "BRANELOR_MEA2100-2_252_2_9Well";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_SINGLE_1_MEA_1TO4_252_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.MEA_2_252_2_Test)
                                         {
                                             adapterTypeCheckOk = connectorType == "BRANELOR_MEA2100-2_252_2_Test";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_UNKNOWN_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.Unknown)
                                         {
                                             adapterTypeCheckOk = connectorType == "Unknown";
                                         }
-                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.ADT_NO_ELECTRODES)
+                                        else if (deviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.None)
                                         {
                                             adapterTypeCheckOk = connectorType == "None";
                                         }
@@ -205,13 +205,13 @@ namespace Branelor.MeaConfigurations
             string currMeaIdForCasting;
             switch (deviceID.PropDeviceConfig.AdapterType) // Typecast from deviceID.adapterType to string
             {
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_60:
+                case DeviceID.EnAdapterType.MEA60:
                     currMeaIdForCasting = "MEA2100_HS60";
                     break;
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_2X60:
+                case DeviceID.EnAdapterType.MEA2x60:
                     currMeaIdForCasting = "MEA2100_HS2x60";
                     break;
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_120:
+                case DeviceID.EnAdapterType.MEA120:
                     currMeaIdForCasting = "MEA2100_HS120";
                     break;
                 default:
@@ -306,9 +306,9 @@ namespace Branelor.MeaConfigurations
             DeviceID.EnAdapterType enAdaptertype = adapterType;
             switch (enAdaptertype)
             {
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_60:
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_2X60:
-                case DeviceID.EnAdapterType.ADT_MEA2100_HEADSTAGE_120:
+                case DeviceID.EnAdapterType.MEA60:
+                case DeviceID.EnAdapterType.MEA2x60:
+                case DeviceID.EnAdapterType.MEA120:
                     retValue = true;
                     break;
                 default:

@@ -14,7 +14,7 @@ namespace Branelor.MeaConfigurations
             meaLayouts = new();
         }
 
-        public void Add(MeaLayout layout, DeviceID.EnAdapterType deviceType, string meaId, int code, DataSourceMeaConfiguration.EnLayoutUsage usage)
+        public void AddPredefinedIfValid(MeaLayout layout, DeviceID.EnAdapterType deviceType, string meaId, int code, DataSourceMeaConfiguration.EnLayoutUsage usage)
         {
             meaLayouts.Add((layout, (deviceType, meaId, code, usage)));
         }
@@ -24,7 +24,7 @@ namespace Branelor.MeaConfigurations
             return meaLayouts[0].Item1;
         }
 
-        public MeaLayout GetLayoutForAdapter(DeviceID.EnAdapterType adapter, int code)
+        public MeaLayout GetDefaultLayoutWithAdletInfo(DeviceID.EnAdapterType adapter, int code)
         {
             foreach(var th in meaLayouts)
             {
@@ -38,7 +38,7 @@ namespace Branelor.MeaConfigurations
             return meaLayouts[0].Item1;
         }
 
-        public MeaLayout GetDefaltLinearLayout()
+        public MeaLayout GetDefaultLinearLayout()
         {
             foreach (var th in meaLayouts)
             {
@@ -49,7 +49,7 @@ namespace Branelor.MeaConfigurations
             return null;
         }
 
-        public MeaLayout GetDefaltMEALayout()
+        public MeaLayout GetDefaultLayoutLayout()
         {
             foreach (var th in meaLayouts)
             {
@@ -60,12 +60,12 @@ namespace Branelor.MeaConfigurations
             return null;
         }
 
-        public MeaLayout GetLayoutForMeaId(string meaID)
+        public MeaLayout GetPredefinedLayout(string meaID)
         {
             return meaLayouts.Find(c => c.Item1.MeaID == meaID).Item1;
         }
 
-        public List<(string, string, string)> GetAllMeaLayout(DataSourceMeaConfiguration.EnLayoutUsage variant)
+        public List<(string, string, string)> GetAvailableMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage variant)
         {
             List<(string, string, string)> res = new ();
             foreach(var el in meaLayouts)
@@ -78,7 +78,7 @@ namespace Branelor.MeaConfigurations
             return res;
         }
 
-        public List<(string, string, string)> GetAllMeaLayoutWithLinear(DataSourceMeaConfiguration.EnLayoutUsage variant)
+        public List<(string, string, string)> GetAvailableLinearMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage variant)
         {
             List<(string, string, string)> res = new();
             foreach (var el in meaLayouts)
@@ -95,7 +95,7 @@ namespace Branelor.MeaConfigurations
             }
             return res;
         }
-        public List<(string, string, string)> GetAllMeaLayoutWithMEA(DataSourceMeaConfiguration.EnLayoutUsage variant)
+        public List<(string, string, string)> GetAvailableLayoutMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage variant)
         {
             List<(string, string, string)> res = new();
             foreach (var el in meaLayouts)
@@ -140,7 +140,7 @@ namespace Branelor.MeaConfigurations
             }
         }
 
-        public MeaLayout GetMatchingLayout(int num_Usable, bool isHeadStage256)
+        public MeaLayout GetDefaultLayoutForChannels(int num_Usable, bool isHeadStage256)
         {
             foreach(var th in meaLayouts)
             {
@@ -160,7 +160,7 @@ namespace Branelor.MeaConfigurations
             return null;
         }
 
-        public List<(string, string, string)> GetAllMeaLayoutID(int num_Usable)
+        public List<(string, string, string)> GetAvailableMeaIDsForChannels(int num_Usable)
         {
             List<(string, string, string)> res = new();
             foreach(var th in meaLayouts)

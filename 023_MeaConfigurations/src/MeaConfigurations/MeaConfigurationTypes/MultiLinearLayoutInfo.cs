@@ -1,4 +1,3 @@
-using Branelor.MeaConfigurations.MeaLayoutLatest;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -104,9 +104,9 @@ namespace Branelor.MeaConfigurations
         public void CreateFromMultiLinear(MultiLinearLayoutInfo multiLinear)
         {
             ChannelRouting = new();
-            foreach (var serialNumber in Tools.ForeachHelper.WithIndex(multiLinear.GetSerialNumbers()))
+            foreach (var serialNumber in ForeachHelper.WithIndex(multiLinear.GetSerialNumbers()))
             {
-                foreach (var hardwareId in Tools.ForeachHelper.WithIndex(multiLinear.GetHardwareIDsForSerialNumber(serialNumber.Value)))
+                foreach (var hardwareId in ForeachHelper.WithIndex(multiLinear.GetHardwareIDsForSerialNumber(serialNumber.Value)))
                 {
                     ChannelRouting.Add(hardwareId.Value, new MultiWellID(serialNumber.Index, hardwareId.Index));
                 }

@@ -1,4 +1,3 @@
-using Branelor.MeaConfigurations.MeaLayoutV1;
 using System;
 using System.Globalization;
 using System.Xml.Linq;
@@ -32,7 +31,7 @@ namespace Branelor.MeaConfigurations
             this.Version = 1;
         }
 
-        internal static MeaLayoutHeader Create(string meaName, string usageLabel, string arrayTypeName, string meaID)
+        internal static MeaLayoutHeader CreateStandardHeader(string meaName, string usageLabel, string arrayTypeName, string meaID)
         {
             MeaLayoutHeader header = new MeaLayoutHeader();
             header.ArrayTypeName = arrayTypeName;
@@ -48,9 +47,9 @@ namespace Branelor.MeaConfigurations
             return header;
         }
 
-        internal static MeaLayoutHeader CreateValid(bool isValid, string meaName, string usageLabel, string arrayTypeName, string meaID)
+        internal static MeaLayoutHeader CreateStandardHeader(bool isValid, string meaName, string usageLabel, string arrayTypeName, string meaID)
         {
-            MeaLayoutHeader header = Create(meaName, usageLabel, arrayTypeName, meaID);
+            MeaLayoutHeader header = CreateStandardHeader(meaName, usageLabel, arrayTypeName, meaID);
             header.IsValid = isValid;
             return header;
         }

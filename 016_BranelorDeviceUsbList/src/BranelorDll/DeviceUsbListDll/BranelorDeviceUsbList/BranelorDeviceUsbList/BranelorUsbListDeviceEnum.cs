@@ -41,6 +41,7 @@ namespace Branelor.DeviceList
         BRANELOR_PERISTALTIC_PUMP_DEVICE = 31,
         BRANELOR_EXTERN_BC_TESTER_DEVICE = 32, // for extern BC Testsystem
         BRANELOR_SOFTWARE_DONGLE_DEVICE = 33,
+        NET = 34,
         ALA_VC3_DEVICE = 9990,
         BRANELOR_DEVICE_USB_CYPRESS = 9991 // alzheimer interface
     }
