@@ -1,7 +1,6 @@
 using System;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Core.Extensions;
-using SciChart.Data.Comparers;
 using SciChart.Data.Model;
 
 namespace BetaScreen.DataDisplays

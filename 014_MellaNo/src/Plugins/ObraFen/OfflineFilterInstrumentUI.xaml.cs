@@ -8,8 +8,6 @@ using NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Wpf.DisplayPage.Accessories;
 using CyriVan;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace MellaNo.ObraFen

@@ -1,3 +1,4 @@
+using System.Windows.Media.Imaging;
 using WelraTra.Plots.Rendering;
 using WelraTra.Plots.Series;
 
