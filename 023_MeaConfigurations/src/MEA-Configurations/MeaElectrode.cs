@@ -7,7 +7,7 @@ namespace Branelor.MeaConfigurations
 {
     public class MeaElectrode
     {
-        public enum EnElectrodeType { Unknown = 0, Recording = 1, Reference = 2, Stimulation = 3, RecordingStimulation = 4, RecordingReference = 5, Void = 6 };
+        public enum EnElectrodeType { Unknown = 0, Recording = 1, Reference = 2, Stimulation = 3, RecordingStimulation = 4, RecordingReference = 5, Void = 6, RefElectrode = Reference /* the name CyriVan's MultiwellLayoutSettings asks for */ };
 
         private bool isMe2100ExternalReference = false;
 

@@ -67,6 +67,7 @@ namespace CyriVan
         {
             ButtonPanelViewModel = new ButtonPanelViewModel();
             ButtonPanelViewModel.EvtPanelButtonClicked += PanelButtonClicked;
+            ButtonPanelViewModel.EvtManyPanelButtonsClicked += items => items.ForEach(PanelButtonClicked);
             CmdMouseDown = new ActionCommand(CmdMouseDownExecuted, CmdMouseDownCanExecuted);
             IsEnabled = true;
         }
@@ -75,6 +76,7 @@ namespace CyriVan
         {
             ButtonPanelViewModel = new ButtonPanelViewModel();
             ButtonPanelViewModel.EvtPanelButtonClicked += PanelButtonClicked;
+            ButtonPanelViewModel.EvtManyPanelButtonsClicked += items => items.ForEach(PanelButtonClicked);
             CmdMouseDown = new ActionCommand(CmdMouseDownExecuted, CmdMouseDownCanExecuted);
             IsEnabled = true;
             Row = row;

@@ -428,6 +428,8 @@ namespace CyriVan
             DisplayWithDragDrop = 1,
             DisplayOnly = 2,
             ChannelSelectionTripleStates = 3,
+            /// <summary>the drag and drop panel, under the name LayoutButtonPanel asks for</summary>
+            ElectrodeSelection = DisplayWithDragDrop,
         }
     }
 }
