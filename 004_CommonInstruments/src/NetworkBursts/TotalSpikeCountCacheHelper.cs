@@ -57,7 +57,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
         public override int GetSpikeCount(long from, long to, List<ChannelBurstActivity> activity)
         {
             int index = 0;
-            return GetEventsCountCommonAlgorithm(spikeCache, from, to, true, false, ref index);
+            return GetActivityCount(spikeCache, from, to, true, false, ref index);
         }
         #endregion
     }

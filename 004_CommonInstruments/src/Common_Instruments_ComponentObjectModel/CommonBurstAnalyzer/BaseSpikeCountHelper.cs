@@ -256,8 +256,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 foundIndex++;
             }
 
-            foundIndex = Math.Max(0, foundIndex);
-            
             return foundIndex;
         }
 

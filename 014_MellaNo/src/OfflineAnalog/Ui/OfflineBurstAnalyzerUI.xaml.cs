@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
+using static Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
 using NorneMex.Core.Dialogs.ViewModel;
 using NorneMex.Core.ViewModel;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
-using Branelor.NeuroTools.BasicSpikeDetector;
 
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;

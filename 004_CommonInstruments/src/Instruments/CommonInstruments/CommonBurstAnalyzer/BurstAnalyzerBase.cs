@@ -14,7 +14,7 @@ using Branelor.DataStream;
 using WelraTra.Helper;
 using Branelor.NeuroTools;
 using Branelor.NeuroTools.BurstDetectorAlgorithm;
-using Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
+using static Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
 using BranelorDisplayControls.BurstAnalyzerDisplay.Accessories;
 using BranelorDisplayControls.BurstAnalyzerParameterDisplay;
 using BranelorDisplayControls.NetworkBurstAnalyzerParameterDisplay;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Branelor.DataStream;
 using Branelor.NeuroTools;
-using Branelor.Rawdata.IO;
 
 namespace CommonInstruments.CommonBurstAnalyzer
 {
@@ -106,7 +105,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                     foreach (var ch in activity[i].BurstingChannels)
                     {
                         var idx = lastSpikeCountIndices[ch];
-                        var count = GetSpikeCount(spikeCache[ch], start, end, true, false, ref idx);
+                        var count = GetActivityCount(spikeCache[ch], start, end, true, false, ref idx);
                         totalCount += count;
                         lastSpikeCountIndices[ch] = idx;
                     }
@@ -126,7 +125,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                     foreach (var ch in activity[i].BurstingChannels)
                     {
                         var idx = lastSpikeCountIndices[ch];
-                        var count = GetSpikeCount(spikeCache[ch], start, end, true, false, ref idx);
+                        var count = GetActivityCount(spikeCache[ch], start, end, true, false, ref idx);
                         totalCount += count;
                         lastSpikeCountIndices[ch] = idx;
                     }
@@ -135,7 +134,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 foreach (var ch in activity[i].BurstingChannels)
                 {
                     var idx = lastSpikeCountIndices[ch];
-                    var count = GetSpikeCount(spikeCache[ch], start, end, true, false, ref idx);
+                    var count = GetActivityCount(spikeCache[ch], start, end, true, false, ref idx);
                     totalCount += count;
                     lastSpikeCountIndices[ch] = idx;
 
@@ -188,13 +187,13 @@ namespace CommonInstruments.CommonBurstAnalyzer
                         if (pending[i].Timestamp <= spikeEndCount.TimeStamp)
                         {
                             // count backwards.
-                            var count = GetSpikeCount(spikeCache[ch], pending[i].Timestamp, spikeEndCount.TimeStamp, true, true, ref spikeIndex);
+                            var count = GetActivityCount(spikeCache[ch], pending[i].Timestamp, spikeEndCount.TimeStamp, true, true, ref spikeIndex);
                             spikeCountsNew[pending[i].Timestamp].SpikeCount[ch] = spikeEndCount.SpikeCount[ch] - count;
                         }
                         else
                         {
                             // count forwards.
-                            var count = GetSpikeCount(spikeCache[ch], spikeEndCount.TimeStamp, pending[i].Timestamp, false, false, ref spikeIndex);
+                            var count = GetActivityCount(spikeCache[ch], spikeEndCount.TimeStamp, pending[i].Timestamp, false, false, ref spikeIndex);
                             spikeCountsNew[pending[i].Timestamp].SpikeCount[ch] = spikeEndCount.SpikeCount[ch] + count;
                         }
                     }
@@ -218,7 +217,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                                 InsertEarliestSpikeCountTimeStamp(pending[i].Timestamp, spikeCountsNew);
                             }
 
-                            var count = GetSpikeCount(spikeCache[ch], pending[i].Timestamp, existingSpikeCounts[spikeCountIndex].TimeStamp, true, false, ref spikeIndex);
+                            var count = GetActivityCount(spikeCache[ch], pending[i].Timestamp, existingSpikeCounts[spikeCountIndex].TimeStamp, true, false, ref spikeIndex);
                             if (existingSpikeCounts[spikeCountIndex].SpikeCount.ContainsKey(ch))
                             {
                                 spikeCountsNew[pending[i].Timestamp].SpikeCount[ch] = existingSpikeCounts[spikeCountIndex].SpikeCount[ch] - count;
