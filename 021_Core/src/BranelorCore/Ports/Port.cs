@@ -13,7 +13,12 @@ namespace NorneMex.Core.Ports
             Unknown,
             Input,
             Output,
-            TriggerInput
+            TriggerInput,
+
+            In = Input,
+            Out = Output,
+            Trigger = TriggerInput,
+            DataPortOutput = Output
         }
 
         #region properties

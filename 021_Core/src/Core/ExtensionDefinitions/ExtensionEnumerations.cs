@@ -4,7 +4,7 @@ namespace NorneMex.Core.ExtensionDefinitions
 {
     public class ExtensionEnumerations
     {
-        public enum InstrumentCardinality { Invalid, Single, Multiple };
+        public enum InstrumentCardinality { Invalid, Single, Multiple, None = Invalid };
 
         public static string GetDeviceCategoryString(DeviceCategory cat)
         {
@@ -12,9 +12,10 @@ namespace NorneMex.Core.ExtensionDefinitions
             {
                 case DeviceCategory.Invalid:
                     return "invalid";
+                case DeviceCategory.DataSource:
+                    return "DataSource";
                 case DeviceCategory.DataAcquisition:
                 case DeviceCategory.Replayer:
-                case DeviceCategory.DataSource:
                 case DeviceCategory.StimulatorMEA2100:
                 case DeviceCategory.StimulatorME2100Scu:
                 case DeviceCategory.StimulatorW2100:
@@ -23,6 +24,14 @@ namespace NorneMex.Core.ExtensionDefinitions
                 case DeviceCategory.LiquidHandling:
                 case DeviceCategory.Other:
                 case DeviceCategory.None:
+                case DeviceCategory.Source:
+                case DeviceCategory.Rack:
+                case DeviceCategory.VideoPlayer:
+                case DeviceCategory.PlotInstruments:
+                case DeviceCategory.ExchangeInstruments:
+                case DeviceCategory.AlgorithmInstruments:
+                case DeviceCategory.CommunicationInstruments:
+                case DeviceCategory.ComplexMaths:
                     return cat.ToString();
                 default:
                     Trace.TraceError("GetDeviceCategoryString: " + cat);
@@ -177,7 +186,18 @@ namespace NorneMex.Core.ExtensionDefinitions
             MotionTracker,
             LiquidHandling,
             Other,
-            None
+            None,
+            Source,
+            Rack,
+            VideoPlayer,
+            PlotInstruments,
+            ExchangeInstruments,
+            AlgorithmInstruments,
+            CommunicationInstruments,
+            ComplexMaths,
+
+            // the explorers declare DeviceCategory = "DataSource"
+            Explorer = DataSource
         };
 
         public enum PaletteCategory
@@ -191,7 +211,13 @@ namespace NorneMex.Core.ExtensionDefinitions
             MotionTrackers,
             OtherDevices,
             ThirdParty,
-            Video
+            Video,
+            PlotInstruments,
+            PrototypingSoftware,
+
+            // the explorers declare PaletteCategory = "Data Sources"
+            Explorer = DataSources,
+            Recorders = Recorder
         };
     }
 }

@@ -94,6 +94,7 @@ namespace NorneMex.Core.Instruments.Accessories
                 if (lastIntervalWasOpen)
                 {
                     WorkingInterval interval = new WorkingInterval();
+                    interval.TriggerStart = -1;
                     interval.CurrentStart = lastStartTimestamp;
                     long endTrigger = GetNextStopTrigger(to);
                     bool intervalClosed = false;

@@ -4,7 +4,7 @@ namespace NorneMex.Core.Instruments.Accessories
 {
     public class VisualAppearance
     {
-        public enum Theme { Ligth, Dark, Unknown };
+        public enum Theme { Ligth, Dark, Unknown, Standard, RedLight, BlueLight };
 
         public static Theme ParseThemeString(string themeString)
         {

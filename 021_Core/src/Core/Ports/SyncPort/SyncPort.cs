@@ -13,14 +13,30 @@ namespace NorneMex.Core.Ports
         {
             VideoCommand,
             Stg2100Channel,
-            OfflineSweepAnalyzer
+            OfflineSweepAnalyzer,
+
+            // the explorers' video sync out-ports and the video player's in-port
+            Single = VideoCommand,
+            Standard = VideoCommand,
+            Transmitter = VideoCommand,
+
+            // the sweep explorer's out-port and the sweep analyzer's in-port
+            TimeCode = OfflineSweepAnalyzer,
+            DigitalBased = OfflineSweepAnalyzer
         }
 
         public enum EnSyncPortType
         {
             Unknown,
             Input,
-            Output
+            Output,
+            OutIn,
+            Analysis,
+            DataFile,
+            General,
+            Slave,
+
+            TriggerPortOutput = Output
         }
 
         public SyncPortID SyncPortID { get; set; }
@@ -113,11 +129,12 @@ namespace NorneMex.Core.Ports
         {
             var outPort = outPortID.ParentInstrument.SyncPorts.GetSyncOutPorts().ToList().Find(a => a.SyncPortID.Equals(outPortID));
             if (outPort != null)
+            {
                 outPort.EvtOutPortMessage -= HandleOutputSyncPortMessage;
+                EvtInPortMessage -= outPort.HandleInputSyncPortMessage;
+            }
 
             numberOfConnections--;
-
-            outPortID.ParentInstrument.SyncPorts.GetSyncOutPort().EvtInPortMessage -= HandleInputSyncPortMessage;
         }
 
         public void RemoveOutgoingConnection()

@@ -105,7 +105,7 @@ namespace NorneMex.Utilities
         /// <returns>
         /// Returns the xml representation of obj in a string.
         /// </returns>
-        public static string ToXmlString<T>(T obj)
+        public static string ToXmlString<T>(this T obj)
         {
             return new YAXSerializer(typeof(T)).Serialize(obj);
         }

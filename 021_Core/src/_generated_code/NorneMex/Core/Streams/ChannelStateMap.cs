@@ -11,7 +11,11 @@ namespace NorneMex.Core.Streams
     {
         public enum EnChannelState
         {
-            Unknown, Disabled, Selected, Unselected
+            Unknown, Disabled, Selected, Unselected,
+
+            // the names other parts give the selected and the unselected state
+            Enabled = Selected, SelectedForStream = Selected, Shown = Selected, Active = Selected, HasData = Selected, BACKGROUND = Selected,
+            NotSelected = Unselected, UnselectedForStream = Unselected, ConstantZero = Unselected
         }
 
         /// <summary>

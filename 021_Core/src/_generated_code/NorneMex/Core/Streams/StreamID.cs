@@ -88,6 +88,9 @@ namespace NorneMex.Core.Streams
             if (ReferenceEquals(null, comparedPort))
                 return false;
 
+            if (Guid != comparedPort.Guid)
+                return false;
+
             if (false == SourceInstrumentID.Equals(comparedPort.SourceInstrumentID))
                 return false;
 
@@ -99,7 +102,7 @@ namespace NorneMex.Core.Streams
 
         protected bool Equals(StreamID other)
         {
-            return Equals(SourceInstrumentID, other.SourceInstrumentID) && StreamType == other.StreamType &&
+            return Guid == other.Guid && Equals(SourceInstrumentID, other.SourceInstrumentID) && StreamType == other.StreamType &&
                    SpecificType == other.SpecificType;
         }
 
@@ -108,6 +111,7 @@ namespace NorneMex.Core.Streams
             unchecked
             {
                 var hashCode = SourceInstrumentID != null ? SourceInstrumentID.GetHashCode() : 0;
+                hashCode = (hashCode * 397) ^ Guid.GetHashCode();
                 hashCode = (hashCode * 397) ^ (int)StreamType;
                 hashCode = (hashCode * 397) ^ (int)SpecificType;
                 return hashCode;

@@ -1,8 +1,6 @@
 using System;
 using Branelor.DataStream;
 using NorneMex.Core.Streams;
-using NorneMex.Core.Instruments.InstrumentModels;
-using NorneMex.Core.Instruments.InstrumentCentral;
 using NorneMex.Utilities;
 using YAXLib;
 

@@ -1,7 +1,7 @@
 using CaldaNor;
 
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Ports;
 using System;

@@ -47,7 +47,7 @@ namespace NorneMex.Core.Instruments.Contracts
 
         public long GetMinimalProgress()
         {
-            long minimum = Int32.MaxValue;
+            long minimum = long.MaxValue;
             lock(syncLock)
             {
                 if (progressDictionary.Count > 0)
@@ -64,7 +64,7 @@ namespace NorneMex.Core.Instruments.Contracts
             if (LastStopTriggerProgressTimestamp >= 0 && LastStopTriggerProgressTimestamp < minimum)
                 minimum = LastStopTriggerProgressTimestamp;
 
-            if (minimum == Int32.MaxValue)
+            if (minimum == long.MaxValue)
                 minimum = 0;
 
             return minimum;
