@@ -10,6 +10,10 @@ namespace Branelor.ProcessCommunication
     /// </summary>
     Connected,
     /// <summary>
+    /// Successfully connected (the same value as Connected)
+    /// </summary>
+    Success = Connected,
+    /// <summary>
     /// Connection was cancelled
     /// </summary>
     Cancelled,

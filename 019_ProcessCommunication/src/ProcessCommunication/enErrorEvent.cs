@@ -30,6 +30,14 @@ namespace Branelor.ProcessCommunication
     /// <summary>
     /// Internal error which caused communication abortion
     /// </summary>
-    UnknownError
+    UnknownError,
+    /// <summary>
+    /// Connection lost (the same value as ConnectionError)
+    /// </summary>
+    ConnectionReset = ConnectionError,
+    /// <summary>
+    /// Connection refused (the same value as ConnectionError)
+    /// </summary>
+    ConnectionRefused = ConnectionError
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Branelor.ProcessCommunication;
 using Branelor.ProcessCommunication.Utils;
 
 namespace Branelor.VideoControl.Sync

@@ -92,7 +92,7 @@ namespace SmartBRANELORInterface
             }
             else if (fileRow.StartsWith("# Event Names"))
             {
-                string[] d = fileRow.Split(':');
+                string[] d = fileRow.Split(new[] { ':' }, 2);
 
                 _EventNamesList = d[1].Trim();
             }

@@ -27,11 +27,17 @@ namespace Branelor.ProcessCommunication.Pipes
     {
       if (isServer)
       {
+        if (!OperatingSystem.IsWindows())
+        {
+          //Pipe ACLs exist on Windows only
+          pipeStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 131072, 131072);
+          return;
+        }
         var ss = new PipeSecurity();
         var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
         ss.AddAccessRule(new PipeAccessRule(sid, PipeAccessRights.FullControl, AccessControlType.Allow));
 
-        pipeStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 131072, 131072, ss);
+        pipeStream = NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, maxNumInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 131072, 131072, ss);
       }
       else
       {
@@ -46,7 +52,8 @@ namespace Branelor.ProcessCommunication.Pipes
 
       if (pipeStream.IsConnected)
       {
-        pipeStream.WaitForPipeDrain();
+        if (OperatingSystem.IsWindows()) //not supported on Unix domain sockets
+          pipeStream.WaitForPipeDrain();
         pipeStream.Close();
       }
     }

@@ -89,4 +89,35 @@ namespace Branelor.ProcessCommunication.Utils
             return ByteConverter.ArrayToString(array, ref offset);
         }
     }
+
+    internal class BoolConverter : BaseTypeConverter
+    {
+        public override byte[] Encode(object parameter)
+        {
+            return ByteConverter.BoolToArray(Convert.ToBoolean(parameter));
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            return ByteConverter.ArrayToBool(array, ref offset);
+        }
+    }
+
+    internal class GuidConverter : BaseTypeConverter
+    {
+        private const int guidSize = 16;
+
+        public override byte[] Encode(object parameter)
+        {
+            return ((Guid)parameter).ToByteArray();
+        }
+
+        public override object Decode(byte[] array, ref int offset)
+        {
+            var bytes = new byte[guidSize];
+            Buffer.BlockCopy(array, offset, bytes, 0, guidSize);
+            offset += guidSize;
+            return new Guid(bytes);
+        }
+    }
 }

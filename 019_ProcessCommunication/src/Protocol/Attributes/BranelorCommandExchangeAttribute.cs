@@ -1,4 +1,5 @@
 using System;
+using Branelor.ProcessCommunication.Utils;
 
 namespace Branelor.ProcessCommunication
 {

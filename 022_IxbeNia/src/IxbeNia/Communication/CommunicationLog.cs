@@ -5,7 +5,7 @@ namespace Branelor.VideoControl.Sync
 {
 public class LogEntry
 {
-    public enum enType { Normal,Error, Success }
+    public enum enType { Normal,Error, Success, Info = Normal }
 
     public LogEntry(DateTime date, string message)
     {
