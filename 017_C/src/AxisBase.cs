@@ -535,6 +535,26 @@ namespace WelraTra.Plots.Axes
 			return range.LowerBound.CompareTo(range.UpperBound) <= 0;
 		}
 
+		/// <summary>
+		/// Creates an axis of the same type with the same settings: the properties set on this axis (bound ones excepted) and the tick deltas.
+		/// </summary>
+		public IAxis Clone()
+		{
+			var clone = (AxisBase)Activator.CreateInstance(GetType());
+			var localValues = GetLocalValueEnumerator();
+			while (localValues.MoveNext())
+			{
+				var entry = localValues.Current;
+				if (entry.Property.ReadOnly || entry.Value is System.Windows.Data.BindingExpressionBase)
+					continue;
+				var cloneable = entry.Value as ICloneable;
+				clone.SetValue(entry.Property, cloneable != null ? cloneable.Clone() : entry.Value);
+			}
+			clone.MajorDelta = MajorDelta;
+			clone.MinorDelta = MinorDelta;
+			return clone;
+		}
+
 		double IAxis.Width
 		{
 			get { return ActualWidth; }

@@ -159,7 +159,7 @@ namespace WelraTra.Plots.Axes
 			{
 				VisibleLowerBound = VisibleRange.LowerBound.ToDouble(),
 				VisibleUpperBound = VisibleRange.UpperBound.ToDouble(),
-				AxisOrientation = Orientation == Orientation.Horizontal ? AxisOrientation.Horizontal : AxisOrientation.Vertical,
+				AxisOrientation = Orientation == Orientation.Horizontal ? AxisOrientation.XDirection : AxisOrientation.YDirection,
 				TurnCoordinates = TurnCoordinates,
 				Width = AssociatedPlot.RenderPlot != null ? (Orientation == Orientation.Horizontal ? AssociatedPlot.RenderPlot.ActualWidth : AssociatedPlot.RenderPlot.ActualHeight) : 0
 			};
@@ -251,7 +251,7 @@ namespace WelraTra.Plots.Axes
 		private void DrawTickLabels(Canvas canvas, double[] ticks, int[] tickCoords, int labelPos, int tickOffset, TextAlignment labelTextAlign,
 			Style tickStyle, bool drawTicks, bool drawLabels, ScientificNumericalNotation numTag = ScientificNumericalNotation.None)
 		{
-			AxisOrientation direction = IsXAxis ? AxisOrientation.Horizontal : AxisOrientation.Vertical;
+			AxisOrientation direction = IsXAxis ? AxisOrientation.XDirection : AxisOrientation.YDirection;
 			Rect lastLabelRect = new Rect();
 			int tickIndex = 0;
 			foreach (int coord in tickCoords)
@@ -292,7 +292,7 @@ namespace WelraTra.Plots.Axes
 			line.Style = tickStyle;
 			switch (direction)
 			{
-				case AxisOrientation.Vertical:
+				case AxisOrientation.YDirection:
 					line.X1 = 0;
 					line.Y1 = atPoint + .5;
 					line.Y2 = atPoint + .5;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 
-namespace BetaScreen
+namespace WelraTra.Helper
 {
     public static class UIAction
     {

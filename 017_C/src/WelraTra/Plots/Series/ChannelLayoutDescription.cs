@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Branelor.Core.Properties;
 
 namespace WelraTra.Plots.Series
 {

@@ -44,5 +44,23 @@ namespace WelraTra.Plots.Series
         {
             this.channels[channel].Add(point);
         }
+
+        /// <summary>
+        /// The range from the smallest Ymin to the largest Ymax of the points of all channels (undefined without points).
+        /// </summary>
+        public DoubleRange GetYRange()
+        {
+            var yMin = double.MaxValue;
+            var yMax = double.MinValue;
+            foreach (var points in this.channels.Values)
+            {
+                foreach (var point in points)
+                {
+                    yMin = System.Math.Min(yMin, point.Ymin);
+                    yMax = System.Math.Max(yMax, point.Ymax);
+                }
+            }
+            return new DoubleRange(yMin, yMax);
+        }
     }
 }

@@ -198,5 +198,73 @@ namespace WelraTra.Plots.Series
         public abstract TY GetYMinAt(int index, TY existingYMin);
 
         public abstract TY GetYMaxAt(int index, TY existingYMax);
+
+        /// <summary>
+        /// Removes the data point at <paramref name="index"/> of <see cref="XValues"/>.
+        /// </summary>
+        public abstract void RemoveAt(int index);
+
+        /// <summary>
+        /// Removes the data point at <paramref name="x"/>, if there is one.
+        /// </summary>
+        public void Remove(TX x)
+        {
+            var index = this.XValues.IndexOf(x);
+            if (index >= 0)
+            {
+                this.RemoveAt(index);
+            }
+        }
+
+        /// <summary>
+        /// Obtains the Range of the Y values of the data points whose X value lies in <paramref name="xRange"/>
+        /// (the visible range, taken to ticks by <see cref="GetTickRange"/>); null if no data point lies there.
+        /// </summary>
+        public IRange GetWindowedYRange(IRange xRange)
+        {
+            var tickRange = this.GetTickRange(xRange);
+            var xValues = this.XValues;
+            int first = -1;
+            int last = -1;
+            for (int i = 0; i < xValues.Count; ++i)
+            {
+                var x = System.Convert.ToDouble(xValues[i]);
+                if (x < tickRange.LowerBound || x > tickRange.UpperBound)
+                {
+                    continue;
+                }
+                if (first < 0)
+                {
+                    first = i;
+                }
+                last = i;
+            }
+            return first < 0 ? null : this.GetWindowedYRange(new IndexRange(first, last));
+        }
+
+        /// <summary>
+        /// Obtains the Range of the Y values of the data points in <paramref name="xIndexRange"/> (both ends included,
+        /// cut to the indices there are): undefined if none is there.
+        /// </summary>
+        public IRange GetWindowedYRange(IndexRange xIndexRange)
+        {
+            var yMin = YCoordMath.MaxValue;
+            var yMax = YCoordMath.MinValue;
+            var last = Math.Min(this.XValues.Count - 1, xIndexRange.UpperBound);
+            for (int i = Math.Max(0, xIndexRange.LowerBound); i <= last; ++i)
+            {
+                yMin = this.GetYMinAt(i, yMin);
+                yMax = this.GetYMaxAt(i, yMax);
+            }
+            return RangeFactory.NewRange(yMin, yMax);
+        }
+
+        /// <summary>
+        /// Converts a data value to <typeparamref name="T"/>.
+        /// </summary>
+        protected static T ChangeType<T>(object value)
+        {
+            return (T)System.Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

@@ -128,7 +128,7 @@ namespace WelraTra.Plots
                     "ClipOverlayAnnotations",
                     typeof( bool ),
                     typeof( ChannelPlot ),
-                    new PropertyMetadata ( null ) );
+                    new PropertyMetadata ( false ) );
 
         }
 
@@ -535,6 +535,20 @@ namespace WelraTra.Plots
         public void ClearSeries ()
         {
             ChannelSeriesSet.Clear ();
+        }
+
+        /// <summary>
+        ///   Range of the Y values within <paramref name="xRange"/> of the channel series shown on <paramref name="yAxis"/>
+        /// </summary>
+        /// <returns>null if no channel series on the axis has data there</returns>
+        public IRange GetWindowedYRange ( IAxis yAxis, IRange xRange )
+        {
+            IRange yRange = null;
+            foreach ( var crs in RenderableChannelSeries.Where ( d => d.YAxisId == yAxis.ID && d.ChannelSeries != null ) )
+            {
+                yRange = RangeFactory.Union ( yRange, crs.ChannelSeries.GetWindowedYRange ( xRange ) );
+            }
+            return yRange;
         }
 
         /// <summary>

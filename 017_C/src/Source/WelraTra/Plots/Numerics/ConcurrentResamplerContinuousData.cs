@@ -100,7 +100,7 @@ namespace WelraTra.Plots.Numerics
 
             this.resamplingType = resamplingType;
             this.resamplingRatio = channelViewportWidth < 1.0d ? 1 : (int)Math.Ceiling(channelViewportWidth);
-            this.samplingPeriod = Convert.GetSamplingPeriodInMicroSeconds(samplingRate);
+            this.samplingPeriod = CaldaNor.Convert.GetSamplingPeriodInMicroSeconds(samplingRate);
 
             this.microUnitsPerADStep = microUnitsPerADStep;
 
@@ -125,7 +125,7 @@ namespace WelraTra.Plots.Numerics
 
             var res = true;
 
-            var samplingPeriodMicroS = Convert.GetSamplingPeriodInMicroSeconds(samplingRate);
+            var samplingPeriodMicroS = CaldaNor.Convert.GetSamplingPeriodInMicroSeconds(samplingRate);
 
             if (Math.Abs(this.samplingPeriod - samplingPeriodMicroS) > maxVersatz)
             {

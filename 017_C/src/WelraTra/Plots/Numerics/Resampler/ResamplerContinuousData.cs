@@ -59,7 +59,7 @@ namespace WelraTra.Plots.Numerics
       }
 
       Int64  timeRange   = (tickRange.UpperBound - tickRange.LowerBound + 1);
-      Double samplesLeft = (timeRange / 1000000) * (Double)samplingRate / signalViewportWidth;
+      Double samplesLeft = (timeRange / 1000000.0) * (Double)samplingRate / signalViewportWidth;
       Int32  ratio       = samplesLeft < 1 ? 1 : (Int32)Math.Ceiling(samplesLeft);
 
       if (resamplingRatio != ratio)

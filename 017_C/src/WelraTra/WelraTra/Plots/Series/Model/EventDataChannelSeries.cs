@@ -2,6 +2,7 @@ namespace WelraTra.Plots.Series.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     using WelraTra.Plots.Numerics;
     using WelraTra.Plots.Numerics.Resampler;
@@ -11,7 +12,7 @@ namespace WelraTra.Plots.Series.Model
     /// </summary>
     /// <typeparam name="TX">The type of the XVaule.</typeparam>
     /// <typeparam name="TY">The type of the YValue.</typeparam>
-    public class EventDataChannelSeries<TX, TY> : ChannelSeries<TX, TY>, IEventDataChannelSeries<TX, TY>
+    public class EventDataChannelSeries<TX, TY> : ChannelSeries<TX, TY>, IEventDataChannelSeries<TX, TY>, IBufferedEventSeries
         where TX : IComparable
         where TY : IComparable
     {
@@ -180,6 +181,102 @@ namespace WelraTra.Plots.Series.Model
         public Dictionary<int, List<long>> GetAllBufferedEventTimeStamps()
         {
             return this.resampler.GetAllBufferedEventTimeStamps();
+        }
+
+        /// <summary>
+        /// Gets the time stamps of the buffered events of all channels, earliest first (equal time stamps in the order of the layout's channels).
+        /// </summary>
+        protected override IList<TX> XValues
+        {
+            get { return this.GetEvents().Select(e => ChangeType<TX>(e.Item1)).ToList().AsReadOnly(); }
+        }
+
+        /// <summary>
+        /// Gets the Y value of each event of <see cref="XValues"/>: an event has no amplitude and stands at 0, as its resample point.
+        /// </summary>
+        protected override IList<TY> YValues
+        {
+            get { return this.GetEvents().Select(e => ChangeType<TY>(0)).ToList().AsReadOnly(); }
+        }
+
+        public override TY GetYMinAt(int index, TY existingYMin)
+        {
+            return Utilities.ComparableUtilities.Min(existingYMin, this.YValues[index]);
+        }
+
+        public override TY GetYMaxAt(int index, TY existingYMax)
+        {
+            return Utilities.ComparableUtilities.Max(existingYMax, this.YValues[index]);
+        }
+
+        /// <summary>
+        /// Appends an event at <paramref name="x"/> to each channel of the layout that is given a y value (channels in their order).
+        /// </summary>
+        public override void Append(TX x, params TY[] yValues)
+        {
+            this.Append(new[] { x }, yValues.Select(y => (IEnumerable<TY>)new[] { y }).ToArray());
+        }
+
+        /// <summary>
+        /// Appends the events at <paramref name="x"/>: channel c of the layout gets the time stamps of <paramref name="x"/> to which
+        /// <paramref name="yValues"/>[c] gives a y value.
+        /// </summary>
+        public override void Append(IEnumerable<TX> x, params IEnumerable<TY>[] yValues)
+        {
+            var ticks = x.Select(v => ChangeType<long>(v)).ToList();
+            if (ticks.Count == 0)
+            {
+                return;
+            }
+            var channels = this.ChannelLayout.Channels;
+            var timeStamps = new Dictionary<int, List<long>>();
+            for (var c = 0; c < channels.Count && c < yValues.Length; ++c)
+            {
+                timeStamps[channels[c]] = ticks.Take(yValues[c].Count()).ToList();
+            }
+            this.resampler.AddEventTimeStamps(timeStamps, ticks.Max());
+            this.InvokeChannelSeriesChanged(ChannelSeriesUpdateType.SeriesDataChanged);
+        }
+
+        /// <summary>
+        /// Removes the event at <paramref name="index"/> of <see cref="XValues"/>.
+        /// </summary>
+        public override void RemoveAt(int index)
+        {
+            var removed = this.GetEvents()[index];
+            var timeStamps = this.GetAllBufferedEventTimeStamps();
+            timeStamps[removed.Item2].Remove(removed.Item1);
+            this.resampler.Clear();
+            this.resampler.AddEventTimeStamps(timeStamps, removed.Item1);
+            this.InvokeChannelSeriesChanged(ChannelSeriesUpdateType.SeriesDataChanged);
+        }
+
+        /// <summary>
+        /// Creates a series with the same name, layout, buffer length and a copy of the buffered events.
+        /// </summary>
+        public override IChannelSeries<TX, TY> Clone()
+        {
+            var clone = new EventDataChannelSeries<TX, TY>
+            {
+                SeriesName = this.SeriesName,
+                ChannelLayout = this.ChannelLayout
+            };
+            clone.BufferLength = this.BufferLength;
+            clone.resampler.AddEventTimeStamps(this.GetAllBufferedEventTimeStamps(), this.resampler.XMax);
+            return clone;
+        }
+
+        /// <summary>
+        /// The buffered events as (time stamp, channel), earliest first, equal time stamps in the order of the layout's channels.
+        /// </summary>
+        private List<Tuple<long, int>> GetEvents()
+        {
+            var channels = this.ChannelLayout.Channels;
+            return this.GetAllBufferedEventTimeStamps()
+                .SelectMany(kvp => kvp.Value.Select(tick => Tuple.Create(tick, kvp.Key)))
+                .OrderBy(e => e.Item1)
+                .ThenBy(e => channels.IndexOf(e.Item2))
+                .ToList();
         }
     }
 }

@@ -52,5 +52,32 @@ namespace WelraTra.Helper.Extensions
                 {typeof(float), d => IsDefinedFloat((float)d)},
                 {typeof(DateTime), d => IsDefinedDateTime((DateTime)d)}
             };
+
+        /// <summary>
+        /// False for null and for an edge value of the numeric type (MinValue, MaxValue, NaN, infinity).
+        /// </summary>
+        public static bool IsDefined(this IComparable value)
+        {
+            if (value == null)
+            {
+                return false;
+            }
+
+            Func<IComparable, bool> isDefined;
+            return !isDefinedDelegates.TryGetValue(value.GetType(), out isDefined) || isDefined(value);
+        }
+
+        /// <summary>
+        /// The value as double; a DateTime gives its ticks.
+        /// </summary>
+        public static double ToDouble(this IComparable value)
+        {
+            if (value is DateTime)
+            {
+                return ((DateTime)value).Ticks;
+            }
+
+            return System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
