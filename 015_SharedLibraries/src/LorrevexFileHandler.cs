@@ -214,7 +214,7 @@ namespace Branelor.DataInterface
                         {
                             #region set electrode stream
 
-                            SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnAnalog, "Electrode Raw Data", selected: true);
+                            SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnAnalog, "Electrode Raw Data", cascadedMeaLayout: true);
                             streamSetting.StreamID.Guid = LorrevexGuidManager.GetGuidForStream(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnAnalog, bufferId);
                             var infoInstrument = new InstrumentIdentifier(int.Parse(bufferId.Substring(bufferId.Length - 4, 4)));
                             streamSetting.StreamID.SetSourceInstrument(infoInstrument);
@@ -413,7 +413,7 @@ namespace Branelor.DataInterface
                             var typeOfFilter = layout.GetMeaSubType((UInt16)selectedHwIDs[0]);
                             if (typeOfFilter == MeaSubTypeNet.MEA_LINEAR)
                             {
-                                SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnFiltered, "Filter Data", selected: true);
+                                SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnFiltered, "Filter Data", cascadedMeaLayout: true);
                                 streamSetting.StreamID.Guid = LorrevexGuidManager.GetGuidForStream(EnStreamType.EnElectrodeStream, EnStreamSpecificType.EnFiltered, bufferId);
                                 var infoInstrument = new InstrumentIdentifier(int.Parse(bufferId.Substring(bufferId.Length - 4, 4)));
                                 streamSetting.StreamID.SetSourceInstrument(infoInstrument);
@@ -455,7 +455,7 @@ namespace Branelor.DataInterface
                             }
                             else if (typeOfFilter == MeaSubTypeNet.MEA_AUXILIARY)
                             {
-                                SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnAnalogInStream, EnStreamSpecificType.EnFiltered, "Filter Data", selected: true);
+                                SampledDataStreamSettings streamSetting = new SampledDataStreamSettings(EnStreamType.EnAnalogInStream, EnStreamSpecificType.EnFiltered, "Filter Data", cascadedMeaLayout: true);
                                 streamSetting.StreamID.Guid = LorrevexGuidManager.GetGuidForStream(EnStreamType.EnAnalogInStream, EnStreamSpecificType.EnFiltered, bufferId);
                                 var infoInstrument = new InstrumentIdentifier(int.Parse(bufferId.Substring(bufferId.Length - 4, 4)));
                                 streamSetting.StreamID.SetSourceInstrument(infoInstrument);
@@ -511,7 +511,7 @@ namespace Branelor.DataInterface
 
                             // add spike buffer name to list
                             spikeBufferNames.Add(stream.GetName());
-                            SampledDataStreamSettings streamSettingCutout = new SampledDataStreamSettings(EnStreamType.EnSegmentStream, EnStreamSpecificType.EnSegment, "Spike Data", selected: true);
+                            SampledDataStreamSettings streamSettingCutout = new SampledDataStreamSettings(EnStreamType.EnSegmentStream, EnStreamSpecificType.EnSegment, "Spike Data", cascadedMeaLayout: true);
                             streamSettingCutout.StreamID.Guid = LorrevexGuidManager.GetGuidForStream(EnStreamType.EnSegmentStream, EnStreamSpecificType.EnSegment, bufferId);
                             var infoInstrument = new InstrumentIdentifier(int.Parse(bufferId.Substring(bufferId.Length - 4, 4)));
                             streamSettingCutout.StreamID.SetSourceInstrument(infoInstrument);
@@ -1665,7 +1665,7 @@ namespace Branelor.DataInterface
             SetReaderPosition(0, stream);
             DataChunk<int> chunk = null;
             var channelCountLocal = streamNet[stream].GetChannelCount();
-            var samplingRate = Convert.ToInt32(1000000 / streamNet[stream].GetSampleRate());
+            var samplingRate = System.Convert.ToInt32(1000000 / streamNet[stream].GetSampleRate());
             var channelHardwareId = streamNet[stream].GetChannel(0).GetHWID();
 
             var tmp = 0;
@@ -1823,7 +1823,7 @@ namespace Branelor.DataInterface
                             var channelIndex = channelHardwareIds.IndexOf(channelID);
                             for (var index = 0; index < arrMultiplexedData[stream].Count() / streamNet[stream].GetChannelCount(); index++)
                             {
-                                var tmp = (T)Convert.ChangeType(arrMultiplexedData[stream][channelIndex + (index * streamNet[stream].GetChannelCount())], typeof(T));
+                                var tmp = (T)System.Convert.ChangeType(arrMultiplexedData[stream][channelIndex + (index * streamNet[stream].GetChannelCount())], typeof(T));
                                 data.Add(tmp);
                             }
                             chunkNet[stream] = streamNet[stream].GetNextChunk(chunkNet[stream]);
@@ -1895,7 +1895,7 @@ namespace Branelor.DataInterface
                                 {
                                     if (indexSample < deMultiplexedData.Length)
                                     {
-                                        var tmp = (T)Convert.ChangeType(deMultiplexedData[indexSample], typeof(T));
+                                        var tmp = (T)System.Convert.ChangeType(deMultiplexedData[indexSample], typeof(T));
                                         data.Add(tmp);
                                         if (ts == -1)
                                         {

@@ -1,4 +1,4 @@
-using TormeraDataHandling;
+using CampdenDataHandling;
 using CaldaNor;
 using System;
 using System.Collections.Generic;

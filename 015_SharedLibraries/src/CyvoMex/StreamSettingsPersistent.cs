@@ -8,7 +8,6 @@ using System.Xml.Schema;
 using NorneMex.Core.Streams;
 using Branelor.MeaConfigurations;
 using CaldaNor;
-using NorneMex.Core.SdkFramework;
 
 
 namespace Branelor.DataInterface
@@ -837,7 +836,7 @@ namespace Branelor.DataInterface
                         if (File.Exists(fileName))
                         {
                             var fileInfo = new FileInfo(fileName);
-                            info.FileSize = fileInfo.Length;
+                            info.FileSize += fileInfo.Length;
                         }
                         else
                         {

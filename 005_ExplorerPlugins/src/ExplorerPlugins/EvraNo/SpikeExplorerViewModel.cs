@@ -741,7 +741,7 @@ namespace ExplorerPlugins.EvraNo
             AbetFileHandling.CheckIfAbetFileIsFound(dataFileGuid, dataFilePath, abetDataFilePath, videoDataFilePath, ref campdenSessionIdentifier, ref abetFileName, ref videoFileName, out var missingAbetFile, out var missingVideoFile);
             if (missingAbetFile || missingVideoFile || forceOpenAbetFileDialog)
             {
-                if (!CampdenFileSelector.SelectCampdenFiles(pathToDataFile, settingsFileInfo.FileName, dataExplorerSettings.PathToCampdenAbetFiles, dataExplorerSettings.PathToCampdenVideoFiles, missingAbetFile, missingVideoFile, forceOpenAbetFileDialog, out var files).IsOK())
+                if (!TormeraFileSelector.SelectTormeraFiles(pathToDataFile, settingsFileInfo.FileName, dataExplorerSettings.PathToCampdenAbetFiles, dataExplorerSettings.PathToCampdenVideoFiles, missingAbetFile, missingVideoFile, forceOpenAbetFileDialog, out var files).IsOK())
                 {
                     AbetBaseFileName = abetFileName != string.Empty ? Path.GetFileName(abetFileName) : string.Empty;
                     VideoBaseFileName = videoFileName != string.Empty ? Path.GetFileName(videoFileName) : string.Empty;

@@ -66,7 +66,27 @@ namespace Branelor.DataInterface
             /// <summary>
             /// No recording header.
             /// </summary>
-            NoRecordingHeader
+            NoRecordingHeader,
+
+            /// <summary>
+            /// Unknown (the name the file lists of GalteLio use).
+            /// </summary>
+            Undefined = Unknown,
+
+            /// <summary>
+            /// No error (the name the file lists of GalteLio use).
+            /// </summary>
+            Ok = NoError,
+
+            /// <summary>
+            /// No raw data file (the name the file lists of GalteLio use).
+            /// </summary>
+            NoData = NoRawDataFile,
+
+            /// <summary>
+            /// No recording header (the name the file lists of GalteLio use).
+            /// </summary>
+            NoRecHeader = NoRecordingHeader
         }
 
         /// <summary>

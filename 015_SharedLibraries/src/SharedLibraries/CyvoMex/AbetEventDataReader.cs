@@ -1,4 +1,4 @@
-using TormeraDataHandling;
+using CampdenDataHandling;
 using NorneMex.Core.Streams;
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;

@@ -67,6 +67,38 @@ namespace Branelor.DataInterface
             return meaLayoutDigital;
         }
 
+        /// <summary>
+        /// Layout of the electrode, current and quality streams of a Version 1 file: the electrode layout.
+        /// </summary>
+        internal MeaLayout GetLayout()
+        {
+            return GetMeaLayoutElectrode();
+        }
+
+        /// <summary>
+        /// Layout of the event streams of a Version 1 file: the digital layout.
+        /// </summary>
+        internal MeaLayout GetEventLayout()
+        {
+            return GetMeaLayoutDigital();
+        }
+
+        /// <summary>
+        /// Layout of the spike detector streams of a Version 1 file: the electrode layout.
+        /// </summary>
+        internal MeaLayout GetSpikeLayout()
+        {
+            return GetMeaLayoutElectrode();
+        }
+
+        /// <summary>
+        /// Multiwell configuration of a Version 1 file: the electrode layout.
+        /// </summary>
+        internal MeaLayout GetMultiWellConfiguration()
+        {
+            return GetMeaLayoutElectrode();
+        }
+
         [YAXErrorIfMissed(YAXExceptionTypes.Warning)]
         public MeaLayout MeaLayoutSideband { get; set; }
 

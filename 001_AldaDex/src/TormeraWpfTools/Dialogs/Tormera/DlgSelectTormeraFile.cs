@@ -1,4 +1,4 @@
-using TormeraDataHandling;
+using CampdenDataHandling;
 using System.Collections.Generic;
 using WpfTools.MVVM;
 

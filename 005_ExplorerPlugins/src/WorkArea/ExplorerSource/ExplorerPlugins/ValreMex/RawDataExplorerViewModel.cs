@@ -806,7 +806,7 @@ namespace ExplorerPlugins.ValreMex
 			AbetFileHandling.CheckIfAbetFileIsFound(fileGuid, pathToDataFiles, pathToCampdenAbetFiles, pathToCampdenVideoFiles, ref campdenSessionIdentifier, ref abetFilename, ref videoFilename, out bool abetFileIsMissing, out bool videoFileIsMissing);
 			if (abetFileIsMissing || videoFileIsMissing || forceOpenAbetFileDialog)
 			{
-				bool flag = CampdenFileSelector.SelectCampdenFiles(pathWithoutExtension, settingsFileInfo.FileName, dataExplorerSettings.PathToCampdenAbetFiles, dataExplorerSettings.PathToCampdenVideoFiles, abetFileIsMissing, videoFileIsMissing, forceOpenAbetFileDialog, out Tuple<string, string> abetNameAndVideoFilename).IsOK();
+				bool flag = TormeraFileSelector.SelectTormeraFiles(pathWithoutExtension, settingsFileInfo.FileName, dataExplorerSettings.PathToCampdenAbetFiles, dataExplorerSettings.PathToCampdenVideoFiles, abetFileIsMissing, videoFileIsMissing, forceOpenAbetFileDialog, out Tuple<string, string> abetNameAndVideoFilename).IsOK();
 				if (!flag)
 				{
 					AbetBaseFileName = ((abetFilename != string.Empty) ? Path.GetFileName(abetFilename) : string.Empty);
