@@ -1,8 +1,9 @@
-// Stand-in for SciChart's annotation view model base (SciChart.Charting.Model.ChartSeries), written from this
-// project's callers; it is not the vendor's code.
+// Stand-in for SciChart's annotation and renderable series view models (SciChart.Charting.Model.ChartSeries),
+// written from this project's callers; it is not the vendor's code.
 
 using System;
 using System.ComponentModel;
+using SciChart.Charting.Model.DataSeries;
 
 namespace SciChart.Charting.Model.ChartSeries
 {
@@ -29,5 +30,27 @@ namespace SciChart.Charting.Model.ChartSeries
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+    }
+
+    /// <summary>
+    /// The view model behind a renderable series: the data series it shows.
+    /// </summary>
+    public interface IRenderableSeriesViewModel
+    {
+        /// <summary>
+        /// Gets or sets the data series shown.
+        /// </summary>
+        IDataSeries DataSeries { get; set; }
+    }
+
+    /// <summary>
+    /// The view model behind a line series.
+    /// </summary>
+    public class LineRenderableSeriesViewModel : IRenderableSeriesViewModel
+    {
+        /// <summary>
+        /// Gets or sets the data series shown.
+        /// </summary>
+        public IDataSeries DataSeries { get; set; }
     }
 }

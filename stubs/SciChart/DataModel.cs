@@ -43,14 +43,14 @@ namespace SciChart.Data.Model
         }
 
         /// <summary>
-        /// Gets the lower bound of the range.
+        /// Gets or sets the lower bound of the range.
         /// </summary>
-        public double Min { get; }
+        public double Min { get; set; }
 
         /// <summary>
-        /// Gets the upper bound of the range.
+        /// Gets or sets the upper bound of the range.
         /// </summary>
-        public double Max { get; }
+        public double Max { get; set; }
 
         /// <summary>
         /// Gets the width of the range (Max - Min).
@@ -58,6 +58,19 @@ namespace SciChart.Data.Model
         public double Diff
         {
             get { return this.Max - this.Min; }
+        }
+
+        /// <summary>
+        /// Sets both bounds.
+        /// </summary>
+        /// <param name="min">The lower bound.</param>
+        /// <param name="max">The upper bound.</param>
+        /// <returns>This range.</returns>
+        public IRange SetMinMax(double min, double max)
+        {
+            this.Min = min;
+            this.Max = max;
+            return this;
         }
 
         IComparable IRange.Min

@@ -4,6 +4,7 @@
 // SuspendUpdates block). AcceptsUnsortedData is only kept: nothing is drawn, so nothing needs sorted data.
 
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -33,6 +34,16 @@ namespace SciChart.Charting.Model.DataSeries
         /// Gets the number of points.
         /// </summary>
         int Count { get; }
+
+        /// <summary>
+        /// Gets the X values.
+        /// </summary>
+        IList XValues { get; }
+
+        /// <summary>
+        /// Gets the Y values.
+        /// </summary>
+        IList YValues { get; }
 
         /// <summary>
         /// Removes all points.
@@ -110,6 +121,16 @@ namespace SciChart.Charting.Model.DataSeries
         /// Gets the Y values.
         /// </summary>
         public IList<TY> YValues
+        {
+            get { return this.yValues; }
+        }
+
+        IList IDataSeries.XValues
+        {
+            get { return this.xValues; }
+        }
+
+        IList IDataSeries.YValues
         {
             get { return this.yValues; }
         }

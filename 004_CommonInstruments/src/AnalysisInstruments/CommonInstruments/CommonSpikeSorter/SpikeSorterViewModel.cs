@@ -1,4 +1,5 @@
 using BranelorDisplayControls.SpikeSorterDisplay;
+using BranelorDisplayControls.SpikeSorterDisplay.ViewModel;
 using NorneMex.Core.Instruments.Accessories;
 using CaldaNor;
 

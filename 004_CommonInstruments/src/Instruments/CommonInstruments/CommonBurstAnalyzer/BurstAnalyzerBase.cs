@@ -15,7 +15,6 @@ using WelraTra.Helper;
 using Branelor.NeuroTools;
 using Branelor.NeuroTools.BurstDetectorAlgorithm;
 using static Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
-using BranelorDisplayControls.BurstAnalyzerDisplay.Accessories;
 using BranelorDisplayControls.BurstAnalyzerParameterDisplay;
 using BranelorDisplayControls.NetworkBurstAnalyzerParameterDisplay;
 using GalteLio.Parameter;
@@ -23,7 +22,6 @@ using Branelor.MeaConfigurations;
 using CaldaNor;
 using Microsoft.Win32;
 using System.IO;
-using BranelorDisplayControls.BurstAnalyzerParameterDisplay.Accessories;
 using Branelor.DeviceTools;
 
 namespace CommonInstruments.CommonBurstAnalyzer

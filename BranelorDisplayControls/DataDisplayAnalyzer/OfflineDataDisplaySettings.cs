@@ -1,0 +1,9 @@
+namespace BranelorDisplayControls.DataDisplayAnalyzer
+{
+    /// <summary>
+    /// Settings of the data display of an offline instrument.
+    /// </summary>
+    public class OfflineDataDisplaySettings
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace BranelorDisplayControls.SpikeAnalyzerOfflineDisplay
+{
+    /// <summary>
+    /// Settings of a display of the spike analyzer, saved with the analyzer settings.
+    /// </summary>
+    public class SpikeAnalyzerDisplaySettings
+    {
+    }
+}
