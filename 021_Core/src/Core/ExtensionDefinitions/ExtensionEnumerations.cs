@@ -24,7 +24,6 @@ namespace NorneMex.Core.ExtensionDefinitions
                 case DeviceCategory.LiquidHandling:
                 case DeviceCategory.Other:
                 case DeviceCategory.None:
-                case DeviceCategory.Source:
                 case DeviceCategory.Rack:
                 case DeviceCategory.VideoPlayer:
                 case DeviceCategory.PlotInstruments:
@@ -187,7 +186,6 @@ namespace NorneMex.Core.ExtensionDefinitions
             LiquidHandling,
             Other,
             None,
-            Source,
             Rack,
             VideoPlayer,
             PlotInstruments,
@@ -197,7 +195,8 @@ namespace NorneMex.Core.ExtensionDefinitions
             ComplexMaths,
 
             // the explorers declare DeviceCategory = "DataSource"
-            Explorer = DataSource
+            Explorer = DataSource,
+            Source = DataSource
         };
 
         public enum PaletteCategory

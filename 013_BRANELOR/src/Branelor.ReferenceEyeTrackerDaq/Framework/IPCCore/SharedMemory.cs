@@ -1,5 +1,4 @@
 using Branelor.DeviceTools;
-using Shared.Data.MeaSystem;
 using System;
 using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;

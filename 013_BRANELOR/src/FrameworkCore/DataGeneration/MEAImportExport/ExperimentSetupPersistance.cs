@@ -106,6 +106,11 @@ namespace GalteLio.Persistance
                         loadResult.ExperimentDiagramSettings = expDiagramSettings;
                     }
                 }
+                else
+                {
+                    loadResult.LoadFailed = true;
+                    loadResult.FailReason = rootTestResult.Item1.Message;
+                }
             }
             catch (Exception ex)
             {

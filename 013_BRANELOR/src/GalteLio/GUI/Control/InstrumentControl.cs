@@ -11,7 +11,7 @@ namespace GalteLio.InstrumentManagement
 
 	using NorneMex.Core.ExtensionDefinitions;
 	using NorneMex.Core.Instruments.Accessories;
-	using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+	using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 	using NorneMex.Core.Instruments.Contracts;
 	using NorneMex.Core.Ports;
 	using NorneMex.Core.Streams;
@@ -439,7 +439,7 @@ namespace GalteLio.InstrumentManagement
 						this.GetInstrumentXmlElements(),
 						this.GetConnectionXmlElements(),
 						this.GetSyncConnectionXmlElements());
-					recorder.SetExperimentXmlString(PersistanceTools.SerializeToString(string.Empty, "Recorder generated", xDataInstrSettings));
+					recorder.SetExperimentXmlString(PersistanceTools.GetXmlStringForExperimentElement(string.Empty, "Recorder generated", xDataInstrSettings));
 
 					recorder.SetInstrumentXmlElements(this.GetInstrumentXmlElements());
 					recorder.SetInstrumentSettingsHtml(this.GetInstrumentSettingsHtml());
@@ -605,7 +605,7 @@ namespace GalteLio.InstrumentManagement
 							this.GetInstrumentXmlElements(),
 							this.GetConnectionXmlElements(),
 							this.GetSyncConnectionXmlElements());
-						recorder.SetExperimentXmlString(PersistanceTools.SerializeToString(string.Empty, "Offline Recorder generated", xDataInstrSettings));
+						recorder.SetExperimentXmlString(PersistanceTools.GetXmlStringForExperimentElement(string.Empty, "Offline Recorder generated", xDataInstrSettings));
 
 						recorder.SetInstrumentXmlElements(this.GetInstrumentXmlElements());
 						recorder.SetInstrumentSettingsHtml(this.GetInstrumentSettingsHtml());

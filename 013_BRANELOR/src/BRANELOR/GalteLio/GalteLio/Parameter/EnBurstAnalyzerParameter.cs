@@ -5,8 +5,10 @@ namespace GalteLio.Parameter
         [ParameterDescription("Duration", 1000d, "ms", 2)]
         Duration = 0,
         [ParameterDescription("Count", 1d, "-", 0)]
-        Count = 1,
+        SpikeCount = 1,
         [ParameterDescription("Frequency", 1d, "Hz", 3)]
-        Frequency = 2
+        SpikeFrequency = 2,
+        [ParameterDescription("Channels in Burst", 1d, "-", 0)]
+        NbOfChannelsInBurst = 3
     }
 }

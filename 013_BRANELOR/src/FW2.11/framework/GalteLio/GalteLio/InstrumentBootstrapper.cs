@@ -1,6 +1,5 @@
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Contracts;
-using BranelorWpfTools.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -118,7 +117,7 @@ namespace GalteLio.PluginManagement
         message += "\n";
       }
       
-      if (description.DeviceCategory == GetDeviceCategoryString(DeviceCategory.None))
+      if (description.DeviceCategory == GetDeviceCategoryString(DeviceCategory.Invalid))
       {
           message += "Invalid device category";
           message += "\n";
@@ -152,13 +151,13 @@ namespace GalteLio.PluginManagement
       if (importedInstruments == null)
       {
         Trace.WriteLine("importedInstruments is null");
-        return default;
+        return Tuple.Create(new List<Tuple<string, IBranelorExtensionMetadata>>(), new List<IBranelorExtensionMetadata>());
       }
 
       if (!importedInstruments.Any())
       {
         Trace.WriteLine("importedInstruments count is 0");
-        return default;
+        return Tuple.Create(new List<Tuple<string, IBranelorExtensionMetadata>>(), new List<IBranelorExtensionMetadata>());
       }
 
       var allInstrumentDescriptions = importedInstruments.Select(e => e.Metadata).ToList();
