@@ -8,25 +8,12 @@ using Branelor.VideoControl.Sync;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC.VideoSync;
 using Xunit;
+using static SolneNor.Tests.PipeWaits;
 
 namespace SolneNor.Tests.GalteLio
 {
     public class RemoteVideoSyncTests
     {
-        private static readonly TimeSpan timeout = TimeSpan.FromSeconds(10);
-
-        private static async Task<T> Within<T>(Task<T> task)
-        {
-            var first = await Task.WhenAny(task, Task.Delay(timeout));
-            Assert.True(first == task, "no result within " + timeout);
-            return await task;
-        }
-
-        private static TaskCompletionSource<T> Signal<T>()
-        {
-            return new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        }
-
         [Fact(Timeout = 60000)]
         public async Task ExperimenterTakesTheVideoServerSettingsAndAnswersIt()
         {

@@ -8,6 +8,7 @@ using Branelor.ProcessCommunication.Utils;
 using Branelor.VideoControl;
 using Branelor.VideoControl.Sync;
 using Xunit;
+using static SolneNor.Tests.PipeWaits;
 
 namespace SolneNor.Tests.ProcessCommunication
 {
@@ -57,21 +58,6 @@ namespace SolneNor.Tests.ProcessCommunication
 
     public class PipeCommunicationTests
     {
-        private static readonly TimeSpan timeout = TimeSpan.FromSeconds(10);
-
-        private static async Task<T> Within<T>(Task<T> task)
-        {
-            var first = await Task.WhenAny(task, Task.Delay(timeout));
-            Assert.True(first == task, "no result within " + timeout);
-            return await task;
-        }
-
-        /// <summary>Completed by an event handler: the awaiting test must not run on (and block) the pipe's dispatch thread.</summary>
-        private static TaskCompletionSource<T> Signal<T>()
-        {
-            return new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        }
-
         private static string UniquePipeName()
         {
             return "SolneNorTest" + Guid.NewGuid().ToString("N");
@@ -192,7 +178,7 @@ namespace SolneNor.Tests.ProcessCommunication
             var received = new ErrorEventArgs[2];
             for (int i = 0; i < received.Length; i++)
             {
-                Assert.True(errors.TryTake(out received[i], timeout), "no error packet from the server");
+                Assert.True(errors.TryTake(out received[i], Timeout), "no error packet from the server");
             }
             Assert.All(received, e => Assert.Equal(enErrorCode.CommandExecuteError, e.ErrorCode));
             Assert.Contains(received, e => e.Message.Contains("StartCameras"));
