@@ -547,7 +547,7 @@ namespace CaldaNor
                     return 0;
 
                 int shift = (int)((from - From) / tick);
-                int end = shift + (int)((to - from) / tick);
+                int end = Math.Min(shift + (int)((to - from) / tick), buffer[chID].Length - 1);
 
                 int min = Int32.MaxValue;
                 for (int i = shift; i <= end; i++)
@@ -582,7 +582,7 @@ namespace CaldaNor
                     return 0;
 
                 int shift = (int)((from - From) / tick);
-                int end = shift + (int)((to - from) / tick);
+                int end = Math.Min(shift + (int)((to - from) / tick), buffer[chID].Length - 1);
 
                 int max = Int32.MinValue;
                 for (int i = shift; i <= end; i++)

@@ -842,6 +842,7 @@ namespace Branelor.DataInterface
                         {
                             info.FileSize = 0;
                             info.DataFileErrorType = SettingsFileInfo.EnDataFileErrorType.NoRawDataFile;
+                            return;
                         }
                     }
                 }

@@ -732,12 +732,13 @@ namespace Branelor.RawDataFileIO
         // stream are available
         private bool ReadDispatchPacketEvent(int recording, Guid stream, long tsStart)
         {
+            long tsEnd = Math.Min(tsStart + timeStampDispatchInterval, dispatchTo);
             bool ret = false;
             Dictionary<int, DataTimeStamp> timeStamps = new Dictionary<int, DataTimeStamp>();
 
             foreach (var eventId in reader.RecordingHdr[recording].TimeStampStreams[stream].Entities.GetIDs())
             {
-                var data = reader.GetDataTimeStamp(recording, stream, eventId, tsStart, tsStart + timeStampDispatchInterval);
+                var data = reader.GetDataTimeStamp(recording, stream, eventId, tsStart, tsEnd);
                 while (data != null)
                 {
                     timeStamps.Add(eventId, data);
@@ -752,9 +753,9 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
             }
-            DispatchEvtTimestamps(stream, tsStart, tsStart + timeStampDispatchInterval, timeStamps);
+            DispatchEvtTimestamps(stream, tsStart, tsEnd, timeStamps);
 
-            return ret;
+            return ret && tsEnd < dispatchTo;
         }
 
         // Read Event Data packet from BranelorRawFile recording index (int) and dispatch
@@ -762,11 +763,12 @@ namespace Branelor.RawDataFileIO
         // stream are available
         private bool ReadDispatchPacketEvent(int recording, Guid stream, List<int> reqChannels, long tsStart)
         {
+            long tsEnd = Math.Min(tsStart + timeStampDispatchInterval, dispatchTo);
             bool ret = false;
             Dictionary<int, DataTimeStamp> timestamps = new Dictionary<int, DataTimeStamp>();
             foreach (var eventId in reqChannels)
             {
-                var data = reader.GetDataTimeStamp(recording, stream, eventId, tsStart, tsStart + timeStampDispatchInterval);
+                var data = reader.GetDataTimeStamp(recording, stream, eventId, tsStart, tsEnd);
 
                 while (data != null)
                 {
@@ -782,9 +784,9 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
             }
-            DispatchEvtTimestamps(stream, tsStart, tsStart + timeStampDispatchInterval, timestamps);
+            DispatchEvtTimestamps(stream, tsStart, tsEnd, timestamps);
 
-            return ret;
+            return ret && tsEnd < dispatchTo;
         }
 
         // Read Segment Data packet from BranelorRawFile recording index (int) and dispatch
@@ -792,11 +794,12 @@ namespace Branelor.RawDataFileIO
         //  stream are available
         private bool ReadDispatchPacketSegment(int recording, Guid stream, long tsStart)
         {
+            long tsEnd = Math.Min(tsStart + segmentDispatchInterval, dispatchTo);
             bool ret = false;
             Dictionary<int, List<DataSegment<int>>> dataSegments = new Dictionary<int, List<DataSegment<int>>>();
             foreach (var EpochId in reader.RecordingHdr[recording].SegmentStreams[stream].Entities.GetIDs())
             {
-                var data = reader.GetDataSegment(recording, stream, EpochId, tsStart, tsStart + segmentDispatchInterval, out bool isFinal);
+                var data = reader.GetDataSegment(recording, stream, EpochId, tsStart, tsEnd, out bool isFinal);
 
                 if (isFinal == true)
                 {
@@ -817,9 +820,9 @@ namespace Branelor.RawDataFileIO
                     }
                 }
             }
-            DispatchEvtSegments(stream, tsStart, tsStart + segmentDispatchInterval, dataSegments);
+            DispatchEvtSegments(stream, tsStart, tsEnd, dataSegments);
 
-            return ret;
+            return ret && tsEnd < dispatchTo;
         }
 
         // Read Segment Data packet from BranelorRawFile recording index (int) and dispatch
@@ -827,11 +830,12 @@ namespace Branelor.RawDataFileIO
         //  stream are available
         private bool ReadDispatchPacketSegment(int recording, Guid stream, List<int> reqChannels, long tsStart)
         {
+            long tsEnd = Math.Min(tsStart + segmentDispatchInterval, dispatchTo);
             bool ret = false;
             Dictionary<int, List<DataSegment<int>>> dataSegments = new Dictionary<int, List<DataSegment<int>>>();
             foreach (var EpochId in reqChannels)
             {
-                var data = reader.GetDataSegment(recording, stream, EpochId, tsStart, tsStart + segmentDispatchInterval, out bool isFinal);
+                var data = reader.GetDataSegment(recording, stream, EpochId, tsStart, tsEnd, out bool isFinal);
 
                 if (isFinal == true)
                 {
@@ -853,9 +857,9 @@ namespace Branelor.RawDataFileIO
                     }
                 }
             }
-            DispatchEvtSegments(stream, tsStart, tsStart + segmentDispatchInterval, dataSegments);
+            DispatchEvtSegments(stream, tsStart, tsEnd, dataSegments);
 
-            return ret;
+            return ret && tsEnd < dispatchTo;
         }
         #endregion private methods
     }

@@ -24,5 +24,19 @@ namespace SolneNor.Tests.CaldaNor
             Assert.Equal(1, buffer.Min(2));
             Assert.Equal(0, buffer.Min(2, 0, 50));
         }
+
+        [Fact]
+        public void MinAndMaxOverTheWholeWindowStayInsideTheChannel()
+        {
+            var buffer = new global::CaldaNor.Buffer();
+            buffer.Tick = 10;
+            buffer.ResizeBuffer(0, 100, true);
+            buffer.AddChannel(1);
+            buffer.AddData(1, 80, new[] { -4, 9 });
+
+            // to == To is allowed: the last sample (at 90) is the last one of the window
+            Assert.Equal((-4, 9), (buffer.Min(1, 0, 100), buffer.Max(1, 0, 100)));
+            Assert.Equal((-4, 9), (buffer.Min(0, 100), buffer.Max(0, 100)));
+        }
     }
 }

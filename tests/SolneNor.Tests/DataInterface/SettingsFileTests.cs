@@ -115,5 +115,22 @@ namespace SolneNor.Tests.DataInterface
 
             Assert.Equal(SettingsFileInfo.EnDataFileErrorType.NoRawDataFile, infos[3].DataFileErrorType);
         }
+
+        [Fact]
+        public void RawDataSizeOfAMultiFileRecordingIsZeroWhicheverWellFileIsMissing()
+        {
+            using var folder = new SettingsRecording();
+            folder.WriteSettingsFile("A", SettingsRecording.Settings(TwoWellLayout(), false, 1, new[] { 1, 64 }), Guid.NewGuid());
+            folder.WriteRawDataFile("A_HS-B.msrd");
+            folder.WriteSettingsFile("B", SettingsRecording.Settings(TwoWellLayout(), false, 1, new[] { 1, 64 }), Guid.NewGuid());
+            folder.WriteRawDataFile("B_HS-A.msrd");
+
+            foreach (string name in new[] { "A", "B" })
+            {
+                string file = Path.Combine(folder.Folder, name + "." + SettingsFileHandler.SettingsExtension);
+                Assert.True(SettingsFileInfo.GetSettingsFileInfoForFileList(file, string.Empty, out SettingsFileInfo info).IsOK());
+                Assert.Equal((SettingsFileInfo.EnDataFileErrorType.NoRawDataFile, 0L), (info.DataFileErrorType, info.FileSize));
+            }
+        }
     }
 }

@@ -73,6 +73,34 @@ namespace SolneNor.Tests.DeviceTools
         }
 
         [Fact]
+        public void HeadstageConnectedAndSelectedSurviveTheXmlRoundTrip()
+        {
+            var settings = new Me2100ScuSettings("ME2100-System");
+            Me2100HeadstageSetting second = Headstage("4712");
+            second.HeadstageConnectorIndex = 1;
+            second.Selected = false;
+            Me2100HeadstageSetting third = Headstage("4713");
+            third.HeadstageConnectorIndex = 2;
+            third.Connected = false;
+            Assert.True(settings.CreateHeadstageSettingsFromScan(new List<Me2100HeadstageSetting> { Headstage("4711"), second, third }).IsOK());
+
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+            {
+                settings.Write(writer);
+            }
+            var read = new Me2100ScuSettings();
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                read.Read(reader);
+            }
+
+            Assert.Equal(new[] { (true, true), (true, false), (false, true) }, read.HeadstageSettings.Values.Select(hs => (hs.Connected, hs.Selected)));
+            Assert.Equal(2, read.GetNumberOfSelectedMe2100Headstages());
+            Assert.Equal(new[] { 0, 1, -1 }, read.GetMe2100StgInfos().Select(stg => stg.TimeslotNumber));
+        }
+
+        [Fact]
         public void HeadstageScanWithADuplicateSerialIsRejected()
         {
             var settings = new Me2100ScuSettings("ME2100-System");

@@ -49,6 +49,25 @@ namespace SolneNor.Tests.MathTools
         }
 
         [Fact]
+        public void Resample2DNearestNeighborGoesCornerToCorner()
+        {
+            var square = new double[,] { { 1, 2 }, { 3, 4 } };
+            Assert.Equal(square, Interpolate.Resample2D(Interpolate.en2DResample.NearestNeighbor, square, 2, 2));
+
+            // 5 x 5 onto 3 x 3: every second row and column, value 10 * row + column
+            var data = new double[5, 5];
+            for (int r = 0; r < 5; r++)
+            {
+                for (int c = 0; c < 5; c++)
+                {
+                    data[r, c] = 10 * r + c;
+                }
+            }
+            Assert.Equal(new double[,] { { 0, 2, 4 }, { 20, 22, 24 }, { 40, 42, 44 } },
+                Interpolate.Resample2D(Interpolate.en2DResample.NearestNeighbor, data, 3, 3));
+        }
+
+        [Fact]
         public void MissingPointsTakeTheMeanOfTheNearestNeighbours()
         {
             var data = new List<DataXY>

@@ -142,6 +142,27 @@ namespace SolneNor.Tests.RawDataFileIO
         }
 
         [Fact]
+        public void TimeStampsAndCutoutsEndAtTheEndOfTheRegionOfInterest()
+        {
+            using var rec = new RawRecording();
+            rec.Write();
+            var dispatcher = Open(rec);
+            var listener = new Listener(dispatcher);
+
+            var roi = new DispatcherBase.RegionOfInterest { From = 1500, To = 3100 };
+            dispatcher.Start(0, new List<Guid> { RawRecording.Spikes, RawRecording.Cutouts }, new List<DispatcherBase.RegionOfInterest> { roi });
+            Assert.True(listener.Finished.Wait(Timeout));
+
+            // the spikes and cutouts at 3300 and 4400 µs lie after the region; one window each, ending there
+            Assert.Equal(new long[] { 1800 }, listener.TimeStamps[1]);
+            Assert.Equal(new long[] { 1600 }, listener.TimeStamps[2]);
+            Assert.Equal(new long[] { 1800 }, listener.Segments[1]);
+            Assert.Equal(1, listener.Log.Count(l => l == "timestamps"));
+            Assert.Equal(1, listener.Log.Count(l => l == "segments"));
+            dispatcher.FileClose();
+        }
+
+        [Fact]
         public void ReplayStartsOverAfterTheLastRegionUntilStopped()
         {
             using var rec = new RawRecording();

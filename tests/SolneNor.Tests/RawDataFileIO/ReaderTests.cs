@@ -64,6 +64,22 @@ namespace SolneNor.Tests.RawDataFileIO
         }
 
         [Fact]
+        public void TimeStampsInAWindowStartAtItsStart()
+        {
+            using var rec = new RawRecording();
+            rec.Write();
+            var reader = new Reader();
+            reader.FileOpen(rec.File);
+
+            // 1000..2000 µs lies inside the first time stamp chunk [0, 2500): its spike at 700 µs is before the window
+            Assert.Equal(new long[] { 1800 }, reader.GetTimeStamps(0, RawRecording.Spikes, 1, 1000, 2000).Select(t => t.Timestamp));
+            Assert.Equal(new long[] { 1800 }, reader.GetDataTimeStamp(0, RawRecording.Spikes, 1, 1000, 2000).TimeStamps.Select(t => t.Timestamp));
+            // 1000..3000 µs runs on into the second chunk
+            Assert.Equal(new long[] { 1800 }, reader.GetTimeStamps(0, RawRecording.Spikes, 1, 1000, 3000).Select(t => t.Timestamp));
+            reader.FileClose();
+        }
+
+        [Fact]
         public void WrongMagicAndTruncatedFileAreReported()
         {
             using var rec = new RawRecording();

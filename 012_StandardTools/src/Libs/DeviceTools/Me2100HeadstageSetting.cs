@@ -334,6 +334,16 @@ namespace Branelor.DeviceTools
                                     Label = reader.ReadElementString();
                                 }
 
+                                if (reader.Name == "Connected")
+                                {
+                                    Connected = Boolean.Parse(reader.ReadElementString());
+                                }
+
+                                if (reader.Name == "Selected")
+                                {
+                                    Selected = Boolean.Parse(reader.ReadElementString());
+                                }
+
                                 if (reader.Name == "SerialNumber")
                                 {
                                     var sn = reader.ReadElementString();

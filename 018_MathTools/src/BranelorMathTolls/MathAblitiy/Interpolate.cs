@@ -98,10 +98,10 @@ namespace Branelor.MathTools
             int width = data.GetLength(1);
 
             //interpolate each row
-            int rowRepeat = outHeight / (height - 1);
+            double rowRepeat = (double)(outHeight - 1) / (height - 1);
 
             //interpolate each column
-            int colRepeat = outWidth / (width - 1);
+            double colRepeat = (double)(outWidth - 1) / (width - 1);
 
             //initialize resample
             var rsmp = new double[outHeight, outWidth];

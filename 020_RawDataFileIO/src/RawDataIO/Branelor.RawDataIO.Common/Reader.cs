@@ -854,12 +854,12 @@ namespace Branelor.RawDataFileIO
                 }
                 if (myData.To >= to)
                 {
-                    tmc.AddRange(myData.TimeStamps.Where(x => x.Timestamp < to));
+                    tmc.AddRange(myData.TimeStamps.Where(x => x.Timestamp >= from && x.Timestamp < to));
                     break;
                 }
                 else
                 {
-                    tmc.AddRange(myData.TimeStamps);
+                    tmc.AddRange(myData.TimeStamps.Where(x => x.Timestamp >= from));
                 }
             } while (!myData.Last);
 
@@ -902,7 +902,7 @@ namespace Branelor.RawDataFileIO
 
                 if (myData.To >= to)
                 {
-                    lstTSs.AddRange(myData.TimeStamps.Where(x => x.Timestamp < to));
+                    lstTSs.AddRange(myData.TimeStamps.Where(x => x.Timestamp >= from && x.Timestamp < to));
                     break;
                 }
 
