@@ -211,12 +211,14 @@ namespace NorneMex.Core.ExtensionDefinitions
             OtherDevices,
             ThirdParty,
             Video,
-            PlotInstruments,
             PrototypingSoftware,
 
             // the explorers declare PaletteCategory = "Data Sources"
             Explorer = DataSources,
-            Recorders = Recorder
+            Recorders = Recorder,
+
+            // the video players declare PaletteCategory = "Video"; the analyzer's video palette names it PlotInstruments
+            PlotInstruments = Video
         };
     }
 }
