@@ -1,11 +1,8 @@
 using System.Windows;
-using Branelor.Core;
 using Branelor.DataInterface;
 using ExplorerPlugins.Common.OpenFileDlg;
 using GalteLio.Persistence;
 using NorneMex.Core.Streams;
-using NorneMex.FileIO;
-using CyriVan.LoadingResourcesControl;
 using MessageBox = System.Windows.MessageBox;
 
 namespace ExplorerPlugins.EvraNo

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Export.Settings;
 using Branelor.DataStream;
 using NorneMex.Core.Streams;
 

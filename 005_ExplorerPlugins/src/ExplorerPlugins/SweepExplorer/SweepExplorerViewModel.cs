@@ -1,14 +1,10 @@
-using Branelor.Core;
 using Branelor.DataInterface;
 using Branelor.MeaConfigurations;
 using CaldaNor;
 using Branelor.DeviceTools;
 using BranelorDisplayControls.EventExplorerDisplay;
-using CyriVan.ButtonPanel;
-using CyriVan.LoadingResourcesControl;
 using CyriVan.MeaLayoutDisplay;
 using Microsoft.Win32;
-using NonThreadSafeScalableTextView;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

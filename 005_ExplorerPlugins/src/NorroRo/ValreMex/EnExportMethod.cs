@@ -3,6 +3,9 @@ namespace ExplorerPlugins.ValreMex {
         AroundEvents,
         BetweenEvents,
         BetweenPairedEvents,
-        EventTimestamps
+        EventTimestamps,
+        Plain = AroundEvents,
+        Triggered = BetweenEvents,
+        Raster = BetweenPairedEvents
     }
 }

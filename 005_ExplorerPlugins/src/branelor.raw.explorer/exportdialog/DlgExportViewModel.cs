@@ -16,6 +16,7 @@ namespace ExplorerPlugins.ValreMex.ExportDialog
         private readonly RawDataExplorer rawDataExplorer;
         private bool isExportActionEnabled;
         private int branelorSpinnerState;
+        private string exportFileName;
 
         private ObservableCollection<EventPlotData> eventPlotItems;
         private EventPlotData selectedEventPlotItem1;
@@ -233,6 +234,12 @@ namespace ExplorerPlugins.ValreMex.ExportDialog
                 return;
             }
 
+            exportFileName = EventRelatedExport.GetFileNameToSave(rawDataExplorer.RawDataExplorerSettings.PathToDataFiles);
+            if (string.IsNullOrEmpty(exportFileName))
+            {
+                return;
+            }
+
             try
             {
                 BranelorSpinnerState = 1;
@@ -285,7 +292,7 @@ namespace ExplorerPlugins.ValreMex.ExportDialog
 
             var eventArgs = new ExplorerExportEventArgs(dlgExportSettings.ExportMethod,
                 dlgExportSettings.PreTimeUnits.TimeInNanoSeconds, dlgExportSettings.PostTimeUnits.TimeInNanoSeconds,
-                dlgExportSettings.TimeoutUnits.TimeInNanoSeconds, event1Args, event2Args);
+                dlgExportSettings.TimeoutUnits.TimeInNanoSeconds, event1Args, event2Args) { FileName = exportFileName };
             rawDataExplorer.Export(eventArgs);
         }
     }

@@ -841,7 +841,7 @@ namespace Branelor.DeviceTools
             return (VendorID == 7718 && ProductID == 50503);
         }
 
-        public bool IsTormeraDevice()
+        public bool IsCampdenDevice()
         {
             if (IsCi4600VDIDevice())
             {

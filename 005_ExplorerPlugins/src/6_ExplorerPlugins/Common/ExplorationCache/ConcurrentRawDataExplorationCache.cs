@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Branelor.DataStream;
 using System.Threading.Tasks.Dataflow;
 using BranelorDisplayControls.Common;
+using Bucket = ExplorerPlugins.Common.ExplorationCache.RawDataExplorationCache<int>.Bucket;
 
 namespace ExplorerPlugins.Common.ExplorationCache
 {

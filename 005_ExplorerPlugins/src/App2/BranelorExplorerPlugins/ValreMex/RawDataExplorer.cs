@@ -352,7 +352,7 @@ namespace ExplorerPlugins.ValreMex
                         foreach (var idState in channelStateMap.ChannelIDs)
                         {
                             var electrode = this.selectedSettings.MeaLayout.GetElectrodeFromHardwareID(idState.Key);
-                            this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, idState.Value);
+                            this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)idState.Value);
                         }
                     }
                 }
@@ -380,7 +380,7 @@ namespace ExplorerPlugins.ValreMex
                     foreach (var id in ids)
                     {
                         var electrode = singleArrayLayout.GetElectrodeFromHardwareID(id);
-                        this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, channelStateMap.ChannelIDs[id]);
+                        this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateMap.ChannelIDs[id]);
                     }
                 }
 
@@ -995,7 +995,7 @@ namespace ExplorerPlugins.ValreMex
                 foreach (var id in ids)
                 {
                     var electrode = layout.GetElectrodeFromHardwareID(id);
-                    this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, channelStateMap.ChannelIDs[id]);
+                    this.ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateMap.ChannelIDs[id]);
                 }
                 this.ViewModel.ExplorerEventsViewModel.DeselectEventsPanel();
 
@@ -1304,7 +1304,7 @@ namespace ExplorerPlugins.ValreMex
                             break;
 
                         case EnExportMethod.EventTimestamps:
-                            EventRelatedExport.ExportEvents(this.RawDataExplorerSettings.PathToDataFiles, this.ViewModel.ExplorerEventsViewModel.EventPlotItems.ToList());
+                            EventRelatedExport.ExportEvents(this.RawDataExplorerSettings.PathToDataFiles, this.ViewModel.ExplorerEventsViewModel.EventPlotItems.ToList(), explorerExportEventArgs.FileName);
                             break;
                     }
                 }

@@ -323,7 +323,7 @@ namespace ExplorerPlugins.EvraNo
 						foreach (var channelStateMapping in totalSelection.ChannelIDs)
 						{
 							var meaElectrode = GetSelectedSettings().MeaLayout.GetElectrodeFromHardwareID(channelStateMapping.Key);
-							ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(meaElectrode, channelStateMapping.Value);
+							ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(meaElectrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateMapping.Value);
 						}
 					}
 				}
@@ -347,7 +347,7 @@ namespace ExplorerPlugins.EvraNo
 					foreach (var hwID in hwIDs)
 					{
 						var electrode = meaLayout.GetElectrodeFromHardwareID(hwID);
-						ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, totalSelection.ChannelIDs[hwID]);
+						ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)totalSelection.ChannelIDs[hwID]);
 					}
 				}
 				ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.IsEnabled = true;
@@ -381,7 +381,7 @@ namespace ExplorerPlugins.EvraNo
 				}
 				else
 				{
-					string dataFileName = streamSettingsPersistent.GetDataFileName(currentDataFileWithoutExtension);
+					string dataFileName = streamSettingsPersistent.GetDataFileName(currentDataFileWithoutExtension, null, null);
 					string fileToOpen = Path.Combine(SpikeExplorerSettings.PathToDataFiles, dataFileName);
 					ret = OpenReaderFile(fileToOpen);
 					if (ret.IsOK())
@@ -936,7 +936,7 @@ namespace ExplorerPlugins.EvraNo
 
 			var arrayName = GetSelectedSettings().MeaLayout.GetArrayNameFromArrayIndex(arrayIndex);
 
-			string dataFileName = streamSettingsPersistent.GetDataFileName(currentDataFileWithoutExtension, arrayName);
+			string dataFileName = streamSettingsPersistent.GetDataFileName(currentDataFileWithoutExtension, arrayName, null);
 			string fileToOpen = Path.Combine(SpikeExplorerSettings.PathToDataFiles, dataFileName);
 			ResultTuple ret = OpenReaderFile(fileToOpen);
 			if (ret.IsOK())
@@ -970,7 +970,7 @@ namespace ExplorerPlugins.EvraNo
 				foreach (var hwID in hwIDs)
 				{
 					var electrode = meaLayout.GetElectrodeFromHardwareID(hwID);
-					ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, totalSelection.ChannelIDs[hwID]);
+					ViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)totalSelection.ChannelIDs[hwID]);
 				}
 				ViewModel.ExplorerEventsViewModel.DeselectEventsPanel();
 				if (!fromOpenFile)

@@ -7,7 +7,6 @@ using CaldaNor;
 using CaldaNor.Extensions;
 using BranelorDisplayControls.SweepExplorerDisplay;
 using GalteLio.InstrumentManagement;
-using NorneMex.Core.Extension;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Ports;
@@ -213,7 +212,7 @@ namespace ExplorerPlugins.SyreNor
                             var hwid = channelState.Key;
                             var electrode = selectedSettings.MeaLayout.GetElectrodeFromHardwareID(hwid);
                             var channelStateSettings = channelState.Value;
-                            sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, channelStateSettings);
+                            sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateSettings);
                         }
                     }
                 }
@@ -244,7 +243,7 @@ namespace ExplorerPlugins.SyreNor
                     foreach (var hwid in hwids)
                     {
                         var electrode = arrayMeaLayout.GetElectrodeFromHardwareID(hwid);
-                        sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, channelStateMap.ChannelIDs[hwid]);
+                        sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateMap.ChannelIDs[hwid]);
                     }
                 }
 
@@ -298,8 +297,8 @@ namespace ExplorerPlugins.SyreNor
                     dispatcher.EvtState += Dispatcher_EvtState;
                     dispatcher.FileOpen(dataFileWithExtension);
 
-                    var preInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval;
-                    var postInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
+                    var preInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval;
+                    var postInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
 
                     sweepExplorerViewModel.SetLayout(selectedSettings.MeaLayout, SweepExplorerSettings.SelectedArrayIndex, preInterval, postInterval);
 
@@ -401,8 +400,8 @@ namespace ExplorerPlugins.SyreNor
                     // return next overlap sweep
                     else
                     {
-                        var preInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval; // must be in microseconds
-                        var postInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
+                        var preInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval; // must be in microseconds
+                        var postInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
 
                         xAxisPos = sweepTimestampList.Last().Item1 + ((preInterval + postInterval) * 1000);
                     }
@@ -464,8 +463,8 @@ namespace ExplorerPlugins.SyreNor
                     sweepExplorerViewModel.SweepExplorerDisplayVm.SweepRangeDisplayViewModel.LeftAnnotationPos = sweepTimestampList.First().Item1 / 1000000.0;
                 }
 
-                var preInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval;
-                var postInterval = selectedSettings.InfoStream.Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
+                var preInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PreInterval;
+                var postInterval = ((InfoStreamSegment)selectedSettings.InfoStream).Entities.GetItems(SweepExplorerSettings.SelectedArrayIndex).First().PostInterval;
 
                 if (fromExplore)
                 {
@@ -762,7 +761,7 @@ namespace ExplorerPlugins.SyreNor
                 {
                     var electrode = curMeaLayout.GetElectrodeFromHardwareID(hwid);
 
-                    sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, channelStateMap.ChannelIDs[hwid]);
+                    sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.ButtonPanelViewModel.SetButtonSelected(electrode, (CyriVan.ButtonPanelItem.EnMeaButtonState)channelStateMap.ChannelIDs[hwid]);
                 }
             }
             return result;

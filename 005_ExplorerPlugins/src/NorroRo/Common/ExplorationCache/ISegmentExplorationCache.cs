@@ -6,7 +6,7 @@ namespace ExplorerPlugins.Common.ExplorationCache {
     /// Try caching for segment data with equal segment sizes per channel selection and time range.
     /// </summary>
     /// <typeparam name="T">The data type of the raw data, read from the exploration file.</typeparam>
-    public interface ISegmentExplorationCache<T> : IExplorationCache where T : struct {
+    public interface ISegmentExplorationCache<T> : ITimestampExplorationCache where T : struct {
         Dictionary<int, List<DataSegment<T>>> GetSegments(IEnumerable<int> channels, long from, long to);
     }
 }

@@ -6,6 +6,7 @@ namespace ExplorerPlugins.EvraNo.Export {
 
     public enum enExportEventDuration {
         StartStop,
+        Off = StartStop,
         Duration
     }
 }

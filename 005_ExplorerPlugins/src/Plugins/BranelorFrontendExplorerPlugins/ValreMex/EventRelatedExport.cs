@@ -25,7 +25,7 @@ namespace ExplorerPlugins.ValreMex
 
         public static void Export(Reader reader, ExplorerExportEventArgs explorerExportEventArgs, SampledDataStreamSettings electrodeSettings, string pathToDataFiles)
         {
-            var fileName = GetFileNameToSave(pathToDataFiles);
+            var fileName = explorerExportEventArgs.FileName;
 
             if (string.IsNullOrEmpty(fileName))
             {
@@ -55,7 +55,7 @@ namespace ExplorerPlugins.ValreMex
             }
         }
 
-        private static string GetFileNameToSave(string pathToDataFiles)
+        internal static string GetFileNameToSave(string pathToDataFiles)
         {
             var dialog = new SaveFileDialog();
             dialog.DefaultExt = ".txt";
@@ -298,9 +298,8 @@ namespace ExplorerPlugins.ValreMex
         /// <param name="eventPlotItems">
         /// The event plot items.
         /// </param>
-        public static void ExportEvents(string pathToDataFiles, List<EventPlotData> eventPlotItems)
+        public static void ExportEvents(string pathToDataFiles, List<EventPlotData> eventPlotItems, string fileName)
         {
-            var fileName = GetFileNameToSave(pathToDataFiles);
 
             if (string.IsNullOrEmpty(fileName))
             {

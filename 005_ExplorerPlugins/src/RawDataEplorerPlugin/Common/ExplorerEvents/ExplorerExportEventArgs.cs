@@ -9,6 +9,7 @@ namespace ExplorerPlugins.Common.ExplorerEvents
         public long PreTime { get; set; }
         public long PostTime { get; set; }
         public long Timeout { get; set; }
+        public string FileName { get; set; }
        
         public ExportEventData ExportEventData1 { get; set; }
         public ExportEventData ExportEventData2 { get; set; }

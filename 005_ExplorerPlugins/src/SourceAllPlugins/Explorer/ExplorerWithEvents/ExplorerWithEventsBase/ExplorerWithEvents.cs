@@ -537,7 +537,7 @@ namespace ExplorerPlugins.Common
 
         public abstract void HandleEventPanelSelection(EventPanelSelectionEventArgs args, ObservableCollection<EventPlotData> eventPlotItems);
         public abstract void HandlePanelButtonClicked(int hwid, bool selected);
-        public abstract ResultTuple HandleSelectedArrayChanged(bool b, int arrayIndex);
+        public abstract ResultTuple HandleSelectedArrayChanged(bool fromOpenFile, int arrayIndex);
         public abstract void SendSyncVideoFilename();
         
         #endregion Methods

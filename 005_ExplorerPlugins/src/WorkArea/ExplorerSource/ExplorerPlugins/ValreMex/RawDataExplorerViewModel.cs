@@ -27,11 +27,10 @@ using Branelor.DataInterface;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using CaldaNor;
-using CaldaNor.ForeachHelper;
+using static CaldaNor.ForeachHelper;
 using Branelor.VideoControl.Sync;
 using NorneMex.Core.Streams;
 using Microsoft.Win32;
-using SciChart.Core.Extensions;
 using WpfTools.MVVM;
 using Xceed.Wpf.Toolkit;
 using MessageBox = System.Windows.MessageBox;
@@ -113,7 +112,7 @@ namespace ExplorerPlugins.ValreMex
 							num = item.Value.ArrayIndex;
 						}
 					}
-					dataExplorer.HandleSelectedArrayChanged(panlabHasChangedArray: false, num);
+					dataExplorer.HandleSelectedArrayChanged(fromOpenFile: false, num);
 					settingsFileInfoOfSelectedFile.SelectedArrayIndex = num;
 				}
 				OnChanged("SelectedMultiLinearSerialNumber");
@@ -145,7 +144,7 @@ namespace ExplorerPlugins.ValreMex
 				OnChanged("SelectedFileStreamInfo");
 				if (selectedFileStreamInfo != null)
 				{
-					((RawDataExplorer)dataExplorer).DisplaySelectedStreamData(panlabHasChangedArray: false, SelectedFileStreamInfo.StreamID);
+					((RawDataExplorer)dataExplorer).DisplaySelectedStreamData(fromOpenFile: false, SelectedFileStreamInfo.StreamID);
 				}
 			}
 		}
@@ -218,7 +217,7 @@ namespace ExplorerPlugins.ValreMex
 			}
 		}
 
-		public string ShortenedPathToDataFiles => dataExplorerSettings.PathToDataFiles.ShortenPathname(60);
+		public string ShortenedPathToDataFiles => StringTools.ShortenPathname(dataExplorerSettings.PathToDataFiles, 60);
 
 		public string BaseFileName
 		{
@@ -454,7 +453,7 @@ namespace ExplorerPlugins.ValreMex
 
 		private void MeaLayoutDisplayCtrlViewModelOnEvtSelectedArrayChanged(int selectedArrayIdx)
 		{
-			dataExplorer.HandleSelectedArrayChanged(panlabHasChangedArray: false, selectedArrayIdx);
+			dataExplorer.HandleSelectedArrayChanged(fromOpenFile: false, selectedArrayIdx);
 		}
 
 		private void SetExplorerDataDisplayViewModel(ExplorerDataDisplaySettings explorerDataDisplaySettings)
@@ -468,7 +467,7 @@ namespace ExplorerPlugins.ValreMex
 
 		private void ExplorerDataDisplayVm_EvtZoomChannelChanged(DisplayIdent displayIdent)
 		{
-			((RawDataExplorer)dataExplorer).DisplayRangeData(displayIdent.HardwareID, isOverviewDisplay: false);
+			((RawDataExplorer)dataExplorer).DisplayRangeData(displayIdent.HardwareID, clearRangeDisplay: false);
 		}
 
 		private void ExplorerDataDisplayVm_EvtNewXAxisPosition(AxisPositionEventArgs axisPositionEventArgs)

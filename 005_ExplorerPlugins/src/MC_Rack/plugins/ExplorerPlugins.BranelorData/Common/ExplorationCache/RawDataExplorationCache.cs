@@ -24,7 +24,7 @@ namespace ExplorerPlugins.Common.ExplorationCache
 
         #region minMax Coding
 
-        private sealed class Bucket {
+        internal sealed class Bucket {
             public int Minimum;
             public int Maximum;
             public long CurrentStartTick;
