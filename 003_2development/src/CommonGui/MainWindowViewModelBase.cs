@@ -9,12 +9,11 @@ using System.Windows.Media;
 using System.Xml;
 using System.Xml.Linq;
 
-using BranelorDeviceTools.Visibility;
 using GalteLio;
 using GalteLio.InstrumentManagement;
 using GalteLio.Persistance;
 
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Instruments.Contracts;
 
 using Syncfusion.Windows.Diagram;
@@ -220,7 +219,7 @@ namespace CommonGui
     /// <param name="fileNameWithPath">The filename to use for storing the docking manager</param>
     public void SaveDockingManager(string fileNameWithPath)
     {
-      var fileName = fileNameWithPath;
+      var fileName = Path.GetFileNameWithoutExtension(fileNameWithPath);
       var dir = Path.GetDirectoryName(fileNameWithPath);
       if (dir != null)
       {

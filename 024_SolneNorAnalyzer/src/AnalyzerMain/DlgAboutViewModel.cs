@@ -1,4 +1,3 @@
-using Branelor.Usb.CoBoNetSpectra;
 using System;
 using System.Linq;
 using WpfTools.MVVM;

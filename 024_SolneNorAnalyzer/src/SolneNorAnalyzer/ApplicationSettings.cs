@@ -1,6 +1,7 @@
 namespace AnalyzerMain
 {
     using System;
+    using System.Diagnostics;
     using System.IO;
     using System.Reflection;
     using CaldaNor;
@@ -121,6 +122,7 @@ namespace AnalyzerMain
         {
             iniFileHandler.SetValue(ConfigSection, "PathToCampdenAbetFiles", PathToCampdenAbetFiles);
             iniFileHandler.SetValue(ConfigSection, "PathToCampdenVideoFiles", PathToCampdenVideoFiles);
+            iniFileHandler.Save();
         }
 
         public void SavePanlabPathsToIni()
@@ -128,13 +130,17 @@ namespace AnalyzerMain
             iniFileHandler.SetValue(ConfigSection, "PathToPanlabSmartEventFiles", PathToPanlabSmartEventFiles);
             iniFileHandler.SetValue(ConfigSection, "PathToPanlabVideoFiles", PathToPanlabVideoFiles);
             iniFileHandler.SetValue(ConfigSection, "IsPanlabEnabled", IsPanlabEnabled);
+            iniFileHandler.Save();
         }
 
         private void ParseSpecialApplicationSettings()
         {
-            AnalyzerEdition = (EnEdition)Enum.Parse(
-                typeof(EnEdition),
-                specialIniFileHandler.GetString(SpecialSection, "Application", default(EnEdition).ToString()));
+            string application = specialIniFileHandler.GetString(SpecialSection, "Application", default(EnEdition).ToString());
+            if (!Enum.TryParse(application, out EnEdition edition))
+            {
+                Trace.TraceError("ParseSpecialApplicationSettings: unknown edition " + application);
+            }
+            AnalyzerEdition = edition;
         }
 
         private void ReadGuiFromIni()

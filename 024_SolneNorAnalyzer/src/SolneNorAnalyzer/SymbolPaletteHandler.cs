@@ -4,13 +4,7 @@ namespace AnalyzerMain
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using Branelor.AnalyzerPlugins.BranelorSpikeDetect;
-    using Branelor.AnalyzerPlugins.BranelorSpikeSort;
-    using Branelor.ExplorerPlugins.BranelorOfflineFilter;
-    using Branelor.ExplorerPlugins.SellaTro;
-    using Branelor.ExplorerPlugins.ValreMex;
-    using Branelor.ExplorerPlugins.EvraNo;
-    using Branelor.ExplorerPlugins.SyreNor;
+    using CommonGui;
     using static GalteLio.Tools.GeneralTools;
     using NorneMex.Core.ExtensionDefinitions;
     using Syncfusion.Windows.Diagram;

@@ -7,19 +7,19 @@ namespace AnalyzerMain
     using CaldaNor;
     using Branelor.WebUpdate;
     using Branelor.WebUpdate.Dialog;
-    using Branelor.WebUpdate.SoftwareName;
+    using static Branelor.WebUpdate.SoftwareName;
     using WelraTra.Helper;
     using GalteLio.InstrumentManagement;
     using GalteLio.Persistance;
     using GalteLio.PluginManagement;
     using GalteLio.Tools;
+    using static GalteLio.Tools.GeneralTools;
     using NorneMex.Core.ExtensionDefinitions;
     using NorneMex.Core.Instruments.Accessories;
     using NorneMex.Core.Instruments.Contracts;
     using NorneMex.Core.Ports;
     using NorneMex.Core.Streams;
     using NorneMex.Utilities;
-    using BranelorWpfTools.Converter;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -226,11 +226,11 @@ namespace AnalyzerMain
         {
             if (this.applicationSettings != null && this.applicationSettings.AnalyzerEdition == EnEdition.BetaScreen)
             {
-                Process.Start("http://www.vendor.example/documents/manuals/MEA2100-Beta-Screen-System_Manual.pdf");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example/documents/manuals/MEA2100-Beta-Screen-System_Manual.pdf") { UseShellExecute = true });
             }
             else
             {
-                Process.Start("http://www.vendor.example/documents/manuals/Analyzer_Manual.pdf");
+                Process.Start(new ProcessStartInfo("http://www.vendor.example/documents/manuals/Analyzer_Manual.pdf") { UseShellExecute = true });
             }
         }
 
@@ -866,7 +866,7 @@ namespace AnalyzerMain
             var node = this.diagramNodeHandler.GetNodeForInstrument(e.Instrument.ID);            
 
             Node parentNode = node;
-            (parentNode.Content as InstrumentNodeContent).ClearDataPorts();
+            this.ClearDataPorts(parentNode);
 
             this.CreateDataPorts(parentNode, e.Instrument);
             
@@ -1445,7 +1445,7 @@ namespace AnalyzerMain
 
         private void CmdSaveExperimentExecuted(object obj)
         {
-            var fileNameFromDialog = Tuple.Create(string.Empty, string.Empty);
+            var fileNameFromDialog = Tuple.Create(string.Empty, this.currentRackFileDescription ?? string.Empty);
             if (this.currentRackFileName == string.Empty)
             {
                 fileNameFromDialog = this.ShowSetupSaveAsDialog();

@@ -71,7 +71,7 @@ namespace GalteLio.InstrumentManagement
 		}
 
 		#region Adding and deleting
-		public ResultTuple AddInstrument(Tuple<IBranelorExtensionMetadata, ISolnenorSuiteInstrument> instrument, bool fromSerialize, DeviceID devID)
+		public ResultTuple AddInstrument(Tuple<IBranelorExtensionMetadata, ISolnenorSuiteInstrument> instrument, bool fromSerialize, DeviceID devID = null)
 		{
 			var resultTuple = ResultTuple.CreateOkTuple();
 

@@ -59,7 +59,7 @@ namespace AnalyzerMain
         public InstrumentNodeContent() : base()
         { }
 
-        public InstrumentNodeContent(Tuple<IBranelorExtensionMetadata, ISolnenorSuiteInstrument> instrumentMetadata, DeviceID deviceId) : base(instrumentMetadata)
+        public InstrumentNodeContent(Tuple<IBranelorExtensionMetadata, ISolnenorSuiteInstrument> instrumentMetadata, DeviceID deviceId = null) : base(instrumentMetadata)
         {
             this.DeviceID = deviceId;
         }

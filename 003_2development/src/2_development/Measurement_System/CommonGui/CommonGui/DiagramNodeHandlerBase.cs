@@ -70,7 +70,7 @@ namespace CommonGui
         /// <returns></returns>
         public InstrumentBase GetInstrumentForNode(InstrumentNodeContentBase cnt)
         {
-            return cnt.Instrument;
+            return (InstrumentBase)cnt.Instrument;
         }
         /// <summary>
         /// Create a node for this particular Diagram
@@ -245,7 +245,7 @@ namespace CommonGui
             foreach (ConnectionPort p in toNode.Ports)
             {
                 PortID portID = p.Tag as PortID;
-                if (portID != null && portID.StreamType == connection.OutPortID.StreamType && portID.PortType == PortID.EnPortType.DataPortOutput)
+                if (portID != null && portID.StreamType == connection.OutPortID.StreamType && portID.PortType == Port.EnPortType.DataPortOutput)
                 {
                     bool IsTemporalAttribute = (portID.StreamType == Streams.EnStreamType.TemporalAttributeStream && portID.StreamSpecificType != connection.OutPortID.StreamSpecificType);
                     bool IsSamplingAttribute = (portID.StreamType == Streams.EnStreamType.SamplingAttributeStream && portID.StreamSpecificType != connection.OutPortID.StreamSpecificType);
@@ -296,7 +296,7 @@ namespace CommonGui
                 SyncPortID portID = p.Tag as SyncPortID;
                 if (portID != null && portID.SyncChannelType == connection.OutSyncPortID.SyncChannelType)
                 {
-                        if (portID.SyncPortType == SyncPortID.EnSyncPortType.TriggerPortOutput)
+                        if (portID.SyncPortType == SyncPort.EnSyncPortType.TriggerPortOutput)
                         {
                             fromPort = p;
                             break;

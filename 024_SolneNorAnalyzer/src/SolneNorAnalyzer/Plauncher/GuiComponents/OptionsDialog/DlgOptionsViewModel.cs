@@ -301,9 +301,12 @@ namespace AnalyzerMain.OptionsDialog
                 CmdChangeCampdenAbetPath = new ActionCommand(ChangePathToCampdenAbetFiles, CanChangePathToCampdenAbetFiles);
                 CmdChangeCampdenVideoPath = new ActionCommand(ChangePathToCampdenVideoFiles, CanChangePathToCampdenVideoFiles);
             }
-            PathToPanlabSmartEventFiles = appSettings.PathToPanlabSmartEventFiles;
-            PathToPanlabVideoFiles = appSettings.PathToPanlabVideoFiles;
-            IsPanlab = appSettings.IsPanlabEnabled;
+            if (appSettings != null)
+            {
+                PathToPanlabSmartEventFiles = appSettings.PathToPanlabSmartEventFiles;
+                PathToPanlabVideoFiles = appSettings.PathToPanlabVideoFiles;
+                IsPanlab = appSettings.IsPanlabEnabled;
+            }
             CmdChangePanlabSmartEventPath = new ActionCommand(ChangePathToPanlabSmartEventFiles, CanChangePathToPanlabSmartEventFiles);
             CmdChangePanlabVideoPath = new ActionCommand(ChangePathToPanlabVideoFiles, CanChangePathToPanlabVideoFiles);
             AvailableRecorderDiskSpace = GetRecorderDiskSpace();

@@ -1,0 +1,28 @@
+using AnalyzerMain;
+using AnalyzerMain.AboutDialog;
+using Xunit;
+using static Branelor.WebUpdate.SoftwareName;
+using static GalteLio.Tools.GeneralTools;
+
+namespace SolneNor.Tests.Analyzer
+{
+    /// <summary>
+    /// The strings the About dialog shows (set by MainWindowViewModel.CmdAboutDialogExecuted) and the names the
+    /// analyzer goes by for the edition (caption bar, web update).
+    /// </summary>
+    public class AnalyzerAboutTests
+    {
+        [Fact]
+        public void AboutShowsProgramNameEditionAndVersion()
+        {
+            var about = new DlgAboutViewModel { ProgramName = typeof(ApplicationSettings).Assembly.GetName().Name, ProgramVersion = typeof(ApplicationSettings).Assembly.GetName().Version.ToString() };
+            Assert.Equal(("SolneNorAnalyzer", "About SolneNorAnalyzer", "1.0.0.0"), (about.ProgramNameFull, about.AboutProgramName, about.ProgramVersion));
+
+            about.Edition = "Beta-Screen Edition";
+            Assert.Equal("SolneNorAnalyzer\n(Beta-Screen Edition)", about.ProgramNameFull);
+
+            Assert.Equal(("SolneNor Analyzer", "Beta-Screen Analyzer"), (GetAnalyzerProductName(EnEdition.Analyzer), GetAnalyzerProductName(EnEdition.BetaScreen)));
+            Assert.Equal((enSoftwareName.SolneNorAnalyzer, enSoftwareName.BetaScreenAnalyzer), (enSoftwareName.Analyzer, enSoftwareName.BSA));
+        }
+    }
+}
