@@ -35,7 +35,7 @@ namespace BetaScreen
 		/// <returns>The event ID</returns>
 		public static int GetEventID(int headstageIndex, enExperimentEvent experimentEvent)
 		{
-			return headstageIndex * (Enum.GetValues(typeof(enExperimentEvent)).Length) + (int)experimentEvent;
+			return headstageIndex * (Enum.GetValues(typeof(enExperimentEvent)).Length - 1) + (int)experimentEvent;
 		}
 		
 		/// <summary>

@@ -1,6 +1,5 @@
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments;
-using NorneMex.Core.Instruments.Analyzers;
 using NorneMex.Core.Instruments.Contracts;
 using System.Windows;
 

@@ -1,7 +1,5 @@
-using BetaScreen.Viewer;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments;
-using NorneMex.Core.Instruments.Analyzers;
 using NorneMex.Core.Instruments.Contracts;
 using System.Windows;
 
@@ -78,8 +76,8 @@ namespace BetaScreen
 
     public void SetExportFileNameBase(string fileName)
     {
-      logFileName = fileName + "_Log.txt";
-      resultFileName = fileName + "_Result.xlsx";
+      logFileName = fileName + "_Log";
+      resultFileName = fileName + "_Result";
     }
   }
 }

@@ -71,7 +71,7 @@ namespace BetaScreen
 
     public static string DateTimeToString(DateTime timeStamp)
     {
-      return timeStamp.ToString("yyyy-MM-dd_hh-mm-ss");
+      return timeStamp.ToString("yyyy-MM-dd_HH-mm-ss");
     }
 
   }

@@ -10,7 +10,7 @@ namespace BetaScreen
     /// <summary>
     /// Provides services regarding the export of experiment results and conditions.
     /// </summary>
-    public class Export
+    public partial class Export
     {
         /// <summary>
         /// Gets the file name extension of Excel workbooks.

@@ -7,7 +7,7 @@ namespace Branelor.MeaConfigurations
 {
     public class MeaElectrode
     {
-        public enum EnElectrodeType { Unknown = 0, Recording = 1, Reference = 2, Stimulation = 3, RecordingStimulation = 4, RecordingReference = 5, Void = 6, RefElectrode = Reference /* the name CyriVan's MultiwellLayoutSettings asks for */ };
+        public enum EnElectrodeType { Unknown = 0, Recording = 1, Reference = 2, Stimulation = 3, RecordingStimulation = 4, RecordingReference = 5, Void = 6, RefElectrode = Reference /* the name CyriVan's MultiwellLayoutSettings asks for */, STG = 7 /* strain gauge channel (Beta-Screen demo layout) */ };
 
         private bool isMe2100ExternalReference = false;
 

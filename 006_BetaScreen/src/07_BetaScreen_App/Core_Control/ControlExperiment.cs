@@ -116,7 +116,7 @@ namespace BetaScreen
             }
         }
 
-        public enum enExperimentState { Idle, Starting, Running, Stopping };
+        public enum enExperimentState { Idle, Starting, Running, Stopping, Started = Running, NotRunning = Idle /* older names */ };
 
         private long currentDataPacketFrom;
         private long startDataPacketIndex;
@@ -179,6 +179,7 @@ namespace BetaScreen
             switch (Settings.ExperimentFlow.ExperimentMode)
             {
                 case PropertyExperimentFlow.enExperimentMode.Automatic:
+                case PropertyExperimentFlow.enExperimentMode.FixedDurations:
                 case PropertyExperimentFlow.enExperimentMode.Basic:
 
                     switch (CurrentPhase)
@@ -377,7 +378,7 @@ namespace BetaScreen
                 {
                     long from = log.ExperimentCycles[currentCycleIndex].Phases[currentPhase].TimestampFrom + startDataPacketIndex;
                     long to = log.ExperimentCycles[currentCycleIndex].Phases[currentPhase].TimestampTo + startDataPacketIndex;
-                    EvtPhaseFinished?.Invoke(new PhaseFinishedEventArgs(currentCycleIndex, currentPhase, from, to));
+                    EvtPhaseFinished?.Invoke(new PhaseFinishedEventArgs(ID, currentPhase, from, to));
                 }
                 EvtState?.Invoke(new StateEventArgs(ID, experimentState, CurrentCycleIndex, currentPhase, currentPhase, currentDataPacketFrom));
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using BetaScreen.Analysis.MetaAnalysis;
+using static BetaScreen.Analysis.MetaAnalysis;
 
 namespace BetaScreen.Analysis
 {

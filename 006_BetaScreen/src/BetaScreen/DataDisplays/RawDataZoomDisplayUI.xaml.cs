@@ -1,4 +1,3 @@
-using BetaScreen.Utility;
 using SciChart.Charting.Visuals.RenderableSeries;
 using System.Windows.Controls;
 

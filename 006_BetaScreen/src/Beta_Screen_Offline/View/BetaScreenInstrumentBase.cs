@@ -12,10 +12,10 @@ using CaldaNor;
 using NorneMex.Core;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Interactions;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using NorneMex.Utilities;
+using WelraTra.Helper;
 
 using System.Windows;
 using System.Windows.Shapes;
@@ -635,7 +635,7 @@ namespace BetaScreen
 			bool isLastEvent = experimentEvent == EventDefinitions.enExperimentEvent.ExperimentStop;
 			int experimentIDFromEventID = EventDefinitions.GetExperimentID(eventID, null);
 
-			int[] logId = GuidConverter.GuidToIntArray(Controls[experimentIDFromEventID].ControlExperiment.Log.GUID);
+			int[] logId = NorneMex.Utilities.GuidConverter.GuidToIntArray(Controls[experimentIDFromEventID].ControlExperiment.Log.GUID);
 
 			DataEvent<int> dataEvent = new DataEvent<int>(eventID, timeStampInMicroSeconds, 0, isLastEvent, logId);
 
@@ -671,7 +671,7 @@ namespace BetaScreen
 			{
 				var downSampledData = downSampler.DoDownSampling(dataPacket);
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddElectrodeData(dataPacket, downSampledData, experimentPhases)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddElectrodeData(dataPacket, downSampledData, experimentPhases)));
 			}
 		}
 
@@ -697,7 +697,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddExperimentMarker(e.ExperimentID, e.Marker)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddExperimentMarker(e.ExperimentID, e.Marker)));
 			}
 		}
 
@@ -706,7 +706,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddRoi(e.ExperimentID, e.From, e.To)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddRoi(e.ExperimentID, e.From, e.To)));
 			}
 		}
 
@@ -720,7 +720,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).SetSpikeDetectorThresholds(id, thresholdRising, thresholdFalling)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).SetSpikeDetectorThresholds(id, thresholdRising, thresholdFalling)));
 			}
 		}
 
@@ -734,7 +734,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddSpikes(id, newSpikes)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddSpikes(id, newSpikes)));
 			}
 		}
 
@@ -748,7 +748,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddBursts(id, newBursts, developingBurst)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).AddBursts(id, newBursts, developingBurst)));
 			}
 		}
 
@@ -757,7 +757,7 @@ namespace BetaScreen
 			if (BetaScreenSettings.IsInstrumentWindowOpen)
 			{
 				BetaScreenUI betaScreenUI = UI as BetaScreenUI;
-				this.UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).SetROIs(ExplorerControl.ID, rois)));
+				UIAction.BeginInvoke(new Action(() => ((BetaScreenViewModel)betaScreenUI.DataContext).SetROIs(ExplorerControl.ID, rois)));
 			}
 		}
 

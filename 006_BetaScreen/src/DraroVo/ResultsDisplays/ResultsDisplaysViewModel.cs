@@ -1,5 +1,5 @@
 using static BetaScreen.Analysis.Results;
-using BetaScreen.Analysis.Statistician;
+using static BetaScreen.Analysis.Statistician;
 using Branelor.MeaConfigurations;
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,9 @@ namespace BetaScreen.ResultsDisplays
             SingleParameterAllChannelsPlusMeta,         // All electrodes but the one for the meta-statistics. Meta-statistics for each parameter are added at the end of each row.
             MetaAllParameterHorizontal,                 // meta parameters distributed in 3 columns
             MetaAllParameterVertical,                   // meta parameters in 1 column
-            SingleChannelAllParameter                   // One electrode, 6-display-window raster with all parameters
+            SingleChannelAllParameter,                  // One electrode, 6-display-window raster with all parameters
+            AllChannelsSpecificParameter = SingleParameterAllChannelsPlusMeta,  // older name: a parameter for all channels of the selected headstage
+            AllExperimentsSpecificParameter = SingleParameterAllChannels        // older name: a parameter for the channels of every experiment
         }
 
         #endregion
@@ -849,7 +851,7 @@ namespace BetaScreen.ResultsDisplays
             }
 
             // experiment duration
-            int preDefinedSeriesCount = _control.Settings.ExperimentFlow.ExperimentMode == ExperimentFlowSettings.ExperimentModeDefinition.MTBSurvey ? _control.Settings.PredefinedSeries.Count : _control.Analyzer.Results.MetaPerMeasurement.Count;
+            int preDefinedSeriesCount = _control.Settings.ExperimentFlow.ExperimentMode == PropertyExperimentFlow.enExperimentMode.Predefined ? _control.Settings.PredefinedSeries.Count : _control.Analyzer.Results.MetaPerMeasurement.Count;
             int xMaximum = Math.Max(1, preDefinedSeriesCount);
             double xPadding = xMaximum * xRelativePadding;
             foreach (ResultsDisplayViewModel viewModel in ResultsDisplayViewModels)

@@ -61,7 +61,7 @@ namespace BetaScreen
 
 			PlugInVersion = Assembly.GetExecutingAssembly().GetName().Name + "-v" + Assembly.GetExecutingAssembly().GetName().Version;
 			SoftwareVersion = Assembly.GetEntryAssembly().GetName().Name + "-v" + Assembly.GetEntryAssembly().GetName().Version;
-			OSVersion = Registry.GetValue(WellKnown.Window.WINDOWS_NT, @"CurrentVersion", "") + @" (" + System.Environment.OSVersion.VersionString + @")";
+			OSVersion = (System.OperatingSystem.IsWindows() ? Registry.GetValue(WellKnown.Window.WINDOWS_NT, @"CurrentVersion", "") : "") + @" (" + System.Environment.OSVersion.VersionString + @")";
 		}
 
 		public void DeepCopy(InfoSoftware other)

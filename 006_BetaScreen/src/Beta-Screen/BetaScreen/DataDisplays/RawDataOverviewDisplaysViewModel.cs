@@ -7,7 +7,6 @@ using SciChart.Data.Model;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using Branelor.DataStream;
 using BetaScreen.Analysis;
-using BetaScreen.Rendering;
 using System.Windows;
 
 namespace BetaScreen.DataDisplays

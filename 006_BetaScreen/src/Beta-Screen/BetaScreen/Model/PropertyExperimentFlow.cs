@@ -62,7 +62,10 @@ namespace BetaScreen
 
             Manual,
 
-            Basic
+            Basic,
+
+            Automatic = Predefined, // older name of the predefined (automatic) series mode
+            Mixed = Predefined // older name: the predefined mode whose remaining phase time is shown
         }
 
         public enExperimentMode ExperimentMode

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using BetaScreen.AuxilliaryTreeDragDrop;
 
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes.LabelProviders;

@@ -14,6 +14,7 @@ namespace BetaScreen
 			ApplyCompound	= 2,
 			WashIn			= 3,
 			Measurement		= 4,
+			Treatment		= ApplyCompound, // older name of the compound application phase
 		}
 
 		private int cycleIndex;

@@ -2246,7 +2246,7 @@ namespace BetaScreen
             dlg.FileName = ControlBase.GetExportFileNameWithoutExtension(DateTime.Now, null); // Default file name
             dlg.AddExtension = false; // Don't append extension
             dlg.OverwritePrompt = true; // Prompt before overwriting files
-            dlg.DefaultExt = ".csv"; // Default file extension
+            dlg.DefaultExt = Export.ExcelExtension; // Default file extension
             dlg.Filter = Properties.Resources.exporttoCSVFilter; // Filter files by extension
 
             bool exported = false;
@@ -2258,9 +2258,9 @@ namespace BetaScreen
             if (result == true)
             {
                 string exportFilePath = dlg.FileName;
-                if (exportFilePath.EndsWith(".csv"))
+                if (exportFilePath.EndsWith(Export.ExcelExtension))
                 {
-                    exportFilePath = exportFilePath.Remove(exportFilePath.Length - ".csv".Length, ".csv".Length);
+                    exportFilePath = exportFilePath.Remove(exportFilePath.Length - Export.ExcelExtension.Length, Export.ExcelExtension.Length);
                 }
 
                 exported = instrument.ExplorerControl.ExportToExcel(exportFilePath);

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+using global::BetaScreen.Analysis;
+using Xunit;
+
+namespace SolneNor.Tests.BetaScreen
+{
+    /// <summary>
+    /// Job 2: the burst analyzer groups a spike train into bursts (default rules: at least 5 spikes and 5 s,
+    /// starting with spikes at most 1 s apart, ending after a gap of more than 2 s).
+    /// </summary>
+    public class BurstAnalyzerTests
+    {
+        private static List<Spike> Spikes(IEnumerable<long> timeStamps)
+        {
+            return timeStamps.Select(t => new Spike { ChannelID = 4, TimeStamp = t, Amplitude = 100 }).ToList();
+        }
+
+        private static List<Burst> Analyze(IEnumerable<long> timeStamps, long analysisTo, PropertyBurstAnalyzer settings)
+        {
+            var reported = new List<Burst>();
+            var analyzer = new BurstAnalyzer(4, settings, new ResultsChannel(4));
+            analyzer.EvtAnalysis += e => reported.AddRange(e.Bursts);
+            analyzer.StartAnalysis();
+            analyzer.StartExperiment();
+            analyzer.AddSpikes(Spikes(timeStamps), analysisTo);
+            analyzer.Finish();
+            return reported;
+        }
+
+        [Fact]
+        public void AddSpikesReportsTheBurstsOfASpikeTrain()
+        {
+            var train = Signals.Burst(10000000, 10, 800000)
+                .Concat(new long[] { 25000000 })
+                .Concat(Signals.Burst(40000000, 12, 600000));
+
+            List<Burst> bursts = Analyze(train, 60000000, new PropertyBurstAnalyzer());
+
+            Assert.Equal(2, bursts.Count);
+            Assert.Equal((10000000L, 17200000L, 10), (bursts[0].From, bursts[0].To, bursts[0].NumberOfSpikes));
+            Assert.Equal((40000000L, 46600000L, 12), (bursts[1].From, bursts[1].To, bursts[1].NumberOfSpikes));
+            Assert.All(bursts, b => Assert.Equal(4, b.ChannelID));
+        }
+
+        [Fact]
+        public void AGroupShorterThanTheMinimumBurstDurationIsNoBurst()
+        {
+            List<Burst> bursts = Analyze(Signals.Burst(10000000, 8, 500000), 30000000, new PropertyBurstAnalyzer());
+
+            Assert.Empty(bursts);
+        }
+    }
+}
