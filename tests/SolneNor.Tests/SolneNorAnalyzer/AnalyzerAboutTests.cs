@@ -4,7 +4,7 @@ using Xunit;
 using static Branelor.WebUpdate.SoftwareName;
 using static GalteLio.Tools.GeneralTools;
 
-namespace SolneNor.Tests.Analyzer
+namespace SolneNor.Tests.SolneNorAnalyzer
 {
     /// <summary>
     /// The strings the About dialog shows (set by MainWindowViewModel.CmdAboutDialogExecuted) and the names the

@@ -7,7 +7,7 @@ using AnalyzerMain.OptionsDialog;
 using Xunit;
 using static GalteLio.Tools.GeneralTools;
 
-namespace SolneNor.Tests.Analyzer
+namespace SolneNor.Tests.SolneNorAnalyzer
 {
     /// <summary>
     /// ApplicationSettings reads ConfigFiles/SpecialApplication.ini beside the program (laid out by the build) and the

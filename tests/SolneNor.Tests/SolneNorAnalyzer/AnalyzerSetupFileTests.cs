@@ -5,7 +5,7 @@ using GalteLio.InstrumentManagement;
 using GalteLio.Persistance;
 using Xunit;
 
-namespace SolneNor.Tests.Analyzer
+namespace SolneNor.Tests.SolneNorAnalyzer
 {
     /// <summary>
     /// The analyzer saves its setup as &lt;setup folder&gt;/&lt;name&gt;.msa (MainWindowViewModelBase.WriteSetupXmlFile) and

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using AnalyzerMain;
 using Xunit;
 
-namespace SolneNor.Tests.Analyzer
+namespace SolneNor.Tests.SolneNorAnalyzer
 {
     /// <summary>
     /// The start of the analyzer: MainWindow parses Environment.GetCommandLineArgs() (the program path first) with these options.
