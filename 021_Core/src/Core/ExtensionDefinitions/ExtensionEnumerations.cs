@@ -26,7 +26,6 @@ namespace NorneMex.Core.ExtensionDefinitions
                 case DeviceCategory.None:
                 case DeviceCategory.Rack:
                 case DeviceCategory.VideoPlayer:
-                case DeviceCategory.PlotInstruments:
                 case DeviceCategory.ExchangeInstruments:
                 case DeviceCategory.AlgorithmInstruments:
                 case DeviceCategory.CommunicationInstruments:
@@ -188,15 +187,15 @@ namespace NorneMex.Core.ExtensionDefinitions
             None,
             Rack,
             VideoPlayer,
-            PlotInstruments,
             ExchangeInstruments,
             AlgorithmInstruments,
             CommunicationInstruments,
             ComplexMaths,
 
-            // the explorers declare DeviceCategory = "DataSource"
+            // the explorers declare DeviceCategory = "DataSource"; the analyzer's explorer palette names it PlotInstruments
             Explorer = DataSource,
-            Source = DataSource
+            Source = DataSource,
+            PlotInstruments = DataSource
         };
 
         public enum PaletteCategory

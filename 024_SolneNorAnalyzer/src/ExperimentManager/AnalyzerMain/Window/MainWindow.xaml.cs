@@ -170,11 +170,11 @@ namespace AnalyzerMain
                 // Add all explorers in the Explorer palette (categorized in one subtype per instrument)
                 if (cmdLineOptions.IsDebugMode)
                 {
-                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory == ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.Explorer) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
+                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory == ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.PlotInstruments) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
                 }
                 else
                 {
-                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory == ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.Explorer) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
+                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory == ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.PlotInstruments) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
                 }
 
                 symbolPaletteHandler.AddExplorerToPalette(instrumentsToBeAdded.Item2);
@@ -182,11 +182,11 @@ namespace AnalyzerMain
                 // Load all video player. The code is debug/release mode independend!
                 if (cmdLineOptions.GetThirdPartyVendor() == "Campden")
                 {
-                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.PaletteCategory == ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.Video) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
+                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.PaletteCategory == ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.PlotInstruments) && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
                 }
                 else
                 {
-                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.PaletteCategory == ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.Video) && x.UniqueName == "BranelorVideoPlayer" && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
+                    instrumentsToBeAdded = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.PaletteCategory == ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.PlotInstruments) && x.UniqueName == "BranelorVideoPlayer" && x.OperationMode == "Analyzer" && CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
                 }
 
                 symbolPaletteHandler.AddVideosToPalette(instrumentsToBeAdded.Item2);
@@ -438,24 +438,24 @@ namespace AnalyzerMain
 
             if (!cmdLineOptions.IsTestMode)
             {
-                result = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.Explorer) &&
+                result = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.PlotInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.ExchangeInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.AlgorithmInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.CommunicationInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.ComplexMaths) &&
-                                                                                                     x.PaletteCategory != ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.Video) &&
+                                                                                                     x.PaletteCategory != ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.PlotInstruments) &&
                                                                                                      x.StatusTag != "TestMode" &&
                                                                                                      x.OperationMode == "Analyzer" &&
                                                                                                      CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
             }
             else
             {
-                result = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.Explorer) &&
+                result = InstrumentFactory.GetAllInstrumentDescriptionsGroupedByPaletteCategory(x => x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.PlotInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.ExchangeInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.AlgorithmInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.CommunicationInstruments) &&
                                                                                                      x.DeviceCategory != ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.ComplexMaths) &&
-                                                                                                     x.PaletteCategory != ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.Video) &&
+                                                                                                     x.PaletteCategory != ExtensionEnumerations.GetPaletteCategoryDisplayString(ExtensionEnumerations.PaletteCategory.PlotInstruments) &&
                                                                                                      x.OperationMode == "Analyzer" &&
                                                                                                      CheckWhetherToPlotInstrument(x, AppSettings.AnalyzerEdition));
             }
