@@ -10,6 +10,7 @@ using System.Windows.Input;
 using WpfTools.MVVM;
 using Branelor.MeaConfigurations;
 using CaldaNor;
+using CommonInstruments.CommonBurstAnalyzer.Accessories;
 
 namespace CommonInstruments.CommonBurstAnalyzer
 {

@@ -2,23 +2,14 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
-using CommonInstruments.CommonCrossChannelInstrument.ViewModels;
 using NorneMex.Core.Streams;
 using Branelor.DataStream;
 using BranelorDisplayControls.Common;
 using WelraTra.Helper;
 using Branelor.MeaConfigurations;
-using CyvoMex.BRANELORPlugin;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Lists;
-using NorneMex.Core.Protocols;
-using NorneMex.Core.Utilities;
-using NorneMex.GUI.ViewModels;
-using NorneMex.GUI.Projects;
-using NorneMex.GUI.Utilities;
-using NorneMex.GUI.Views;
 
 namespace CommonInstruments.CommonCrossChannelInstrument
 {

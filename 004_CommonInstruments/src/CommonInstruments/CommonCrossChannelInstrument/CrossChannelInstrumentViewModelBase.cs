@@ -2,7 +2,7 @@ using Branelor.MeaConfigurations;
 using CaldaNor;
 using WelraTra.Helper;
 using WelraTra.Plots.Series;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Streams;
 using System;
 using System.Collections.ObjectModel;

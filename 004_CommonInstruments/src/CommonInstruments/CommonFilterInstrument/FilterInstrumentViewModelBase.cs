@@ -5,7 +5,7 @@ using System.Linq;
 using Branelor.DspFilterNet;
 using CaldaNor;
 using LorreNia.BranelorFilterInstrument;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using CyriVan;
 using WpfTools.Binding;
 using WpfTools.MVVM;

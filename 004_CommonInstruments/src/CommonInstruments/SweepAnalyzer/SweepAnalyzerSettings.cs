@@ -117,8 +117,8 @@ namespace CommonInstruments.CommonSweepAnalyzer
         {
             AnalyzerParameters = new List<EnSweepAnalyzerParameter>
             {
-                EnSweepAnalyzerParameter.AmplitudeRatio,
-                EnSweepAnalyzerParameter.ResponseAmplitude
+                EnSweepAnalyzerParameter.PairedPulsePeakPeak,
+                EnSweepAnalyzerParameter.PeakPeak
             };
         }
 

@@ -10,8 +10,6 @@ using BranelorDisplayControls.SweepAnalyzerParameterDisplay;
 using Branelor.MeaConfigurations;
 using CaldaNor;
 using GalteLio.Parameter;
-using BranelorRawDataFileIO;
-using BranelorRawDataFileIO.SweepAnalyzerResults;
 using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonSweepAnalyzer

@@ -1,5 +1,4 @@
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Accessories.Progress;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
@@ -13,7 +12,6 @@ using CaldaNor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using NorneMex.Core.Ports.ItemUpdaterCore;
 
 namespace CommonInstruments.CommonSpikeSorter
 {

@@ -64,7 +64,7 @@ namespace CommonInstruments.CommonRecorder
 		{
 			Version = 1;
 			BaseFileName = "BranelorRecording";
-			Prefix = EnFilenamePrefixSuffix.DateTimeMilliSeconds;
+			Prefix = EnFilenamePrefixSuffix.DateTime;
 			PathToDataFiles = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 			AllInOneFile = false;
 		}
@@ -146,7 +146,7 @@ namespace CommonInstruments.CommonRecorder
 				case EnFilenamePrefixSuffix.Date:
 					fileName += DateTime.Now.ToString("yyyy-MM-dd");
 					break;
-				case EnFilenamePrefixSuffix.DateTimeMilliSeconds:
+				case EnFilenamePrefixSuffix.DateTime:
 					fileName += DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss");
 					break;
 				case EnFilenamePrefixSuffix.None:
@@ -163,7 +163,7 @@ namespace CommonInstruments.CommonRecorder
 				case EnFilenamePrefixSuffix.Date:
 					fileName += DateTime.Now.ToString("yyyy-MM-dd");
 					break;
-				case EnFilenamePrefixSuffix.DateTimeMilliSeconds:
+				case EnFilenamePrefixSuffix.DateTime:
 					fileName += DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss");
 					break;
 				case EnFilenamePrefixSuffix.None:

@@ -1,6 +1,7 @@
 using Branelor.DataStream;
 using CaldaNor;
 using GalteLio.UserInteraction;
+using Unit = GalteLio.UserInteraction.Unit;
 using NorneMex.Core.Instruments.TriggerHandling;
 using NorneMex.Core.Streams;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using GalteLio.Numerics;
-using GalteLio.Streams;
 
 namespace CommonInstruments.CommonSpikeDetector
 {

@@ -32,7 +32,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
             AnalyzerBinParameters = new List<EnAllSpikeAnalyzerParameter>()
             {
-                EnAllSpikeAnalyzerParameter.TotalNoofSpikesInOneInBin
+                EnAllSpikeAnalyzerParameter.Number
             };
 
             BinTime = 1000000000; // 1 second

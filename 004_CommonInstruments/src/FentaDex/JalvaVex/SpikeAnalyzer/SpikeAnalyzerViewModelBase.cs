@@ -41,12 +41,12 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
             var noBinList = new List<EnAllSpikeAnalyzerParameter>() {
                                  EnAllSpikeAnalyzerParameter.Isi,
-                                 EnAllSpikeAnalyzerParameter.FiringRate
+                                 EnAllSpikeAnalyzerParameter.Frequency
                               };
 
             var binList = new List<EnAllSpikeAnalyzerParameter>() {
-                                 EnAllSpikeAnalyzerParameter.FiringRate,
-                                 EnAllSpikeAnalyzerParameter.TotalNoofSpikesInOneInBin
+                                 EnAllSpikeAnalyzerParameter.Frequency,
+                                 EnAllSpikeAnalyzerParameter.Number
                               };
           
             this.SpikeAnalyzerOfflineDisplayViewModel = new SpikeAnalyzerOfflineDisplayViewModel(noBinList, 

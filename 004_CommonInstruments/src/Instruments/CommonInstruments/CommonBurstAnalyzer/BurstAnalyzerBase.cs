@@ -55,7 +55,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
         {
             Settings = new BurstAnalyzerSettings();
 
-            var inPortStreamSettings = new SampledDataStreamSettings(EnStreamType.Timestamps, EnStreamSpecificType.Spike, "Spike Timestamps", isRequired: true);
+            var inPortStreamSettings = new SampledDataStreamSettings(EnStreamType.Timestamps, EnStreamSpecificType.Spike, "Spike Timestamps", true);
             AddDataInPort(inPortStreamSettings);
 
             burstAnalyzerViewModel = new BurstAnalyzerViewModel(this);

@@ -42,6 +42,9 @@ namespace CommonInstruments.CommonSpikeDetector
         /// Slope value is used to detect spikes
         /// </summary>
         [Description("Slope")]
-        Slope
+        Slope,
+
+        /// <summary> Name SpikeDetectorBase uses for the threshold from the noise statistics </summary>
+        StatisticalValues = Threshold
     }
 }

@@ -14,5 +14,8 @@ namespace CommonInstruments.CommonSpikeDetector
         /// Standard deviation
         /// </summary>
         SlopeStdDev,
+
+        /// <summary> Name SpikeDetectorBase uses for SlopeAmplitude </summary>
+        Amplitude = SlopeAmplitude,
     }
 }

@@ -164,7 +164,7 @@ namespace CommonInstruments.CommonCrossChannelInstrument
             }
         }
 
-        private static ChannelLayout GetChannelLayout(IReadOnlyCollection<SinglePairwiseChannelOperation> ops)
+        private static ChannelLayout GetChannelLayout(IList<SinglePairwiseChannelOperation> ops)
         {
             // one needs at least one channel in its output layout
             int numOps = ops.Count;
@@ -228,7 +228,7 @@ namespace CommonInstruments.CommonCrossChannelInstrument
             get
             {
                 if (operationIcon == null)
-                    operationIcon = InternalResourceManager.FindResource<DrawingBrush>("PairwiseChannelBrush");
+                    operationIcon = InternalResourceManager.GetResource<DrawingBrush>("PairwiseChannelBrush");
 
                 return operationIcon;
             }

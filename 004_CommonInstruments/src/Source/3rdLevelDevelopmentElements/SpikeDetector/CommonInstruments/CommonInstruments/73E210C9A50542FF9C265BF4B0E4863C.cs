@@ -151,7 +151,7 @@ namespace CommonInstruments.CommonSpikeDetector
 							{
 								foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> item in analogInfo.ChannelStateMap.ChannelIDs)
 								{
-									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, item.Key, item.Value);
+									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, item.Key, (ButtonPanelItem.EnMeaButtonState)item.Value);
 								}
 							}
 							SpikeDetectorSettings.ChannelStateMap = analogInfo.ChannelStateMap;
@@ -170,7 +170,7 @@ namespace CommonInstruments.CommonSpikeDetector
 							}
 							foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> item in SpikeDetectorSettings.ChannelStateMap.ChannelIDs)
 							{
-								spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, item.Key, item.Value);
+								spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, item.Key, (ButtonPanelItem.EnMeaButtonState)item.Value);
 							}
 						}
 					}
@@ -186,7 +186,7 @@ namespace CommonInstruments.CommonSpikeDetector
 							{
 								if (analogInfo.ChannelStateMap != null && analogInfo.ChannelStateMap.ChannelIDs.ContainsKey(hwid))
 								{
-									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, hwid, analogInfo.ChannelStateMap.ChannelIDs[hwid]);
+									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, hwid, (ButtonPanelItem.EnMeaButtonState)analogInfo.ChannelStateMap.ChannelIDs[hwid]);
 								}
 								else
 								{
@@ -211,7 +211,7 @@ namespace CommonInstruments.CommonSpikeDetector
 							{
 								if (analogInfo.ChannelStateMap != null && analogInfo.ChannelStateMap.ChannelIDs.ContainsKey(hwid))
 								{
-									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, hwid, SpikeDetectorSettings.ChannelStateMap.ChannelIDs[hwid]);
+									spikeDetectorViewModel.MultiwellLayoutViewModel.SetButtonSelected(0, hwid, (ButtonPanelItem.EnMeaButtonState)SpikeDetectorSettings.ChannelStateMap.ChannelIDs[hwid]);
 								}
 								else
 								{

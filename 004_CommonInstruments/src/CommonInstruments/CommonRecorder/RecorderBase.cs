@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Branelor.DataInterface;
+using Branelor.DeviceTools;
+using CaldaNor;
+using CommonInstruments.CommonRecorder.StreamInfoControl;
+using GalteLio.InstrumentManagement;
+using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Contracts;
+using NorneMex.Core.Instruments.TriggerHandling;
+using NorneMex.Core.Ports;
+using NorneMex.Core.Streams;
+
+namespace CommonInstruments.CommonRecorder
+{
+    /// <summary>
+    /// Base of the recorders: writes the streams it receives into a recording (raw data file and settings file,
+    /// <see cref="RecordingFileWriter"/>) and beside it an html page with the settings of the instruments.
+    /// </summary>
+    public abstract class RecorderBase : DataProcessingInstrument, IRecorder
+    {
+        protected RecorderViewModel recorderViewModel;
+
+        private readonly object recordingLock = new object();
+        private RecordingFileWriter recordingFileWriter;
+        private bool isRecorderEnabled = true;
+        private bool isStartStopTriggerEnabled;
+        private string experimentXmlString;
+        private List<XElement> instrumentXmlElements = new List<XElement>();
+        private List<string> instrumentSettingsHtml = new List<string>();
+        private string dataSourceName;
+        private List<ReRecordingInfo> reRecordingInfos;
+        private DateTime recorderStart;
+
+        public event Action<string> EvtFileName;
+
+        public RecorderSettings RecorderSettings
+        {
+            get { return (RecorderSettings)Settings; }
+            set { Settings = value; }
+        }
+
+        protected RecorderBase()
+        {
+            Settings = new RecorderSettings { TriggerSetup = new TriggerSetup() };
+            AddDataInPort(new StreamSettings(EnStreamType.GenericContinuous, EnStreamSpecificType.Default, "Recorded Data", true));
+            recorderViewModel = new RecorderViewModel(this);
+            recorderViewModel.InitializeTriggerSetup(false, RecorderSettings.TriggerSetup);
+        }
+
+        public bool IsRecording
+        {
+            get { return recordingFileWriter != null; }
+        }
+
+        /// <summary> Number of arrays of the multiwell layout of the recorded streams. </summary>
+        public int GetNumberOfMultiwellArrays()
+        {
+            StreamSettings withLayout = GetRecordedStreams().FirstOrDefault(s => s.MeaLayout != null);
+            return withLayout?.MeaLayout.GetNumberOfArrays() ?? 0;
+        }
+
+        protected List<StreamSettings> GetRecordedStreams()
+        {
+            return Ports.GetDataInPorts().SelectMany(port => port.InPortStreamSettings).ToList();
+        }
+
+        public virtual void SetOriginalFileName(string originalFileName) { }
+
+        /// <summary> Lets an offline recorder name the recording its data come from. </summary>
+        protected virtual void SetOriginalFileNameInExperimentElement(XElement experimentElement) { }
+
+        public void EnableRecorder(bool enable)
+        {
+            isRecorderEnabled = enable;
+            recorderViewModel.IsRecorderEnabled = enable;
+        }
+
+        public void EnableStartStopTrigger(bool enable)
+        {
+            isStartStopTriggerEnabled = enable;
+            HandleStartStopTriggerConfigChanged();
+        }
+
+        public void SetExperimentXmlString(string serializedInstrumentsAndConnections)
+        {
+            experimentXmlString = serializedInstrumentsAndConnections;
+        }
+
+        public void SetInstrumentXmlElements(List<XElement> elements)
+        {
+            instrumentXmlElements = elements ?? new List<XElement>();
+        }
+
+        public void SetInstrumentSettingsHtml(List<string> html)
+        {
+            instrumentSettingsHtml = html ?? new List<string>();
+        }
+
+        public void SetDataAcquisitionInfo(string name, DeviceID deviceID, List<ReRecordingInfo> reRecInfo = null)
+        {
+            dataSourceName = name;
+            reRecordingInfos = reRecInfo;
+        }
+
+        public void SetDataPath(string pathToRecorderDataFiles)
+        {
+            RecorderSettings.PathToDataFiles = pathToRecorderDataFiles;
+            recorderViewModel.PathToDataFilesChanged();
+        }
+
+        public void OverrideFileNameCreation(bool enableOverride, string fileNameOverride)
+        {
+            RecorderSettings.SkipFileNameCreation = enableOverride;
+            if (enableOverride)
+            {
+                RecorderSettings.ActualFileName = fileNameOverride;
+            }
+        }
+
+        public void SetRecorderTimeFromStandyMode()
+        {
+            recorderStart = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Opens a new recording of the streams at the in-ports.
+        /// </summary>
+        public ResultTuple StartRecorder(bool fromTrigger, Guid? defineFileGuid)
+        {
+            if (!isRecorderEnabled)
+            {
+                return ResultTuple.CreateOkTuple();
+            }
+
+            lock (recordingLock)
+            {
+                if (recordingFileWriter != null)
+                {
+                    return ResultTuple.CreateOkTuple();
+                }
+
+                try
+                {
+                    string pathWithBaseFileName = RecorderSettings.CreateActualFileNameWithPath();
+                    Directory.CreateDirectory(RecorderSettings.PathToDataFiles);
+                    var writer = new RecordingFileWriter { SubtractFirstTimeStamp = RecorderSettings.SubtractFirstTimeStamp };
+                    writer.Open(pathWithBaseFileName, GetRecordedStreams(), defineFileGuid ?? Guid.NewGuid(), "SolneNor Analyzer", GetType().Assembly.GetName().Version?.ToString(), RecorderSettings.FileDescription);
+                    recorderStart = DateTime.Now;
+                    recordingFileWriter = writer;
+                }
+                catch (IOException e)
+                {
+                    return ResultTuple.CreateFailTuple(e.Message);
+                }
+            }
+
+            recorderViewModel.UpdateActualFileName();
+            EvtFileName?.Invoke(RecorderSettings.ActualFileName);
+            return ResultTuple.CreateOkTuple();
+        }
+
+        /// <summary>
+        /// Closes the recording: finishes the raw data file, writes the settings file and the settings page.
+        /// </summary>
+        public ResultTuple StopRecorder(bool isIoError, bool fromTrigger)
+        {
+            RecordingFileWriter writer;
+            lock (recordingLock)
+            {
+                writer = recordingFileWriter;
+                recordingFileWriter = null;
+            }
+            if (writer == null)
+            {
+                return ResultTuple.CreateOkTuple();
+            }
+
+            var dataFileInfo = new DataFileInfo
+            {
+                AllInOneFile = true,
+                DateTimeRecorderStart = recorderStart,
+                DateTimeRecorderStop = DateTime.Now,
+                SwVersion = GetType().Assembly.GetName().Version?.ToString(),
+                DataSource = dataSourceName,
+                ReRecordingInfos = reRecordingInfos,
+            };
+            var header = new RecorderSettingsXmlHeader
+            {
+                ProgramName = "SolneNor Analyzer",
+                ProgramVersion = dataFileInfo.SwVersion,
+                FileDate = recorderStart,
+                CultureName = System.Globalization.CultureInfo.CurrentCulture.Name,
+                Description = RecorderSettings.FileDescription,
+            };
+
+            string experiment = null;
+            if (!string.IsNullOrEmpty(experimentXmlString))
+            {
+                XElement experimentElement = XElement.Parse(experimentXmlString);
+                SetOriginalFileNameInExperimentElement(experimentElement);
+                experiment = experimentElement.ToString();
+            }
+
+            try
+            {
+                writer.Close(dataFileInfo, header, experiment);
+                WriteSettingsHtml(writer.PathWithBaseFileName + "." + RecorderSettings.HtmlFileExtension, Path.GetFileName(writer.DataFileName));
+            }
+            catch (IOException e)
+            {
+                return ResultTuple.CreateFailTuple(e.Message);
+            }
+
+            return ResultTuple.CreateOkTuple();
+        }
+
+        private void WriteSettingsHtml(string fileName, string dataFileName)
+        {
+            var list = new XElement("ul");
+            HtmlHelper.AddListElementLink(list, dataFileName, dataFileName);
+            foreach (string html in instrumentSettingsHtml)
+            {
+                HtmlHelper.AddListElementValue(list, html);
+            }
+            var doc = new XDocument(new XElement("html", new XElement("body", new XElement("h1", RecorderSettings.ActualFileName), list)));
+            HtmlHelper.WriteHtmlDocument(doc, fileName);
+        }
+
+        public ResultTuple HandleStart(bool fromTrigger)
+        {
+            return StartRecorder(fromTrigger, null);
+        }
+
+        public ResultTuple HandleStop(bool fromTrigger)
+        {
+            return StopRecorder(false, fromTrigger);
+        }
+
+        /// <summary> The trigger configuration of a recorded stream changed. </summary>
+        public void HandleTriggerConfigChange(RecorderStreamInfo streamInfo)
+        {
+            SetTriggerIntervalHandlers();
+        }
+
+        /// <summary> Start and stop of the recording follow the recorder's trigger setup when the trigger is enabled. </summary>
+        public void SetTriggerIntervalHandlers()
+        {
+            triggerSetups = isStartStopTriggerEnabled && RecorderSettings.TriggerSetup != null ? new List<TriggerSetup> { RecorderSettings.TriggerSetup } : null;
+        }
+
+        public void HandleStartStopTriggerConfigChanged()
+        {
+            SetTriggerIntervalHandlers();
+            recorderViewModel.IsStartStopTriggerEnabled = isStartStopTriggerEnabled;
+        }
+
+        protected override void HandleStartTrigger(WorkingInterval wi)
+        {
+            StartRecorder(true, null);
+        }
+
+        protected override void HandleStopTrigger(WorkingInterval wi)
+        {
+            StopRecorder(false, true);
+        }
+
+        public override ResultTuple SetSettingsFromXmlString(string xmlSettingsNodeString, string pathToConfigFiles)
+        {
+            ResultTuple result = RecorderSettings.LoadFromXmlString(xmlSettingsNodeString);
+            if (result.IsOK())
+            {
+                UserDefinedInstrumentName = RecorderSettings.UserDefinedName;
+                recorderViewModel.UserDefinedInstrumentName = RecorderSettings.UserDefinedName;
+            }
+            return result;
+        }
+
+        public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
+        {
+            notifyOutPort = false;
+            recorderViewModel.IsMultiwell = GetNumberOfMultiwellArrays() > 1;
+        }
+
+        protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
+        {
+            recorderViewModel.IsDataAcquisitionRunning = true;
+            return isStartStopTriggerEnabled ? ResultTuple.CreateOkTuple() : StartRecorder(false, null);
+        }
+
+        protected override ResultTuple DoStopDataProcessing()
+        {
+            recorderViewModel.IsDataAcquisitionRunning = false;
+            return StopRecorder(false, false);
+        }
+
+        protected override ResultTuple DoSuspendDataProcessing()
+        {
+            return ResultTuple.CreateOkTuple();
+        }
+
+        protected override ResultTuple DoResumeDataProcessing(long currentTimeStampInNanoSeconds)
+        {
+            return ResultTuple.CreateOkTuple();
+        }
+
+        /// <summary> Writes the data received into the recording. </summary>
+        protected override void DoContinuousWork(DataEventArgs dataEventArgs)
+        {
+            lock (recordingLock)
+            {
+                if (recordingFileWriter == null)
+                {
+                    return;
+                }
+
+                Guid stream = dataEventArgs.StreamID.Guid;
+                switch (dataEventArgs)
+                {
+                    case DataPacketEventArgs packet:
+                        recordingFileWriter.WritePacket(stream, packet.DataPacket);
+                        break;
+                    case DataSegmentEventArgs segment:
+                        recordingFileWriter.WriteSegment(stream, segment.Segment);
+                        break;
+                    case DataSweepsEventArgs sweeps:
+                        foreach (var sweep in sweeps.Sweeps.Values.SelectMany(s => s))
+                        {
+                            recordingFileWriter.WriteSegment(stream, sweep);
+                        }
+                        break;
+                    case EventTimestampsEventArgs evt:
+                        recordingFileWriter.WriteEvent(stream, evt.Event);
+                        break;
+                    case SpikeTimestampsEventArgs timeStamps:
+                        recordingFileWriter.WriteTimeStamps(stream, timeStamps.Timestamp);
+                        break;
+                }
+            }
+        }
+
+        protected override void HandleUserDefinedInstrumentNameChanged()
+        {
+            recorderViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
+        }
+    }
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
+using Branelor.DataInterface;
+using Branelor.DataStream;
+using Branelor.RawDataFileIO;
+using NorneMex.Core.Streams;
+
+namespace CommonInstruments.CommonRecorder
+{
+    /// <summary>
+    /// Writes the streams a recorder receives into a recording: the raw data file with 020's Writer
+    /// (<c>base.msrd</c>) and the settings file (<c>base.msrs</c>: recorder header, stream settings, experiment).
+    /// </summary>
+    public class RecordingFileWriter
+    {
+        public const string FileMagic = "SOLNENOR_SUITE";
+
+        private readonly Writer writer = new Writer { Magic = FileMagic };
+        private readonly List<StreamSettings> streams = new List<StreamSettings>();
+        private long timeStampOffset = -1;
+        private long lastTimeStamp;
+
+        public string PathWithBaseFileName { get; private set; }
+
+        public string DataFileName { get; private set; }
+
+        public string SettingsFileName { get; private set; }
+
+        public Guid FileGuid { get; private set; }
+
+        /// <summary> Subtract the first time stamp received, so that the recording starts at 0. </summary>
+        public bool SubtractFirstTimeStamp { get; set; }
+
+        /// <summary>
+        /// Opens the raw data file and writes the headers of the given streams.
+        /// </summary>
+        public void Open(string pathWithBaseFileName, IEnumerable<StreamSettings> recordedStreams, Guid fileGuid, string programName, string programVersion, string comment)
+        {
+            PathWithBaseFileName = pathWithBaseFileName;
+            DataFileName = pathWithBaseFileName + "." + StreamSettingsPersistent.SampledDataFileExtension;
+            SettingsFileName = pathWithBaseFileName + "." + SettingsFileHandler.SettingsExtension;
+            FileGuid = fileGuid;
+            streams.Clear();
+            streams.AddRange(recordedStreams);
+            timeStampOffset = -1;
+            lastTimeStamp = 0;
+
+            writer.Open(DataFileName);
+            writer.WriteFileHdr(new FileHeader
+            {
+                DateTicks = DateTime.Now.Ticks,
+                ProgramName = programName,
+                ProgramVersion = programVersion,
+                Guid = fileGuid,
+                Comment = comment ?? string.Empty,
+            });
+
+            var header = new RecordingHeader { RecordingID = 0, RecordingType = "Continuous", Label = "Recording 0", TimeStamp = 0 };
+            foreach (StreamSettings stream in streams)
+            {
+                if (stream.InfoStream == null)
+                {
+                    continue;
+                }
+                InfoStreamBase info = stream.InfoStream.Copy();
+                info.Stream = stream.StreamID.Guid;
+                if (info is InfoStreamAnalog analog) header.AnalogStreams[info.Stream] = analog;
+                else if (info is InfoStreamSegment segment) header.SegmentStreams[info.Stream] = segment;
+                else if (info is InfoStreamEvent evt) header.EventStreams[info.Stream] = evt;
+                else if (info is InfoStreamTimeStamp timeStamp) header.TimeStampStreams[info.Stream] = timeStamp;
+                else if (info is InfoStreamFrame frame) header.FrameStreams[info.Stream] = frame;
+            }
+            writer.WriteRecordingHdr(header);
+        }
+
+        private long Shift(long timeStamp)
+        {
+            if (timeStampOffset < 0)
+            {
+                timeStampOffset = SubtractFirstTimeStamp ? timeStamp : 0;
+            }
+            return timeStamp - timeStampOffset;
+        }
+
+        public void WritePacket(Guid stream, RawDataPacket<int> packet)
+        {
+            foreach (var chunk in packet.Data.Values)
+            {
+                writer.WriteAnalog(stream, chunk.ID, Shift(chunk.TimeStamp), chunk.Data, sizeof(int));
+            }
+            lastTimeStamp = Math.Max(lastTimeStamp, Shift(packet.To));
+        }
+
+        public void WriteSegment(Guid stream, DataSegment<int> segment)
+        {
+            writer.WriteSegment(stream, segment.SegmentID, Shift(segment.TimeStamp), segment.Segments, sizeof(int), segment.Tag);
+            lastTimeStamp = Math.Max(lastTimeStamp, Shift(segment.TimeStamp));
+        }
+
+        public void WriteEvent(Guid stream, DataEvent<int> evt)
+        {
+            writer.WriteEvent(stream, evt.EventID, Shift(evt.TimeStamp), evt.Duration, evt.Info, sizeof(int));
+            lastTimeStamp = Math.Max(lastTimeStamp, Shift(evt.TimeStamp + evt.Duration));
+        }
+
+        public void WriteTimeStamps(Guid stream, DataTimeStamp timeStamps)
+        {
+            var shifted = new TimeStamp[timeStamps.TimeStamps.Length];
+            for (int i = 0; i < shifted.Length; i++)
+            {
+                shifted[i] = new TimeStamp(Shift(timeStamps.TimeStamps[i].Timestamp), timeStamps.TimeStamps[i].Tag);
+            }
+            writer.WriteTimeStamp(stream, timeStamps.TimeStampID, Shift(timeStamps.From), Shift(timeStamps.To), shifted);
+            lastTimeStamp = Math.Max(lastTimeStamp, Shift(timeStamps.To));
+        }
+
+        /// <summary>
+        /// Finishes the raw data file and writes the settings file of the recording.
+        /// </summary>
+        public void Close(DataFileInfo dataFileInfo, RecorderSettingsXmlHeader settingsHeader, string experimentXml)
+        {
+            writer.FinishRecording(lastTimeStamp);
+            writer.Close();
+
+            dataFileInfo.TimeOffsetLastRecordedData = lastTimeStamp;
+            var settings = new StreamSettingsPersistent(dataFileInfo);
+            settings.AllSettings.AddRange(streams);
+            settingsHeader.Guid = FileGuid;
+
+            var root = new XElement("Recording", XElement.Parse(settingsHeader.GetXmlString()), XElement.Parse(settings.ToXmlString()));
+            if (!string.IsNullOrEmpty(experimentXml))
+            {
+                root.Add(XElement.Parse(experimentXml));
+            }
+            new XDocument(root).Save(SettingsFileName);
+        }
+    }
+}
