@@ -59,10 +59,10 @@ namespace CommonInstruments.CommonBurstAnalyzer
 			//Create a burst analyzer without instance
 			if (burstAnalyzer == null)
 			{
-				BurstAnalyzerSettings = new BurstAnalyzerSettings();
 				BurstAnalyzerDisplayViewModel = new BurstAnalyzerDisplayViewModel();
 				BurstAnalyzerParameterDisplayViewModel = new BurstAnalyzerParameterDisplayViewModel();
 				NetworkBurstAnalyzerParameterDisplayViewModel = new NetworkBurstAnalyzerParameterDisplayViewModel();
+				BurstAnalyzerSettings = new BurstAnalyzerSettings();
 				userDefinedInstrumentName = "Demo Burst Analyzer";
 			}
 			//Create a burst analyzer with a burst analyzer instance

@@ -45,7 +45,7 @@ namespace CommonInstruments.CommonCrossChannelInstrument
       /// <returns>A tuple containing the modified input layout and the unchanged channel state map.</returns>
       public override Tuple<MeaLayout, ChannelStateMap> GetOutputLayout(MeaLayout inputLayout, ChannelStateMap channelStateMap)
       {
-         MeaLayout modifiedOutputLayout = inputLayout;
+         MeaLayout modifiedOutputLayout = MeaLayout.GetMeaLayoutForArray(0, inputLayout);
 
          ElectrodeArrayInfo outputElectrodeInfo = modifiedOutputLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.First();
          outputElectrodeInfo.ArrayCreationType = "ComRef";

@@ -60,19 +60,36 @@ namespace CommonInstruments.CommonRecorder
             var header = new RecordingHeader { RecordingID = 0, RecordingType = "Continuous", Label = "Recording 0", TimeStamp = 0 };
             foreach (StreamSettings stream in streams)
             {
-                if (stream.InfoStream == null)
-                {
-                    continue;
-                }
-                InfoStreamBase info = stream.InfoStream.Copy();
-                info.Stream = stream.StreamID.Guid;
-                if (info is InfoStreamAnalog analog) header.AnalogStreams[info.Stream] = analog;
-                else if (info is InfoStreamSegment segment) header.SegmentStreams[info.Stream] = segment;
-                else if (info is InfoStreamEvent evt) header.EventStreams[info.Stream] = evt;
-                else if (info is InfoStreamTimeStamp timeStamp) header.TimeStampStreams[info.Stream] = timeStamp;
-                else if (info is InfoStreamFrame frame) header.FrameStreams[info.Stream] = frame;
+                AddStream(header, stream.StreamID.Guid, stream.InfoStream);
             }
             writer.WriteRecordingHdr(header);
+        }
+
+        private static void AddStream(RecordingHeader header, Guid stream, InfoStreamBase info)
+        {
+            switch (info)
+            {
+                case InfoStreamAnalog analog:
+                    header.AddAnalogStream(stream, analog.SourceStream, analog.DataSubType, analog.Label);
+                    foreach (InfoChannel channel in analog.Entities.GetItems().Values) header.AddAnalogStreamChannel(stream, channel);
+                    break;
+                case InfoStreamSegment segment:
+                    header.AddSegmentStream(stream, segment.SourceStream, segment.DataSubType, segment.Label);
+                    foreach (InfoSegment entity in segment.Entities.GetItems().Values) header.AddSegmentStreamEntity(stream, entity);
+                    break;
+                case InfoStreamEvent evt:
+                    header.AddEventStream(stream, evt.SourceStream, evt.DataSubType, evt.Label);
+                    foreach (InfoEvent entity in evt.Entities.GetItems().Values) header.AddEventStreamEntity(stream, entity);
+                    break;
+                case InfoStreamTimeStamp timeStamp:
+                    header.AddTimeStampStream(stream, timeStamp.SourceStream, timeStamp.DataSubType, timeStamp.Label);
+                    foreach (InfoTimeStamp entity in timeStamp.Entities.GetItems().Values) header.AddTimeStampStreamEntity(stream, entity);
+                    break;
+                case InfoStreamFrame frame:
+                    header.AddFrameStream(stream, frame.SourceStream, frame.DataSubType, frame.Label);
+                    foreach (InfoFrame entity in frame.Entities.GetItems().Values) header.AddFrameStreamEntity(stream, entity);
+                    break;
+            }
         }
 
         private long Shift(long timeStamp)

@@ -257,10 +257,10 @@ namespace CommonInstruments.CommonSpikeSorter
                     continue;
 
                 int streamKey = spikeSweeps.Value.First().SegmentID;
-                streamsCheckedForSweeps[streamKey] = false;
                 int hwid;
                 if (!SegmentIdToHwId.TryGetValue(streamKey, out hwid))
                     continue;
+                streamsCheckedForSweeps[hwid] = false;
 
                 //Spikesorting
                 List<DataSegment<int>> sortedSegmentList = new List<DataSegment<int>>(spikeSweeps.Value.Count);

@@ -23,6 +23,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         public SpikeAnalyzerAlgorithm()
         {
             this.lastTimeStamp = Int64.MinValue;
+            this.histogram = new long[numberOfHistogramColumns];
         }
 
         public void AnalyzeTimestamps(SpikeTimestampsEventArgs timestampsEventArgs, out List<SpikeAnalyzerData> analyzerData, out List<SpikeAnalyzerData> analyzerDataBin)

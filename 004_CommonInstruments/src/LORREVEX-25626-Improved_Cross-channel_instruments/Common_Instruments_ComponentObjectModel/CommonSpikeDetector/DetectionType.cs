@@ -45,6 +45,11 @@ namespace CommonInstruments.CommonSpikeDetector
         Slope,
 
         /// <summary> Name SpikeDetectorBase uses for the threshold from the noise statistics </summary>
-        StatisticalValues = Threshold
+        StatisticalValues = Threshold,
+
+        /// <summary> Names the offline spike detector view model (014) offers, numbered as Threshold, ManualThreshold, Slope </summary>
+        none = Threshold,
+        negative = ManualThreshold,
+        positive = Slope
     }
 }

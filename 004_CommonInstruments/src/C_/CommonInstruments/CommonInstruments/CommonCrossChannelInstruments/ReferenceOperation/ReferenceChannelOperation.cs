@@ -81,9 +81,10 @@ namespace CommonInstruments.CommonCrossChannelInstrument
             // modification of the input layout should at best be restricted to the 
             // changing of the mapping type to reference
 
-            inputLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.First().ArrayCreationType = "SimRef";
+            MeaLayout outputLayout = MeaLayout.GetMeaLayoutForArray(0, inputLayout);
+            outputLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.First().ArrayCreationType = "SimRef";
 
-            return new Tuple<MeaLayout, ChannelStateMap>(inputLayout, channelStateMap);
+            return new Tuple<MeaLayout, ChannelStateMap>(outputLayout, channelStateMap);
         }
 
         /// <summary>
