@@ -10,6 +10,7 @@ using System.Windows.Input;
 using WpfTools.MVVM;
 using Branelor.MeaConfigurations;
 using CaldaNor;
+using CommonInstruments.CommonBurstAnalyzer.Accessories;
 
 namespace CommonInstruments.CommonBurstAnalyzer
 {
@@ -58,10 +59,10 @@ namespace CommonInstruments.CommonBurstAnalyzer
 			//Create a burst analyzer without instance
 			if (burstAnalyzer == null)
 			{
-				BurstAnalyzerSettings = new BurstAnalyzerSettings();
 				BurstAnalyzerDisplayViewModel = new BurstAnalyzerDisplayViewModel();
 				BurstAnalyzerParameterDisplayViewModel = new BurstAnalyzerParameterDisplayViewModel();
 				NetworkBurstAnalyzerParameterDisplayViewModel = new NetworkBurstAnalyzerParameterDisplayViewModel();
+				BurstAnalyzerSettings = new BurstAnalyzerSettings();
 				userDefinedInstrumentName = "Demo Burst Analyzer";
 			}
 			//Create a burst analyzer with a burst analyzer instance

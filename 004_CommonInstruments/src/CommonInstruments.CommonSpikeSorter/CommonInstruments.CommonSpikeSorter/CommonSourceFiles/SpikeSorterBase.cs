@@ -1,5 +1,4 @@
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Accessories.Progress;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
@@ -13,7 +12,6 @@ using CaldaNor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using NorneMex.Core.Ports.ItemUpdaterCore;
 
 namespace CommonInstruments.CommonSpikeSorter
 {
@@ -259,10 +257,10 @@ namespace CommonInstruments.CommonSpikeSorter
                     continue;
 
                 int streamKey = spikeSweeps.Value.First().SegmentID;
-                streamsCheckedForSweeps[streamKey] = false;
                 int hwid;
                 if (!SegmentIdToHwId.TryGetValue(streamKey, out hwid))
                     continue;
+                streamsCheckedForSweeps[hwid] = false;
 
                 //Spikesorting
                 List<DataSegment<int>> sortedSegmentList = new List<DataSegment<int>>(spikeSweeps.Value.Count);

@@ -42,6 +42,14 @@ namespace CommonInstruments.CommonSpikeDetector
         /// Slope value is used to detect spikes
         /// </summary>
         [Description("Slope")]
-        Slope
+        Slope,
+
+        /// <summary> Name SpikeDetectorBase uses for the threshold from the noise statistics </summary>
+        StatisticalValues = Threshold,
+
+        /// <summary> Names the offline spike detector view model (014) offers, numbered as Threshold, ManualThreshold, Slope </summary>
+        none = Threshold,
+        negative = ManualThreshold,
+        positive = Slope
     }
 }
