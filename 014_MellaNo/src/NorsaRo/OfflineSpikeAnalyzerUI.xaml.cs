@@ -3,9 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CommonInstruments;
-using CommonInstruments.CommonExportInterface;
 using CommonInstruments.CommonSpikeAnalyzer;
-using CommonInstruments.CommonSpikeData;
 using BranelorDisplayControls;
 using Xceed.Wpf.Toolkit;
 

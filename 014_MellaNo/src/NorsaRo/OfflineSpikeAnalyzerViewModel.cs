@@ -1,6 +1,5 @@
 namespace MellaNo.NorsaRo
 {
-  using CommonInstruments.CommonExportInterface;
   using CommonInstruments.CommonSpikeAnalyzer;
 
   public class OfflineSpikeAnalyzerViewModel : SpikeAnalyzerViewModelBase
@@ -16,7 +15,14 @@ namespace MellaNo.NorsaRo
     public bool ExportAnalyzerResults
     {
       get => spikeAnalyzer.SpikeAnalyzerSettings.ExportAnalyzerResults;
-      set => spikeAnalyzer.SpikeAnalyzerSettings.ExportAnalyzerResults = value;
+      set
+      {
+        spikeAnalyzer.SpikeAnalyzerSettings.ExportAnalyzerResults = value;
+        if (value)
+        {
+          ((OfflineSpikeAnalyzer)spikeAnalyzer).SelectExportFile();
+        }
+      }
     }
   }
 }

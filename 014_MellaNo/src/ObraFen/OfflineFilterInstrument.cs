@@ -5,12 +5,10 @@ using System.Xml.Linq;
 using CommonInstruments.CommonFilterInstrument;
 using BranelorDisplayControls.FilterAnalyzerDisplay;
 using WelraTra.Helper;
-using LorreNia.ExtensionPoints;
 using LorreNia.BranelorFilterInstrument;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Ports;
-using NorneMex.Core.Serializer;
 using NorneMex.Core.Streams;
 using Branelor.DataStream;
 using Branelor.DeviceTools;
@@ -509,7 +507,7 @@ namespace MellaNo.ObraFen
             int numberOfStreams = inPort.InPortStreamSettings.Count;
             for (int i = 0; i < numberOfStreams; ++i)
             {
-                SampledDataStreamSettings inPortInfo = (SampledDataStreamSettings) inPort.InPortStreamSettings[0];
+                SampledDataStreamSettings inPortInfo = (SampledDataStreamSettings) inPort.InPortStreamSettings[i];
                 if (inPortInfo.PhysicalUnitInfoHandler != null)
                 {
                     FilterOfflineDisplayViewModel filterOfflineDisplayViewModel = display;
@@ -517,9 +515,9 @@ namespace MellaNo.ObraFen
                     filterOfflineDisplayViewModel.FilteredElectrodeSampleRate = inPortInfo.PhysicalUnitInfoHandler.GetSampleRate();
                     filterOfflineDisplayViewModel.ElectrodeAdcStepFactor =
                         inPortInfo.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
-                }
 
-                break;
+                    break;
+                }
             }
 
             ((OfflineFilterInstrumentViewModel) this.filterInstrumentViewModel).SetLayout(displayLayout, arrayName);

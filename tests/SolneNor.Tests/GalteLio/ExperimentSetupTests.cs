@@ -83,8 +83,8 @@ namespace SolneNor.Tests.GalteLio
             Assert.True(loaded.VersionTestResult.IsOK());
             Assert.Empty(loaded.FailedInstruments);
             Assert.Empty(loaded.FailedConnections);
-            Assert.Equal(new[] { "SweepExplorer(1) Analog/ElectrodeData -> OfflineFilterInstrument(1) Input/ElectrodeData shown",
-                                 "OfflineFilterInstrument(1) Analog/FilteredData -> OfflineSpikeDetector(2) Input/FilteredData hidden" },
+            Assert.Equal(new[] { $"SweepExplorer(1) {EnStreamType.Analog}/{EnStreamSpecificType.ElectrodeData} -> OfflineFilterInstrument(1) Input/{EnStreamSpecificType.ElectrodeData} shown",
+                                 $"OfflineFilterInstrument(1) {EnStreamType.Analog}/{EnStreamSpecificType.FilteredData} -> OfflineSpikeDetector(2) Input/{EnStreamSpecificType.FilteredData} hidden" },
                          loaded.LoadedConnections.Select(c => $"{c.OutInstrument.UniqueName}({c.OutInstrument.Instance}) {c.OutPortID.StreamType}/{c.OutPortID.StreamSpecificType}"
                                                             + $" -> {c.InInstrument.UniqueName}({c.InInstrument.Instance}) {c.InPortID.PortType}/{c.InPortID.StreamSpecificType}"
                                                             + (c.IsHidden ? " hidden" : " shown")));

@@ -10,7 +10,7 @@ namespace MellaNo.SolneRia
     using WelraTra.Helper;
     using NorneMex.Core.ExtensionDefinitions;
     using NorneMex.Core.Instruments.Accessories;
-    using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+    using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
     using NorneMex.Core.Ports;
     using NorneMex.Core.Streams;
     using Branelor.DataStream;
@@ -383,6 +383,31 @@ namespace MellaNo.SolneRia
             }
         }
 
+        /// <summary>
+        /// Tells whether the given cross-channel operation settings do not fit an electrode array of the layout:
+        /// they name a channel that is not among the array's hardware IDs.
+        /// </summary>
+        /// <param name="meaLayout">The MeaLayout.</param>
+        /// <param name="crossChannelOperationSettings">The settings of the array's cross-channel operation.</param>
+        /// <param name="hardwareIDs">The hardware IDs of the array.</param>
+        private bool AreirrelevantDictionarettingsForMultiWellLayout(MeaLayout meaLayout, CrossChannelOperationSettings crossChannelOperationSettings, List<int> hardwareIDs)
+        {
+            IEnumerable<ChannelIdentifier> channels;
+            switch (crossChannelOperationSettings)
+            {
+                case ReferenceOperationSettings referenceOperationSettings:
+                    channels = referenceOperationSettings.ChannelDomain;
+                    break;
+                case PairwiseChannelSettings pairwiseChannelSettings:
+                    channels = pairwiseChannelSettings.PairwiseChannelOperations.SelectMany(operation => new[] { operation.Channel1, operation.Channel2 });
+                    break;
+                default:
+                    return true;
+            }
+
+            return channels.Any(channel => channel != null && !hardwareIDs.Contains(channel.ID));
+        }
+
         /// <inheritdoc />
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
         {
@@ -647,8 +672,6 @@ namespace MellaNo.SolneRia
                 case EnStreamSettingsChangedAction.SessionInfo:
                     break;
                 case EnStreamSettingsChangedAction.McRackInstrumentTuple:
-                    break;
-                case EnStreamSettingsChangedAction.InPortDisconnected:
                     break;
                 default:
                     break;

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CommonInstruments.CommonInstrument;
 using CommonInstruments.CommonRecorder;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using NorneMex.Core.ViewModel;
 
 using Brushes = System.Windows.Media.Brushes;
 

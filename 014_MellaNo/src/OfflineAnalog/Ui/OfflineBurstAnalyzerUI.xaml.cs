@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using static Branelor.NeuroTools.NetworkBurstDetectorAlgorithm;
-using NorneMex.Core.Dialogs.ViewModel;
-using NorneMex.Core.ViewModel;
 
 
 namespace LorreNia.BranelorBurstAnalyzer

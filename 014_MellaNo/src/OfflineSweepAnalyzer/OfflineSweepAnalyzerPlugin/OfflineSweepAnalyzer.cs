@@ -8,7 +8,6 @@ using Branelor.MeaConfigurations;
 
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.ViewModel;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Streams;
 using NorneMex.Core.Ports;

@@ -13,7 +13,6 @@ namespace NorneMex.Core.Streams
         Undefiend,
         AccelerationData,
         Accelerometer,
-        Analog,
         AnalogData,
         AnalogRawData,
         AUX_ANALOG,
@@ -21,13 +20,10 @@ namespace NorneMex.Core.Streams
         Client,
         ConstantSweeps,
         CrossChannelData,
-        CutoutStream,
         CutoutValuesFilteredInt32,
         Cutouts,
         DACq,
-        DataSpikeContainerDescriptor,
         DataStreamType_Videolystore,
-        DigitalEventData,
         DigitalEvents,
         DigitalRawData,
         DigitalTtlLevel,
@@ -35,8 +31,6 @@ namespace NorneMex.Core.Streams
         ElectrodeData_SourceStream_Copy,
         ElectrodeData_Trace,
         ElectrodeData_Trace_Downsampled,
-        ElectrodeRaw,
-        ElectrodeRaw2,
         EnAnalog,
         EnAnalogEvent,
         EnAnalogIn,
@@ -52,8 +46,6 @@ namespace NorneMex.Core.Streams
         ExtEventChange,
         FilteredData,
         FilteredSignals,
-        FilterUnits,
-        FloatingPointSegment,
         Gyroscope,
         GyroscopeData,
         HighpassFiltered,
@@ -65,7 +57,6 @@ namespace NorneMex.Core.Streams
         HwDigitalOutW2100,
         ImpedanceData,
         IntegerSegment,
-        IntegerTimeStamp,
         LL,
         NeuroRadiusExtractedSpikes,
         Nx1Diagnostic,
@@ -80,10 +71,7 @@ namespace NorneMex.Core.Streams
         Quality,
         QualityData,
         RawData,
-        RawDataAnalog,
         RawSignals,
-        Sampled_Voltage,
-        Sampled_XC,
         ScuSidebandData,
         Server,
         Short,
@@ -92,10 +80,8 @@ namespace NorneMex.Core.Streams
         SingleStream,
         SmG,
         SourceStreamSpecific_electrode_Filtered,
-        Spike,
         SpikeCutouts,
         SpikeTimestamps,
-        SpikeTimestampStream,
         StimSpikeCutouts,
         Sweeps,
         TBSI,
@@ -111,6 +97,28 @@ namespace NorneMex.Core.Streams
 
         SpikeTimestamp = SpikeTimestamps,
         SpikeCutout = SpikeCutouts,
-        Tbsi = TBSI
+        Tbsi = TBSI,
+
+        // what the ports of the explorers and instruments name the same data by (the in-port takes the out-port's data):
+        // electrode data from the RawDataExplorer (its open-file dialog, 024's saved connections), into and out of the filter,
+        // into the spike detector, the cross-channel instrument and BetaScreen
+        Analog = ElectrodeData,
+        ElectrodeRaw = ElectrodeData,
+        ElectrodeRaw2 = ElectrodeData,
+        RawDataAnalog = ElectrodeData,
+        Sampled_Voltage = ElectrodeData,
+        FilterUnits = FilteredData,
+        // out of the cross-channel instrument
+        Sampled_XC = CrossChannelData,
+        // spike timestamps out of the spike detector and the SpikeExplorer, into the spike and burst analyzers
+        IntegerTimeStamp = SpikeTimestamps,
+        SpikeTimestampStream = SpikeTimestamps,
+        DigitalEventData = SpikeTimestamps,
+        Spike = SpikeTimestamps,
+        // spike cutouts out of the spike detector and the SpikeExplorer, into the spike sorter
+        CutoutStream = IntegerSegment,
+        DataSpikeContainerDescriptor = IntegerSegment,
+        // sweeps out of the SweepExplorer, into the sweep analyzer
+        FloatingPointSegment = Sweeps
     }
 }

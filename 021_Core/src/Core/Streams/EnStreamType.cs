@@ -12,7 +12,6 @@ namespace NorneMex.Core.Streams
         GenericTriggered,
         CombinedTimestampsAndSegments,
         Analog,
-        AnalogData,
         AuxData,
         AUXSignal,
         Current,
@@ -20,16 +19,12 @@ namespace NorneMex.Core.Streams
         DetectedSpikes,
         DetectedSpikesWaveform8,
         DigitalData,
-        Electrode,
         ElectrodeRawData,
         EnAnalogInStream,
         EnDigitalInStream,
         EnElectrodeStream,
         EnEventStream,
-        EnRawData,
         EnSegmentStream,
-        EnSpikeSweeps,
-        EnSpikeTimestamps,
         EnTimeStampStream,
         Event,
         Framelike,
@@ -37,17 +32,13 @@ namespace NorneMex.Core.Streams
         LevelStream,
         Nx1,
         Quality,
-        Sampled,
-        Sampled16BitData,
         SamplingAttributeStream,
         Segment,
         Spike,
-        SPIKE_CUT_OUT,
         SpikeCutouts,
         SpikeDetector,
         SpikeTimestamps,
         StimSpikeCutouts,
-        StreamDFx,
         Sweep,
         Tags,
         TbsiQuality,
@@ -60,6 +51,21 @@ namespace NorneMex.Core.Streams
 
         TimeStamp = Timestamps,
         SpikeTimeStamps = SpikeTimestamps,
-        TriggerEvents = TriggerEvent
+        TriggerEvents = TriggerEvent,
+
+        // what the ports of the explorers and instruments name the same data by (EnStreamSpecificType tells them apart further):
+        // electrode data (filter, spike detector, cross-channel; MellaNo's instruments look the ports up as EnRawData, Electrode)
+        AnalogData = Analog,
+        Sampled = Analog,
+        EnRawData = Analog,
+        Electrode = Analog,
+        // spike cutouts out of the spike detector (EnSpikeSweeps in MellaNo) and the SpikeExplorer, into the spike sorter
+        EnSpikeSweeps = Segment,
+        SPIKE_CUT_OUT = Segment,
+        Sampled16BitData = Segment,
+        // spike timestamps out of the spike detector (EnSpikeTimestamps in MellaNo)
+        EnSpikeTimestamps = Timestamps,
+        // sweeps out of the SweepExplorer, into the sweep analyzer
+        StreamDFx = Sweep
     }
 }

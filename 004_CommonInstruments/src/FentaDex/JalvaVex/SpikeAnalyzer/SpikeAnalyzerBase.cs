@@ -10,7 +10,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         protected SpikeAnalyzerBase()
         {
             SampledDataStreamSettings spikeTimestampsStreamSetting = new SampledDataStreamSettings(
-                EnStreamType.DigitalData, EnStreamSpecificType.DigitalEventData, "Spike Timestamps", true);
+                EnStreamType.Timestamps, EnStreamSpecificType.DigitalEventData, "Spike Timestamps", true);
 
             this.AddDataInPort(spikeTimestampsStreamSetting);
             this.analyzer = new Analyzer();

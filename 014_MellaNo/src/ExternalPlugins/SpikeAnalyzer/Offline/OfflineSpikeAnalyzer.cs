@@ -67,6 +67,8 @@ namespace MellaNo.NorsaRo
 
         private string exportDataDirectory;
 
+        private string exportFileName;
+
         public OfflineSpikeAnalyzer()
         {
             isOfflineInstrument = true;
@@ -545,33 +547,28 @@ namespace MellaNo.NorsaRo
                 return;
             }
 
-            var fileDialog = new SaveFileDialog()
+            // the file is chosen on the UI path (when the export is switched on); ask there if it has not been chosen yet
+            if (exportFileName == null)
             {
-                DefaultExt = ".txt",
-                Filter = "Spike Analyzer ASCII Export (*.txt)|*.txt|All files (*.*)|*.*",
-                InitialDirectory = exportDataDirectory,
-                OverwritePrompt = false,
-            };
-
-            var dialogResult = fileDialog.ShowDialog();
+                UIAction.Invoke(SelectExportFile);
+            }
 
             // anaholic code section pattern
             lock (testLock) // post: lock released 
             {
-                if (dialogResult == true)
+                if (exportFileName != null)
                 {
-                    exportDataDirectory = Path.GetDirectoryName(fileDialog.FileName);
                     mapArrayIndexToFilename = new Dictionary<int, string>();
 
                     if (IsMultiWell(inPortStreamSettings.MeaLayout))
                     {
-                        GenerateHeaderForExportData(fileDialog, inPortStreamSettings, inPortStreamSettings.SelectedArrayIndex);
+                        GenerateHeaderForExportData(exportFileName, inPortStreamSettings, inPortStreamSettings.SelectedArrayIndex);
                     }
                     else
                     {
                         for (int i = 0; i < inPortStreamSettings.MeaLayout.GetNumberOfArrays(); i++)
                         {
-                            GenerateHeaderForExportData(fileDialog, inPortStreamSettings, i);
+                            GenerateHeaderForExportData(exportFileName, inPortStreamSettings, i);
                         }
                     }
                 }
@@ -582,9 +579,38 @@ namespace MellaNo.NorsaRo
             }
         }
 
-        private void GenerateHeaderForExportData(SaveFileDialog settings, StreamSettings SelectedDataInPortSettings, int arrayIndex)
+        /// <summary>
+        /// Lets the user choose the file the analyzer results are exported to (UI path); the processing writes to it.
+        /// </summary>
+        public void SelectExportFile()
         {
-            string fileName = GetFileNameForArray(settings.FileName, SelectedDataInPortSettings.MeaLayout, arrayIndex);
+            if (string.IsNullOrEmpty(exportDataDirectory))
+            {
+                exportDataDirectory = exportDataPath;
+            }
+
+            var fileDialog = new SaveFileDialog()
+            {
+                DefaultExt = ".txt",
+                Filter = "Spike Analyzer ASCII Export (*.txt)|*.txt|All files (*.*)|*.*",
+                InitialDirectory = exportDataDirectory,
+                OverwritePrompt = false,
+            };
+
+            if (fileDialog.ShowDialog() == true)
+            {
+                exportFileName = fileDialog.FileName;
+                exportDataDirectory = Path.GetDirectoryName(fileDialog.FileName);
+            }
+            else
+            {
+                exportFileName = null;
+            }
+        }
+
+        private void GenerateHeaderForExportData(string exportFileName, StreamSettings SelectedDataInPortSettings, int arrayIndex)
+        {
+            string fileName = GetFileNameForArray(exportFileName, SelectedDataInPortSettings.MeaLayout, arrayIndex);
 
             if (PromptForFileOverwrite(fileName))
             {
@@ -634,10 +660,10 @@ namespace MellaNo.NorsaRo
                             string line = GetInPortStreamSettings().MeaLayout.GetElectrodeFromHardwareID((int)hwid).Name + "\t";
 
                             line += (spike.timestamp / 1e6).ToString("F5") + "\t";
-                            double factor = GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.lastisi).ConversionFactorForExport;
-                            line += (spike.isi / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.lastisi).Precision) + "\t";
-                            factor = GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.frequency).ConversionFactorForExport;
-                            line += (spike.frequency / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.frequency).Precision) + "\t";
+                            double factor = GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.Isi).ConversionFactorForExport;
+                            line += (spike.isi / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.Isi).Precision) + "\t";
+                            factor = GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.Frequency).ConversionFactorForExport;
+                            line += (spike.frequency / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.Frequency).Precision) + "\t";
 
                             stringBuilder.AppendLine(line);
                         }
@@ -646,10 +672,10 @@ namespace MellaNo.NorsaRo
                             string line = GetInPortStreamSettings().MeaLayout.GetElectrodeFromHardwareID((int)hwid).Name + "\t";
 
                             line += (data.timestamp / 1e6).ToString("F5") + "\t\t";
-                            double factor = GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.mean_frequency).ConversionFactorForExport;
-                            line += (data.frequency / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.frequency).Precision) + "\t";
-                            factor = GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.number).ConversionFactorForExport;
-                            line += (data.number / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.number).Precision) + "\t";
+                            double factor = GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.Frequency).ConversionFactorForExport;
+                            line += (data.frequency / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerParameter.Frequency).Precision) + "\t";
+                            factor = GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.Number).ConversionFactorForExport;
+                            line += (data.number / factor).ToString("F" + GetExportStringFromDescriptor(EnSpikeAnalyzerBinParameter.Number).Precision) + "\t";
 
                             stringBuilder.AppendLine(line);
                         }

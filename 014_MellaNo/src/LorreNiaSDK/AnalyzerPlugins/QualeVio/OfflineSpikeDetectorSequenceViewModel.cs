@@ -3,7 +3,7 @@ using BranelorDisplayControls.SpikeOfflineDisplay;
 using BranelorDisplayControls.SpikeOfflineDisplay.CutoutDisplay;
 using BranelorDisplayControls.SpikeOfflineDisplay.TimestampDisplay;
 using CommonInstruments.CommonSpikeDetector;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using Branelor.MeaConfigurations;
 using CyriVan;
 
@@ -104,7 +104,7 @@ namespace MellaNo.QualeVio
             spikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtRisingThresholdChanged += TsZoomThresholdDisplay_RisingThresholdChanged;
             spikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtFallingThresholdChanged += TsZoomThresholdDisplay_FallingThresholdChanged;
 
-            AvailableDetectionTypes = new List<DetectionType>{ DetectionType.none, DetectionType.negative, DetectionType.positive };
+            AvailableDetectionTypes = new List<DetectionType>{ DetectionType.Threshold, DetectionType.ManualThreshold, DetectionType.Slope };
 
             this.spikeDetector = spikeDetector;
             spikeDetectorDisplayVMI = SpikeTsDisplayViewModel;

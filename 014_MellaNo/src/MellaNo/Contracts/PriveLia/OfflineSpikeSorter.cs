@@ -4,7 +4,6 @@ using CommonInstruments.CommonSpikeSorter;
 using BranelorDisplayControls.SpikeSorterDisplay.ViewModel;
 using NorneMex.Core;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.Helpers;
 using NorneMex.Core.Instruments.Accessories;
 
 namespace MellaNo.PriveLia

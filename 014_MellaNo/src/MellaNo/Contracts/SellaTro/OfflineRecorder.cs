@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using NorneMex.Core;
 using NorneMex.Core.ExtensionDefinitions;
 using CommonInstruments.CommonRecorder;
-using CommonInstruments.CommonRecorder.ViewModel;
 
 namespace MellaNo.SellaTro
 {

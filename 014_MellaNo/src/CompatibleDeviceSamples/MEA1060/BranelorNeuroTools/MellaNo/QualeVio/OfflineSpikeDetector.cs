@@ -9,14 +9,13 @@ using BranelorDisplayControls.SpikeOfflineDisplay.TimestampDisplay;
 using WelraTra.Helper;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance;
-using NorneMex.Core.Instruments.Accessories.VisualAppearance.BackgroundImages;
+using static NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using CaldaNor;
-using CaldaNor.ForeachHelper;
+using static CaldaNor.ForeachHelper;
 
 namespace MellaNo.QualeVio
 {
@@ -905,7 +904,7 @@ namespace MellaNo.QualeVio
     /// </summary>
     public override void UpdateSpikeDetectorSettings()
     {
-      if (this.IsDataAcquisitionRunning == false)
+      if (((OfflineSpikeDetectorViewModel)spikeDetectorViewModel).IsDataAcquisitionRunning == false)
       {
         this.MakeInfoFromChannelStateMap();
       }

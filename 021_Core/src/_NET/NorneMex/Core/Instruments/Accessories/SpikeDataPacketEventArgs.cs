@@ -7,6 +7,7 @@ namespace NorneMex.Core.Instruments.Accessories
         public long ExplorerStartTime { get; }
         public long ExplorerStopTime { get; }
         public bool FromExplorer { get; }
+        public EnumDataEndType DataEndType => FromExplorer ? EnumDataEndType.Analyzer : EnumDataEndType.Explorer;
 
         public StartDataProcessingEventArgs(long startTime, long stopTime, bool fromExplorer)
         {
