@@ -34,8 +34,15 @@ namespace CommonInstruments.CommonRecorder
         private string dataSourceName;
         private List<ReRecordingInfo> reRecordingInfos;
         private DateTime recorderStart;
+        private string programVersion;
 
         public event Action<string> EvtFileName;
+
+        /// <summary> Raised when a recording starts or stops. </summary>
+        public event Action<RecorderIsRecordingEventArgs> EvtRecorderIsRecording;
+
+        /// <summary> Raised when a recording cannot be opened, written or closed; the recording is then stopped. </summary>
+        public event Action<RecorderErrorEventArgs> EvtRecorderError;
 
         public RecorderSettings RecorderSettings
         {
@@ -54,6 +61,25 @@ namespace CommonInstruments.CommonRecorder
         public bool IsRecording
         {
             get { return recordingFileWriter != null; }
+        }
+
+        /// <summary>
+        /// Called by the host after creating the recorder: the folder of the recordings, the program version written
+        /// into them and the folder of the configuration files; with the manual experiment timer the recording follows
+        /// the start/stop trigger. The analyzer has one recorder (<paramref name="recorderNumber"/> 1).
+        /// </summary>
+        public ResultTuple Initialize(string pathToDataFiles, string swVersion, string pathToConfigFiles, int recorderNumber, bool isExperimentTimerManual)
+        {
+            SetDataPath(pathToDataFiles);
+            programVersion = swVersion;
+            RecorderSettings.UserConfigFilePath = pathToConfigFiles;
+            EnableStartStopTrigger(isExperimentTimerManual);
+            return ResultTuple.CreateOkTuple();
+        }
+
+        private string ProgramVersion
+        {
+            get { return programVersion ?? GetType().Assembly.GetName().Version?.ToString(); }
         }
 
         /// <summary> Number of arrays of the multiwell layout of the recorded streams. </summary>
@@ -136,6 +162,7 @@ namespace CommonInstruments.CommonRecorder
                 return ResultTuple.CreateOkTuple();
             }
 
+            Guid fileGuid;
             lock (recordingLock)
             {
                 if (recordingFileWriter != null)
@@ -148,18 +175,21 @@ namespace CommonInstruments.CommonRecorder
                     string pathWithBaseFileName = RecorderSettings.CreateActualFileNameWithPath();
                     Directory.CreateDirectory(RecorderSettings.PathToDataFiles);
                     var writer = new RecordingFileWriter { SubtractFirstTimeStamp = RecorderSettings.SubtractFirstTimeStamp };
-                    writer.Open(pathWithBaseFileName, GetRecordedStreams(), defineFileGuid ?? Guid.NewGuid(), "SolneNor Analyzer", GetType().Assembly.GetName().Version?.ToString(), RecorderSettings.FileDescription);
+                    writer.Open(pathWithBaseFileName, GetRecordedStreams(), defineFileGuid ?? Guid.NewGuid(), "SolneNor Analyzer", ProgramVersion, RecorderSettings.FileDescription);
                     recorderStart = DateTime.Now;
                     recordingFileWriter = writer;
+                    fileGuid = writer.FileGuid;
                 }
                 catch (IOException e)
                 {
+                    EvtRecorderError?.Invoke(new RecorderErrorEventArgs(e.Message));
                     return ResultTuple.CreateFailTuple(e.Message);
                 }
             }
 
             recorderViewModel.UpdateActualFileName();
             EvtFileName?.Invoke(RecorderSettings.ActualFileName);
+            EvtRecorderIsRecording?.Invoke(new RecorderIsRecordingEventArgs(true, isRecorderEnabled, fileGuid));
             return ResultTuple.CreateOkTuple();
         }
 
@@ -178,13 +208,14 @@ namespace CommonInstruments.CommonRecorder
             {
                 return ResultTuple.CreateOkTuple();
             }
+            EvtRecorderIsRecording?.Invoke(new RecorderIsRecordingEventArgs(false, isRecorderEnabled, writer.FileGuid));
 
             var dataFileInfo = new DataFileInfo
             {
                 AllInOneFile = true,
                 DateTimeRecorderStart = recorderStart,
                 DateTimeRecorderStop = DateTime.Now,
-                SwVersion = GetType().Assembly.GetName().Version?.ToString(),
+                SwVersion = ProgramVersion,
                 DataSource = dataSourceName,
                 ReRecordingInfos = reRecordingInfos,
             };
@@ -212,6 +243,7 @@ namespace CommonInstruments.CommonRecorder
             }
             catch (IOException e)
             {
+                EvtRecorderError?.Invoke(new RecorderErrorEventArgs(e.Message));
                 return ResultTuple.CreateFailTuple(e.Message);
             }
 
@@ -310,6 +342,7 @@ namespace CommonInstruments.CommonRecorder
         /// <summary> Writes the data received into the recording. </summary>
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
+            string writeError = null;
             lock (recordingLock)
             {
                 if (recordingFileWriter == null)
@@ -318,27 +351,40 @@ namespace CommonInstruments.CommonRecorder
                 }
 
                 Guid stream = dataEventArgs.StreamID.Guid;
-                switch (dataEventArgs)
+                try
                 {
-                    case DataPacketEventArgs packet:
-                        recordingFileWriter.WritePacket(stream, packet.DataPacket);
-                        break;
-                    case DataSegmentEventArgs segment:
-                        recordingFileWriter.WriteSegment(stream, segment.Segment);
-                        break;
-                    case DataSweepsEventArgs sweeps:
-                        foreach (var sweep in sweeps.Sweeps.Values.SelectMany(s => s))
-                        {
-                            recordingFileWriter.WriteSegment(stream, sweep);
-                        }
-                        break;
-                    case EventTimestampsEventArgs evt:
-                        recordingFileWriter.WriteEvent(stream, evt.Event);
-                        break;
-                    case SpikeTimestampsEventArgs timeStamps:
-                        recordingFileWriter.WriteTimeStamps(stream, timeStamps.Timestamp);
-                        break;
+                    switch (dataEventArgs)
+                    {
+                        case DataPacketEventArgs packet:
+                            recordingFileWriter.WritePacket(stream, packet.DataPacket);
+                            break;
+                        case DataSegmentEventArgs segment:
+                            recordingFileWriter.WriteSegment(stream, segment.Segment);
+                            break;
+                        case DataSweepsEventArgs sweeps:
+                            foreach (var sweep in sweeps.Sweeps.Values.SelectMany(s => s))
+                            {
+                                recordingFileWriter.WriteSegment(stream, sweep);
+                            }
+                            break;
+                        case EventTimestampsEventArgs evt:
+                            recordingFileWriter.WriteEvent(stream, evt.Event);
+                            break;
+                        case SpikeTimestampsEventArgs timeStamps:
+                            recordingFileWriter.WriteTimeStamps(stream, timeStamps.Timestamp);
+                            break;
+                    }
                 }
+                catch (IOException e)
+                {
+                    writeError = e.Message;
+                }
+            }
+
+            if (writeError != null)
+            {
+                EvtRecorderError?.Invoke(new RecorderErrorEventArgs(writeError));
+                StopRecorder(true, false);
             }
         }
 
