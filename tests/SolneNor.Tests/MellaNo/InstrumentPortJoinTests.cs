@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Branelor.DataInterface;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
+using SolneNor.Tests.DataInterface;
 using Xunit;
 
 namespace SolneNor.Tests.MellaNo
@@ -44,6 +50,9 @@ namespace SolneNor.Tests.MellaNo
             var explorerTimestamps = (EnStreamType.Timestamps, EnStreamSpecificType.SpikeTimestampStream);
             var explorerCutouts = (EnStreamType.Sampled16BitData, EnStreamSpecificType.CutoutStream);
             var sweeps = (EnStreamType.StreamDFx, EnStreamSpecificType.FloatingPointSegment);
+            // the spike cutouts and sweeps of a recording (015), on the SpikeExplorer's and SweepExplorer's out-ports
+            var fileCutouts = (EnStreamType.SpikeCutouts, EnStreamSpecificType.SpikeCutouts);
+            var fileSweeps = (EnStreamType.StimSpikeCutouts, EnStreamSpecificType.StimSpikeCutouts);
 
             // filter, spike detector, cross-channel instrument
             foreach (var sender in new[] { rawData, filtered, crossChannel })
@@ -62,11 +71,59 @@ namespace SolneNor.Tests.MellaNo
             }
             Takes(EnStreamType.SPIKE_CUT_OUT, EnStreamSpecificType.DataSpikeContainerDescriptor, detectorCutouts.Item1, detectorCutouts.Item2);
             Takes(EnStreamType.SPIKE_CUT_OUT, EnStreamSpecificType.DataSpikeContainerDescriptor, explorerCutouts.Item1, explorerCutouts.Item2);
+            Takes(EnStreamType.SPIKE_CUT_OUT, EnStreamSpecificType.DataSpikeContainerDescriptor, fileCutouts.Item1, fileCutouts.Item2);
             Takes(EnStreamType.Sweep, EnStreamSpecificType.Sweeps, sweeps.Item1, sweeps.Item2);
+            Takes(EnStreamType.Sweep, EnStreamSpecificType.Sweeps, fileSweeps.Item1, fileSweeps.Item2);
 
             // spike timestamps are not electrode data
             Assert.False(InPorts(EnStreamType.Analog, EnStreamSpecificType.Analog).GetDataInPort(EnStreamType.Analog)
                 .CanConnectToOutPort(OutPort(detectorTimestamps.Item1, detectorTimestamps.Item2)).IsOK());
+        }
+
+        [Fact]
+        public void TheStreamsOfARecordingMeetTheInstrumentsInPorts()
+        {
+            // a recording as 015's settings file and 020's Writer leave it: electrode raw data and spike timestamps
+            using var recording = new SettingsRecording();
+            StreamSettingsPersistent written = SettingsRecording.Settings(SettingsRecording.Mea60());
+            written.AllSettings.ForEach(s => s.StreamID.SetSourceInstrument(SolneNor.Tests.Core.TestInstruments.Explorer()));
+            string settingsFile = recording.WriteSettingsFile("rec", written, Guid.NewGuid());
+            recording.WriteRawDataFile("rec.msrd");
+
+            // RawDataExplorerViewModel.SetDataFileToOpen (-f): the electrode stream of the file, picked as AnalogData
+            Assert.True(SettingsFileInfo.GetSettingsFileInfoForFileList(settingsFile, string.Empty, out SettingsFileInfo info).IsOK());
+            Assert.True(info.HasElectrodeRawData);
+            StreamID selectedStreamID = info.StreamIDs.Single(id => id.SpecificType == EnStreamSpecificType.AnalogData);
+
+            // RawDataExplorer.DisplaySelectedStreamData / InitDataOutPort: the out-port carries the file's stream settings
+            Assert.True(new SettingsFileHandler(recording.Folder, string.Empty).OpenSettingsFile(Path.Combine(recording.Folder, "rec"), out StreamSettingsPersistent persistent).IsOK());
+            var explorer = new ConnectionPorts();
+            explorer.AddDataOutPort(null, EnPortMultiplicity.Multiple, persistent.GetSampledDataStreamSettings(selectedStreamID));
+            // it sends on the port it finds as Hardware; the port it had before the file (Hardware/SingleChannel) is the same kind
+            DataOutPort electrodes = explorer.GetDataOutPort(EnStreamType.Hardware, EnStreamSpecificType.SingleChannel);
+            // SpikeExplorer.DisplaySelectedStreamData: the file's spike timestamps, on the port it finds as Timestamps
+            var spikeExplorer = new ConnectionPorts();
+            spikeExplorer.AddDataOutPort(null, EnPortMultiplicity.Multiple, persistent.GetTimestampSettings()[0]);
+            DataOutPort spikes = spikeExplorer.GetDataOutPort(EnStreamType.Timestamps);
+            Assert.Equal(SettingsRecording.Electrodes, electrodes.OutPortStreamSettings.StreamID.Guid);
+
+            // filter, spike detector, cross-channel instrument take the electrodes, refuse the spike timestamps
+            foreach (var inPort in new[] { (EnStreamType.AnalogData, EnStreamSpecificType.Sampled_Voltage), (EnStreamType.Analog, EnStreamSpecificType.Analog), (EnStreamType.Sampled, EnStreamSpecificType.Sampled_Voltage) })
+            {
+                Takes(inPort.Item1, inPort.Item2, electrodes.ID.StreamType, electrodes.ID.StreamSpecificType);
+                Assert.False(InPorts(inPort.Item1, inPort.Item2).GetDataInPort(inPort.Item1).CanConnectToOutPort(spikes).IsOK());
+            }
+            // spike and burst analyzer take the spike timestamps
+            Takes(EnStreamType.Timestamps, EnStreamSpecificType.DigitalEventData, spikes.ID.StreamType, spikes.ID.StreamSpecificType);
+            Takes(EnStreamType.Timestamps, EnStreamSpecificType.Spike, spikes.ID.StreamType, spikes.ID.StreamSpecificType);
+
+            // RecorderBase: the continuous in-port takes the explorer's streams and what the instruments send
+            var recorder = new ConnectionPorts();
+            recorder.AddContinuousDataInPort(null, EnPortMultiplicity.Multiple, new List<StreamSettings> { new StreamSettings(EnStreamType.GenericContinuous, EnStreamSpecificType.DontCare, "Recorded Data", true) });
+            foreach (DataOutPort outPort in new[] { electrodes, spikes, OutPort(EnStreamType.Segment, EnStreamSpecificType.IntegerSegment), OutPort(EnStreamType.Sampled, EnStreamSpecificType.Sampled_XC) })
+            {
+                Assert.True(recorder.GetDataInPort(outPort.ID.StreamType, outPort.ID.StreamSpecificType).CanConnectToOutPort(outPort).IsOK());
+            }
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace CommonInstruments.CommonRecorder
         protected RecorderBase()
         {
             Settings = new RecorderSettings { TriggerSetup = new TriggerSetup() };
-            AddDataInPort(new StreamSettings(EnStreamType.GenericContinuous, EnStreamSpecificType.Default, "Recorded Data", true));
+            AddContinuousDataInPort(new List<StreamSettings> { new StreamSettings(EnStreamType.GenericContinuous, EnStreamSpecificType.DontCare, "Recorded Data", true) }, EnPortMultiplicity.Multiple);
             recorderViewModel = new RecorderViewModel(this);
             recorderViewModel.InitializeTriggerSetup(false, RecorderSettings.TriggerSetup);
         }

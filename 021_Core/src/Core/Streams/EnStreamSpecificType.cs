@@ -9,19 +9,15 @@ namespace NorneMex.Core.Streams
     public enum EnStreamSpecificType
     {
         DontCare,
-        Default,
         Undefiend,
         AccelerationData,
         Accelerometer,
-        AnalogData,
         AnalogRawData,
         AUX_ANALOG,
         ChannelMapping,
         Client,
         ConstantSweeps,
         CrossChannelData,
-        CutoutValuesFilteredInt32,
-        Cutouts,
         DACq,
         DataStreamType_Videolystore,
         DigitalEvents,
@@ -76,22 +72,16 @@ namespace NorneMex.Core.Streams
         Server,
         Short,
         SidebandData,
-        SingleChannel,
         SingleStream,
         SmG,
         SourceStreamSpecific_electrode_Filtered,
-        SpikeCutouts,
         SpikeTimestamps,
-        StimSpikeCutouts,
         Sweeps,
         TBSI,
         Temperature,
         TemperatureData,
-        Timestamps,
-        TimestampsCutoutValuesFilteredInt32,
         TrendData,
         TriggeredRawData,
-        ValuesInt32,
         Vega,
         VegaTriggered,
 
@@ -107,6 +97,11 @@ namespace NorneMex.Core.Streams
         ElectrodeRaw2 = ElectrodeData,
         RawDataAnalog = ElectrodeData,
         Sampled_Voltage = ElectrodeData,
+        // the electrode raw data stream of a recording (015's settings file), as the RawDataExplorer picks it (AnalogData)
+        // and as its out-port stands before a file is opened (SingleChannel)
+        Default = ElectrodeData,
+        AnalogData = ElectrodeData,
+        SingleChannel = ElectrodeData,
         FilterUnits = FilteredData,
         // out of the cross-channel instrument
         Sampled_XC = CrossChannelData,
@@ -115,10 +110,20 @@ namespace NorneMex.Core.Streams
         SpikeTimestampStream = SpikeTimestamps,
         DigitalEventData = SpikeTimestamps,
         Spike = SpikeTimestamps,
+        // the spike timestamps of a recording as the SpikeExplorer's open-file dialog and view model pick them
+        TimestampsCutoutValuesFilteredInt32 = SpikeTimestamps,
+        Timestamps = SpikeTimestamps,
         // spike cutouts out of the spike detector and the SpikeExplorer, into the spike sorter
         CutoutStream = IntegerSegment,
         DataSpikeContainerDescriptor = IntegerSegment,
+        // the spike cutouts of a recording (015), as the SpikeExplorer's open-file dialog and view model pick them
+        SpikeCutouts = IntegerSegment,
+        CutoutValuesFilteredInt32 = IntegerSegment,
+        Cutouts = IntegerSegment,
         // sweeps out of the SweepExplorer, into the sweep analyzer
-        FloatingPointSegment = Sweeps
+        FloatingPointSegment = Sweeps,
+        // the sweeps of a recording (015), as the SweepExplorer's open-file dialog picks them
+        StimSpikeCutouts = Sweeps,
+        ValuesInt32 = Sweeps
     }
 }

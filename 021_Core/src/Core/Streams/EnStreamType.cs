@@ -15,11 +15,7 @@ namespace NorneMex.Core.Streams
         AuxData,
         AUXSignal,
         Current,
-        Data,
-        DetectedSpikes,
-        DetectedSpikesWaveform8,
         DigitalData,
-        ElectrodeRawData,
         EnAnalogInStream,
         EnDigitalInStream,
         EnElectrodeStream,
@@ -28,17 +24,13 @@ namespace NorneMex.Core.Streams
         EnTimeStampStream,
         Event,
         Framelike,
-        Hardware,
         LevelStream,
         Nx1,
         Quality,
         SamplingAttributeStream,
         Segment,
         Spike,
-        SpikeCutouts,
         SpikeDetector,
-        SpikeTimestamps,
-        StimSpikeCutouts,
         Sweep,
         Tags,
         TbsiQuality,
@@ -47,7 +39,6 @@ namespace NorneMex.Core.Streams
         Trigger,
         TriggerEvent,
         Voltage,
-        Waveform32,
 
         TimeStamp = Timestamps,
         SpikeTimeStamps = SpikeTimestamps,
@@ -59,13 +50,27 @@ namespace NorneMex.Core.Streams
         Sampled = Analog,
         EnRawData = Analog,
         Electrode = Analog,
+        // the electrode stream of a recording (015's settings file; RawDataExplorer finds its out-port as Hardware,
+        // its view model picks the file's streams as Data)
+        ElectrodeRawData = Analog,
+        Hardware = Analog,
+        Data = Analog,
         // spike cutouts out of the spike detector (EnSpikeSweeps in MellaNo) and the SpikeExplorer, into the spike sorter
         EnSpikeSweeps = Segment,
         SPIKE_CUT_OUT = Segment,
         Sampled16BitData = Segment,
+        // the spike cutouts of a recording (015; the SpikeExplorer's open-file dialog lists them as DetectedSpikes)
+        SpikeCutouts = Segment,
+        DetectedSpikes = Segment,
         // spike timestamps out of the spike detector (EnSpikeTimestamps in MellaNo)
         EnSpikeTimestamps = Timestamps,
+        // the spike timestamps of a recording (015; the SpikeExplorer's open-file dialog lists them as DetectedSpikesWaveform8)
+        SpikeTimestamps = Timestamps,
+        DetectedSpikesWaveform8 = Timestamps,
         // sweeps out of the SweepExplorer, into the sweep analyzer
-        StreamDFx = Sweep
+        StreamDFx = Sweep,
+        // the sweeps of a recording (015; the SweepExplorer's open-file dialog lists them as Waveform32)
+        StimSpikeCutouts = Sweep,
+        Waveform32 = Sweep
     }
 }

@@ -813,7 +813,7 @@ namespace GalteLio.InstrumentManagement
 				streamSpecificType == EnStreamSpecificType.HwDigitalIn || streamSpecificType == EnStreamSpecificType.HwDigitalOut)
 			{
 				dataOut = outInstrument.Ports.GetDataOutPort(streamType, streamSpecificType);
-				dataIn = inInstrument.Ports.GetDataInPort(streamType, streamSpecificType);
+				dataIn = inInstrument.Ports.GetDataInPort(streamType, streamSpecificType) ?? inInstrument.Ports.GetDataInPort(streamType);
 			}
 			else
 			{
