@@ -219,7 +219,7 @@ namespace CommonGui
     /// <param name="fileNameWithPath">The filename to use for storing the docking manager</param>
     public void SaveDockingManager(string fileNameWithPath)
     {
-      var fileName = Path.GetFileNameWithoutExtension(fileNameWithPath);
+      var fileName = Path.GetFileName(fileNameWithPath);
       var dir = Path.GetDirectoryName(fileNameWithPath);
       if (dir != null)
       {

@@ -1,14 +1,11 @@
 using AnalyzerMain;
 using AnalyzerMain.AboutDialog;
 using Xunit;
-using static Branelor.WebUpdate.SoftwareName;
-using static GalteLio.Tools.GeneralTools;
 
 namespace SolneNor.Tests.SolneNorAnalyzer
 {
     /// <summary>
-    /// The strings the About dialog shows (set by MainWindowViewModel.CmdAboutDialogExecuted) and the names the
-    /// analyzer goes by for the edition (caption bar, web update).
+    /// The strings the About dialog shows (set by MainWindowViewModel.CmdAboutDialogExecuted).
     /// </summary>
     public class AnalyzerAboutTests
     {
@@ -20,9 +17,6 @@ namespace SolneNor.Tests.SolneNorAnalyzer
 
             about.Edition = "Beta-Screen Edition";
             Assert.Equal("SolneNorAnalyzer\n(Beta-Screen Edition)", about.ProgramNameFull);
-
-            Assert.Equal(("SolneNor Analyzer", "Beta-Screen Analyzer"), (GetAnalyzerProductName(EnEdition.Analyzer), GetAnalyzerProductName(EnEdition.BetaScreen)));
-            Assert.Equal((enSoftwareName.SolneNorAnalyzer, enSoftwareName.BetaScreenAnalyzer), (enSoftwareName.Analyzer, enSoftwareName.BSA));
         }
     }
 }

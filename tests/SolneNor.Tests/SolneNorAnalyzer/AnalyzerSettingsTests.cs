@@ -12,6 +12,7 @@ namespace SolneNor.Tests.SolneNorAnalyzer
     /// <summary>
     /// ApplicationSettings reads ConfigFiles/SpecialApplication.ini beside the program (laid out by the build) and the
     /// per-user ini under the application-data folder, which the tests move to a temporary folder (XDG_CONFIG_HOME).
+    /// The variable is the process's: the collection runs alone, after the tests that run in parallel.
     /// </summary>
     [Collection("Analyzer settings")]
     public class AnalyzerSettingsTests : IDisposable
@@ -132,5 +133,10 @@ namespace SolneNor.Tests.SolneNorAnalyzer
             Assert.Equal((newSetups, newPanlabEvents, true), (readBack.PathToRackFiles, readBack.PathToPanlabSmartEventFiles, readBack.IsPanlabEnabled));
             Assert.Equal(Path.Combine(directory, "data"), readBack.PathToExperimenterDataFiles);
         }
+    }
+
+    [CollectionDefinition("Analyzer settings", DisableParallelization = true)]
+    public class AnalyzerSettingsCollection
+    {
     }
 }

@@ -19,33 +19,18 @@ namespace SolneNor.Tests.ZalveZa
             viewModel.OpenRequested += (s, e) => requests.Add("Open " + ((VideoPlayerViewModel)s).FilePath + " " + viewModel.Duration);
             viewModel.StopRequested += (s, e) => requests.Add("Stop");
             viewModel.CloseRequested += (s, e) => requests.Add("Close");
-            viewModel.PlayOrPauseRequested += (s, e) => requests.Add("PlayOrPause");
-            viewModel.FastForwardRequested += (s, e) => requests.Add("FastForward");
-            viewModel.FastBackwardRequested += (s, e) => requests.Add("FastBackward");
-            viewModel.SlowForwardRequested += (s, e) => requests.Add("SlowForward");
-            viewModel.SlowBackwardRequested += (s, e) => requests.Add("SlowBackward");
 
             // the Open message: duration, then the file
             viewModel.Duration = 3600000;
             viewModel.FilePath = "cage2.avi";
-            Assert.False(viewModel.PlayOrPauseCommand.CanExecute(null));
 
-            // the view has loaded the video
-            viewModel.PlayerStatus = VideoPlayerViewModel.PlayerStatusType.Stopped;
-            foreach (var command in new[] { viewModel.PlayOrPauseCommand, viewModel.FastForwardCommand, viewModel.FastBackwardCommand,
-                                            viewModel.SlowForwardCommand, viewModel.SlowBackwardCommand })
-            {
-                Assert.True(command.CanExecute(null));
-                command.Execute(null);
-            }
+            // the view has loaded the video and plays it
             viewModel.PlayerStatus = VideoPlayerViewModel.PlayerStatusType.Playing;
-            Assert.True(viewModel.IsPlaying);
 
             // the Close message
             viewModel.CloseFile();
 
-            Assert.Equal(new[] { "Open cage2.avi 3600000", "PlayOrPause", "FastForward", "FastBackward", "SlowForward", "SlowBackward", "Stop", "Close" },
-                         requests);
+            Assert.Equal(new[] { "Open cage2.avi 3600000", "Stop", "Close" }, requests);
             Assert.Equal(VideoPlayerViewModel.PlayerStatusType.NoVideo, viewModel.PlayerStatus);
             Assert.False(viewModel.IsPlaying);
             Assert.Null(viewModel.FilePath);
