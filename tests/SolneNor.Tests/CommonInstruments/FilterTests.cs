@@ -37,6 +37,11 @@ namespace SolneNor.Tests.CommonInstruments
             return Math.Sqrt(samples.Select(s => (double)s * s).Average());
         }
 
+        private static int MaxStep(int[] samples)
+        {
+            return samples.Zip(samples.Skip(1), (a, b) => Math.Abs(b - a)).Max();
+        }
+
         [Fact]
         public void FiltersEachChannelWithTheParameterOfItsArrayAcrossPackets()
         {
@@ -54,6 +59,9 @@ namespace SolneNor.Tests.CommonInstruments
             int[] highPassed = second.Data[2].Data;
             Assert.InRange(Rms(lowPassed), 650, 760);
             Assert.InRange(Rms(highPassed), 650, 760);
+            // the 10 Hz wave moves at most ~6 steps per sample, the 1 kHz wave up to ~630
+            Assert.InRange(MaxStep(lowPassed), 0, 50);
+            Assert.InRange(MaxStep(highPassed), 300, 700);
 
             // the filters keep their state from packet to packet: two packets give the samples of one
             var once = new DspFilterBank();
@@ -69,7 +77,7 @@ namespace SolneNor.Tests.CommonInstruments
             {
                 { "A", new FilterParameter { FilterPassType = FilterType.LowPass, Frequency = 3000 } },
                 { "B", new FilterParameter { FilterPassType = FilterType.HighPass, Frequency = 200 } },
-                { "C", new FilterParameter { FilterPassType = FilterType.BandPass, Frequency = 2800, Bandwidth = 800 } },
+                { "C", new FilterParameter { FilterPassType = FilterType.BandPass, Frequency = 2200, Bandwidth = 800 } }, // upper edge 2600 Hz
             };
             var band = new FilterBandVM("1000 - 1500 Hz", 1000, 1500);
 

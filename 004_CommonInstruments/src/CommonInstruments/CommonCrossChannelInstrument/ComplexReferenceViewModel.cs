@@ -29,11 +29,6 @@ namespace CommonInstruments.CommonCrossChannelInstrument
         /// <inheritdoc />
         public event EventHandler EvtSyncVm;
 
-        /// <summary>
-        /// Gets the array name.
-        /// </summary>
-        public string ArrayName { get; private set; }
-
         /// <inheritdoc />
         public string OperationName
         {
@@ -64,30 +59,10 @@ namespace CommonInstruments.CommonCrossChannelInstrument
             this.settings = new ComplexReferenceSettings();
         }
 
-        /// <summary>
-        /// Adds a channel to the reference channels or removes it.
-        /// </summary>
-        public void ToggleReferenceChannel(ChannelElectrode channel)
-        {
-            var existing = this.settings.ReferenceChannels.FirstOrDefault(reference => reference.ID == channel.ID);
-            if (existing != null)
-            {
-                this.settings.ReferenceChannels.Remove(existing);
-            }
-            else
-            {
-                this.settings.ReferenceChannels.Add(new ChannelIdentifier(channel.ID, channel.Label));
-            }
-
-            this.OnChanged(nameof(Settings));
-            this.EvtSyncVm?.Invoke(this, null);
-        }
-
         /// <inheritdoc />
         public void SetChannelInfo(string arrayName, IChannelLayoutDescription channelLayoutDescription, ChannelStateMap channelStateMap)
         {
             List<ChannelIdentifier> oldReferences = this.settings.ReferenceChannels;
-            this.ArrayName = arrayName;
             this.SetLayout(channelLayoutDescription, channelStateMap.GetSelectedChannelIDs());
 
             IEnumerable<ChannelIdentifier> channelsIDs = channelLayoutDescription.Channels.Select(id => new ChannelIdentifier(id, channelLayoutDescription.GetDisplayNameOfChannel(id)));
@@ -106,7 +81,6 @@ namespace CommonInstruments.CommonCrossChannelInstrument
         /// <inheritdoc />
         public void ResetChannelInfo()
         {
-            this.ArrayName = string.Empty;
             this.settings = new ComplexReferenceSettings();
             this.Electrodes.Clear();
             this.currentOutputChannelLayoutDescription = null;

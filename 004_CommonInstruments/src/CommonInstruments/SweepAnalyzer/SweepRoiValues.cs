@@ -19,7 +19,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
         };
 
         /// <summary>
-        /// Values of each ROI of a channel's sweep, and the paired pulse ratios (in the first ROI's values) when there are two ROIs.
+        /// Values of each ROI of a channel's sweep, and the paired pulse ratios (in the second ROI's values) when there are two ROIs.
         /// </summary>
         /// <param name="sweep">samples of the sweep (ADC steps)</param>
         /// <param name="tickInNanoSeconds">sample interval</param>

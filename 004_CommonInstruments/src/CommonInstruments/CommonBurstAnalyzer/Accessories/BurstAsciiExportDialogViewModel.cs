@@ -14,8 +14,6 @@ namespace CommonInstruments.CommonBurstAnalyzer.Accessories
         private bool exportChannelSummary = true;
         private bool exportNetworkSummary = true;
 
-        public int ArrayIndex { get; private set; }
-
         public bool ExportChannelBursts { get => exportChannelBursts; set { exportChannelBursts = value; OnChanged(); } }
 
         public bool ExportNetworkBursts { get => exportNetworkBursts; set { exportNetworkBursts = value; OnChanged(); } }
@@ -27,7 +25,6 @@ namespace CommonInstruments.CommonBurstAnalyzer.Accessories
         public void SetLayout(MeaLayout meaLayout, int arrayIndex)
         {
             layout = meaLayout;
-            ArrayIndex = arrayIndex;
         }
 
         public bool HasLayout()

@@ -104,7 +104,7 @@ namespace MellaNo.QualeVio
             spikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtRisingThresholdChanged += TsZoomThresholdDisplay_RisingThresholdChanged;
             spikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtFallingThresholdChanged += TsZoomThresholdDisplay_FallingThresholdChanged;
 
-            AvailableDetectionTypes = new List<DetectionType>{ DetectionType.Threshold, DetectionType.ManualThreshold, DetectionType.Slope };
+            AvailableDetectionTypes = new List<DetectionType>{ DetectionType.none, DetectionType.negative, DetectionType.positive };
 
             this.spikeDetector = spikeDetector;
             spikeDetectorDisplayVMI = SpikeTsDisplayViewModel;
