@@ -81,7 +81,10 @@ namespace SolneNor.Tests.ExplorerPlugins
         public async Task PreviewHoldsMinAndMaxOfEachBucket(string kind)
         {
             IRawDataExplorationCache<int> cache = Cache(kind);
-            List<ResampleMinMaxPoint<int>[]> preview = await cache.GetSubsampledChannelDataAsync(2, 5, CancellationToken.None, (channel, data) => { }, TaskScheduler.Default);
+            var shown = new TaskCompletionSource<List<ResampleMinMaxPoint<int>[]>>();
+            // the concurrent cache may hand the preview only to the explorer's display callback, after it returns
+            List<ResampleMinMaxPoint<int>[]> preview = await cache.GetSubsampledChannelDataAsync(2, 5, CancellationToken.None, (channel, data) => shown.TrySetResult(data), TaskScheduler.Default)
+                ?? await shown.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
             // 5 buckets over 5000 µs, each from its first sample over 1000 µs (both ends included)
             ResampleMinMaxPoint<int>[] points = preview.SelectMany(p => p).ToArray();

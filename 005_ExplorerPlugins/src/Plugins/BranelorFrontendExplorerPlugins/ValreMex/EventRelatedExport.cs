@@ -300,7 +300,6 @@ namespace ExplorerPlugins.ValreMex
         /// </param>
         public static void ExportEvents(string pathToDataFiles, List<EventPlotData> eventPlotItems, string fileName)
         {
-
             if (string.IsNullOrEmpty(fileName))
             {
                 return;
