@@ -101,9 +101,6 @@ namespace Branelor.Usb
 
         public CUsbExceptionNet(int errorCode) : base("USB device error " + errorCode)
         {
-            ErrorCode = errorCode;
         }
-
-        public int ErrorCode { get; }
     }
 }

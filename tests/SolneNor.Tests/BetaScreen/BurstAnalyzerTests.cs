@@ -7,7 +7,8 @@ namespace SolneNor.Tests.BetaScreen
 {
     /// <summary>
     /// Job 2: the burst analyzer groups a spike train into bursts (default rules: at least 5 spikes and 5 s,
-    /// starting with spikes at most 1 s apart, ending after a gap of more than 2 s).
+    /// starting with spikes at most 1 s apart, ending after a gap of more than 2 s); the results (Results.Bursts, the
+    /// export's Bursts sheet) keep every burst reported, also those Finish reports last.
     /// </summary>
     public class BurstAnalyzerTests
     {
@@ -19,12 +20,14 @@ namespace SolneNor.Tests.BetaScreen
         private static List<Burst> Analyze(IEnumerable<long> timeStamps, long analysisTo, PropertyBurstAnalyzer settings)
         {
             var reported = new List<Burst>();
-            var analyzer = new BurstAnalyzer(4, settings, new ResultsChannel(4));
+            var results = new ResultsChannel(4);
+            var analyzer = new BurstAnalyzer(4, settings, results);
             analyzer.EvtAnalysis += e => reported.AddRange(e.Bursts);
             analyzer.StartAnalysis();
             analyzer.StartExperiment();
             analyzer.AddSpikes(Spikes(timeStamps), analysisTo);
             analyzer.Finish();
+            Assert.Equal(reported.Select(b => b.From), results.Bursts.Select(b => b.From)); // the results keep them all, those Finish reports too
             return reported;
         }
 

@@ -7,14 +7,16 @@ namespace SolneNor.Tests.BetaScreen
 {
     /// <summary>
     /// Job 1: the spike detector measures mean and standard deviation of the first 500 ms (MeasureTime), sets the
-    /// thresholds at 5 standard deviations and reports the spikes of the data through EvtAnalysis.
+    /// thresholds at 5 standard deviations and reports the spikes of the data through EvtAnalysis; the results
+    /// (Results.Spikes, the export's Spikes sheet) keep every one of them, also those Finish reports last.
     /// </summary>
     public class SpikeDetectorTests
     {
         private static List<Spike> Detect(int[] data, PropertySpikeDetector settings)
         {
             var detected = new List<Spike>();
-            var detector = new SpikeDetector(3, settings, new ResultsChannel(3));
+            var results = new ResultsChannel(3);
+            var detector = new SpikeDetector(3, settings, results);
             detector.EvtAnalysis += e => detected.AddRange(e.NewSpikes);
             detector.StartAnalysis();
             detector.StartExperiment();
@@ -24,20 +26,25 @@ namespace SolneNor.Tests.BetaScreen
             }
 
             detector.Finish();
+            Assert.Equal(detected.Select(s => s.TimeStamp), results.Spikes.Select(s => s.TimeStamp)); // the results keep them all, those Finish reports too
             return detected;
         }
 
         [Fact]
         public void AddDataReportsTheSpikesPlacedAfterTheMeasuringTime()
         {
-            long[] spikeTimes = { 1000000, 1300000, 1650000, 2400000 };
+            long[] spikeTimes = { 1000000, 1300000, 1650000, 2800000 };
             var settings = new PropertySpikeDetector { Tick = Signals.Tick };
 
-            List<Spike> detected = Detect(Signals.Make(3000000, spikeTimes, 1), settings);
+            var data = Signals.Make(3000000, spikeTimes, 1);
+            data[1650] = 100; // a small spike, still beyond 5 standard deviations of the noise (about 12)
+            data[1651] = -100;
+
+            List<Spike> detected = Detect(data, settings);
 
             Assert.Equal(spikeTimes, detected.Select(s => s.TimeStamp));
             Assert.All(detected, s => Assert.Equal(3, s.ChannelID));
-            Assert.All(detected, s => Assert.Equal(1000, s.Amplitude));
+            Assert.Equal(new[] { 1000, 1000, 100, 1000 }, detected.Select(s => s.Amplitude));
         }
 
         [Fact]

@@ -405,14 +405,14 @@ namespace BetaScreen.Analysis {
     /// before the first data is given and after the last data is given.
     /// </summary>
     public void Finish() {
-      if(_usingFeatureExpLoging) {
-        FinishExperiment();
-      }
       if (_spikeTPastSpikeNotification == -1) {
         _spikeTPastSpikeNotification = 0;
         _spikeTLastVisit = 0;
       }
       FinishThisBurst();
+      if(_usingFeatureExpLoging) {
+        FinishExperiment();
+      }
       _isInControl = false;
     }
 

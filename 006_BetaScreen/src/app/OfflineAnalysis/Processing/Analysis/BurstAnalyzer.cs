@@ -445,10 +445,6 @@ namespace BetaScreen.Analysis {
         /// Finishes the analysis.
         /// </summary>
         public void Finish() {
-            if (this.experimentRunning) {
-                this.FinishExperiment();
-            }
-
             if (this.resultsTo == -1) {
                 this.analysTo = 0;
                 this.resultsTo = 0;
@@ -461,6 +457,10 @@ namespace BetaScreen.Analysis {
             this.FinishBurst();
 
             this.ResultsPass();
+
+            if (this.experimentRunning) {
+                this.FinishExperiment();
+            }
 
             this.analysRunning = false;
         }
