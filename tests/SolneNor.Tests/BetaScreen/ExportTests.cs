@@ -25,20 +25,7 @@ namespace SolneNor.Tests.BetaScreen
         /// <summary>Analyzes one electrode (hardware ID 5) with one burst of 12 spikes in the interval 1 s .. 20 s.</summary>
         private static Analyzer Analyze()
         {
-            var data = new Dictionary<int, int[]> { { 5, Signals.Make(25000000, Signals.Burst(5000000, 12, 500000).Concat(new long[] { 15000000 }), 21) } };
-            var analyzer = new Analyzer(new PropertyAnalysis(0));
-            analyzer.SetInputStreamInfo(Signals.StreamInfo(5));
-            analyzer.AddChannel(5);
-            analyzer.StartAnalysis();
-            analyzer.StartExperiment();
-            analyzer.AddMeasurementInfo(1000000, 20000000);
-            foreach (var packet in Signals.Packets(data))
-            {
-                analyzer.AddData(packet);
-            }
-
-            analyzer.Finish();
-            return analyzer;
+            return Signals.Analyze(new Dictionary<int, int[]> { { 5, Signals.Make(25000000, Signals.Burst(5000000, 12, 500000).Concat(new long[] { 15000000 }), 21) } }, 20000000);
         }
 
         [Fact]

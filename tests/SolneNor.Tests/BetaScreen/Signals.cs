@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;
+using global::BetaScreen.Analysis;
 
 namespace SolneNor.Tests.BetaScreen
 {
     /// <summary>
     /// Electrode data the Beta-Screen tests make: small noise with spikes (one sample up, the next one down) at
-    /// given times, cut into packets as the data source sends them.
+    /// given times, cut into packets as the data source sends them, and the analysis of it.
     /// </summary>
     internal static class Signals
     {
@@ -57,6 +58,28 @@ namespace SolneNor.Tests.BetaScreen
 
                 yield return new RawDataPacket<int>(from, from + PacketDuration, chunks);
             }
+        }
+
+        /// <summary>Analyzes the data of each channel with the default settings, one measurement from 1 s to measurementTo (µs).</summary>
+        public static Analyzer Analyze(Dictionary<int, int[]> dataPerChannel, long measurementTo)
+        {
+            var analyzer = new Analyzer(new PropertyAnalysis(0));
+            analyzer.SetInputStreamInfo(StreamInfo(dataPerChannel.Keys.ToArray()));
+            foreach (int id in dataPerChannel.Keys)
+            {
+                analyzer.AddChannel(id);
+            }
+
+            analyzer.StartAnalysis();
+            analyzer.StartExperiment();
+            analyzer.AddMeasurementInfo(1000000, measurementTo);
+            foreach (var packet in Packets(dataPerChannel))
+            {
+                analyzer.AddData(packet);
+            }
+
+            analyzer.Finish();
+            return analyzer;
         }
 
         /// <summary>The stream info giving each channel the tick.</summary>

@@ -23,20 +23,7 @@ namespace SolneNor.Tests.BetaScreen
                 // electrode 2: one burst of 10 spikes, 5.4 s long
                 { 2, Signals.Make(35000000, Signals.Burst(6000000, 10, 600000), 12) },
             };
-            var analyzer = new Analyzer(new PropertyAnalysis(0));
-            analyzer.SetInputStreamInfo(Signals.StreamInfo(1, 2));
-            analyzer.AddChannel(1);
-            analyzer.AddChannel(2);
-
-            analyzer.StartAnalysis();
-            analyzer.StartExperiment();
-            analyzer.AddMeasurementInfo(1000000, 30000000);
-            foreach (var packet in Signals.Packets(data))
-            {
-                analyzer.AddData(packet);
-            }
-
-            analyzer.Finish();
+            Analyzer analyzer = Signals.Analyze(data, 30000000);
 
             ResultsChannel electrode1 = analyzer.Results.Channels[1];
             Assert.Equal(24, electrode1.SpikeCountPerMeasurement[0]);
