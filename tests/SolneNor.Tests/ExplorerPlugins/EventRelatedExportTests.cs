@@ -45,7 +45,7 @@ namespace SolneNor.Tests.ExplorerPlugins
             string fileName = Path.Combine(recording.Folder, "export.txt");
             var args = new ExplorerExportEventArgs(method, 200000, 300000, 1000000, event1, event2) { FileName = fileName };
 
-            EventRelatedExport.Export(reader, args, settings, recording.Folder);
+            EventRelatedExport.Export(reader, args, settings);
 
             string[] lines = File.ReadAllLines(fileName);
             var blocks = new List<string[]>();

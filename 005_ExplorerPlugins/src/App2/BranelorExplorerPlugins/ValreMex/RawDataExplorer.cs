@@ -1300,11 +1300,11 @@ namespace ExplorerPlugins.ValreMex
                         case EnExportMethod.Plain:
                         case EnExportMethod.Triggered:
                         case EnExportMethod.Raster:
-                            EventRelatedExport.Export(this.reader, explorerExportEventArgs, this.selectedSettings, this.RawDataExplorerSettings.PathToDataFiles);
+                            EventRelatedExport.Export(this.reader, explorerExportEventArgs, this.selectedSettings);
                             break;
 
                         case EnExportMethod.EventTimestamps:
-                            EventRelatedExport.ExportEvents(this.RawDataExplorerSettings.PathToDataFiles, this.ViewModel.ExplorerEventsViewModel.EventPlotItems.ToList(), explorerExportEventArgs.FileName);
+                            EventRelatedExport.ExportEvents(explorerExportEventArgs.FileName, this.ViewModel.ExplorerEventsViewModel.EventPlotItems.ToList());
                             break;
                     }
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -43,19 +44,22 @@ namespace ExplorerPlugins.EvraNo.Export {
         /// One provider per selected channel of the selected array, reading the time stamp stream.
         /// </summary>
         public static List<ITimestampProvider> CreateTimestampData(IJobQueue jobQueue, IStreamSettings settings) {
-            return settings.GetSelectedChannelIDsForSelectedArray()
-                .Select(id => (ITimestampProvider)new TimestampStreamTimestampProvider(settings.GetNameForElectrodeHardwareID(id), jobQueue,
-                    new StreamEntityID(settings.GetStreamGuid(), settings.GetEntityIDForHardwareID(id))))
-                .ToList();
+            return CreateStreamData(settings, (name, id) => new TimestampStreamTimestampProvider(name, jobQueue, id));
         }
 
         /// <summary>
         /// One provider per selected channel of the selected array, reading the time stamps of the cutouts.
         /// </summary>
         public static List<ITimestampProvider> CreateCutoutTimestampData(IJobQueue jobQueue, IStreamSettings settings) {
+            return CreateStreamData(settings, (name, id) => new CutoutStreamTimestampProvider(name, jobQueue, id));
+        }
+
+        /// <summary>
+        /// One provider per selected channel of the selected array, named after its electrode, on the channel's stream entity.
+        /// </summary>
+        private static List<ITimestampProvider> CreateStreamData(IStreamSettings settings, Func<string, StreamEntityID, ITimestampProvider> createProvider) {
             return settings.GetSelectedChannelIDsForSelectedArray()
-                .Select(id => (ITimestampProvider)new CutoutStreamTimestampProvider(settings.GetNameForElectrodeHardwareID(id), jobQueue,
-                    new StreamEntityID(settings.GetStreamGuid(), settings.GetEntityIDForHardwareID(id))))
+                .Select(id => createProvider(settings.GetNameForElectrodeHardwareID(id), new StreamEntityID(settings.GetStreamGuid(), settings.GetEntityIDForHardwareID(id))))
                 .ToList();
         }
     }

@@ -23,7 +23,7 @@ namespace ExplorerPlugins.ValreMex
         private static string Separator = "\t";
         private static string Comment = "#";
 
-        public static void Export(Reader reader, ExplorerExportEventArgs explorerExportEventArgs, SampledDataStreamSettings electrodeSettings, string pathToDataFiles)
+        public static void Export(Reader reader, ExplorerExportEventArgs explorerExportEventArgs, SampledDataStreamSettings electrodeSettings)
         {
             var fileName = explorerExportEventArgs.FileName;
 
@@ -292,13 +292,13 @@ namespace ExplorerPlugins.ValreMex
         /// <summary>
         /// Exports the events in the text file as a tab separated text file
         /// </summary>
-        /// <param name="pathToDataFiles">
-        /// The path to data files.
+        /// <param name="fileName">
+        /// The file to write.
         /// </param>
         /// <param name="eventPlotItems">
         /// The event plot items.
         /// </param>
-        public static void ExportEvents(string pathToDataFiles, List<EventPlotData> eventPlotItems, string fileName)
+        public static void ExportEvents(string fileName, List<EventPlotData> eventPlotItems)
         {
             if (string.IsNullOrEmpty(fileName))
             {

@@ -87,8 +87,7 @@ namespace ExplorerPlugins.Common
         /// <returns>Ok if the user confirmed the dialog</returns>
         protected static ResultTuple HandlePanlabSmartEventFileSelection(PanlabSmartEventFiles panlabSmartEventFiles)
         {
-            var dlg = new DlgSelectSmartEventFiles(new DlgSelectSmartEventFilesViewModel(panlabSmartEventFiles));
-            return dlg.ShowDialog() == true ? ResultTuple.CreateOkTuple() : ResultTuple.CreateFailTuple("Panlab SMART event file selection cancelled");
+            return PanlabFileSelector.SelectSmartEventFiles(panlabSmartEventFiles);
         }
         #endregion Methods
     }
