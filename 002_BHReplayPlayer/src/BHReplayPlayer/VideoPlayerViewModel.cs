@@ -29,7 +29,6 @@ namespace ZalveZa
         private readonly InstrumentBase videoPlayer;
         private string filePath;
         private int timeCode;
-        private PlayerStatusType playerStatus = PlayerStatusType.NoVideo;
         #endregion
 
         #region Construction
@@ -108,14 +107,7 @@ namespace ZalveZa
             }
         }
 
-        public PlayerStatusType PlayerStatus
-        {
-            get { return playerStatus; }
-            set
-            {
-                playerStatus = value;
-            }
-        }
+        public PlayerStatusType PlayerStatus { get; set; } = PlayerStatusType.NoVideo;
 
         public bool IsPlaying
         {

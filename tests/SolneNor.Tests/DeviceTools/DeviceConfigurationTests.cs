@@ -15,6 +15,22 @@ namespace SolneNor.Tests.DeviceTools
             return new Me2100HeadstageSetting("HS", 32, serial, 16, DeviceID.EnScuHeadstageId.Me2100);
         }
 
+        /// <summary>The settings written with Write and read back with Read.</summary>
+        private static Me2100ScuSettings RoundTrip(Me2100ScuSettings settings)
+        {
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+            {
+                settings.Write(writer);
+            }
+            var read = new Me2100ScuSettings();
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                read.Read(reader);
+            }
+            return read;
+        }
+
         [Fact]
         public void Me2100SettingsAndDeviceConfigurationRoundTripThroughXml()
         {
@@ -29,16 +45,7 @@ namespace SolneNor.Tests.DeviceTools
             settings.IsMe2100MultiInstanceMode = true;
             settings.SelectedMultiInstanceSerialNumber = "4712";
 
-            var text = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
-            {
-                settings.Write(writer);
-            }
-            var read = new Me2100ScuSettings();
-            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
-            {
-                read.Read(reader);
-            }
+            Me2100ScuSettings read = RoundTrip(settings);
 
             Assert.False(read.MultiHeadstageMode);
             Assert.True(read.IsMe2100MultiInstanceMode);
@@ -84,16 +91,7 @@ namespace SolneNor.Tests.DeviceTools
             third.Connected = false;
             Assert.True(settings.CreateHeadstageSettingsFromScan(new List<Me2100HeadstageSetting> { Headstage("4711"), second, third }).IsOK());
 
-            var text = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
-            {
-                settings.Write(writer);
-            }
-            var read = new Me2100ScuSettings();
-            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
-            {
-                read.Read(reader);
-            }
+            Me2100ScuSettings read = RoundTrip(settings);
 
             Assert.Equal(new[] { (true, true), (true, false), (false, true) }, read.HeadstageSettings.Values.Select(hs => (hs.Connected, hs.Selected)));
             Assert.Equal(2, read.GetNumberOfSelectedMe2100Headstages());
