@@ -29,7 +29,6 @@ namespace CommonInstruments.CommonRecorder
         private bool isRecorderEnabled = true;
         private bool isStartStopTriggerEnabled;
         private string experimentXmlString;
-        private List<XElement> instrumentXmlElements = new List<XElement>();
         private List<string> instrumentSettingsHtml = new List<string>();
         private string dataSourceName;
         private List<ReRecordingInfo> reRecordingInfos;
@@ -56,11 +55,6 @@ namespace CommonInstruments.CommonRecorder
             AddContinuousDataInPort(new List<StreamSettings> { new StreamSettings(EnStreamType.GenericContinuous, EnStreamSpecificType.DontCare, "Recorded Data", true) }, EnPortMultiplicity.Multiple);
             recorderViewModel = new RecorderViewModel(this);
             recorderViewModel.InitializeTriggerSetup(false, RecorderSettings.TriggerSetup);
-        }
-
-        public bool IsRecording
-        {
-            get { return recordingFileWriter != null; }
         }
 
         /// <summary>
@@ -116,10 +110,8 @@ namespace CommonInstruments.CommonRecorder
             experimentXmlString = serializedInstrumentsAndConnections;
         }
 
-        public void SetInstrumentXmlElements(List<XElement> elements)
-        {
-            instrumentXmlElements = elements ?? new List<XElement>();
-        }
+        /// <summary> The settings file takes the experiment as a whole (<see cref="SetExperimentXmlString"/>). </summary>
+        public void SetInstrumentXmlElements(List<XElement> elements) { }
 
         public void SetInstrumentSettingsHtml(List<string> html)
         {

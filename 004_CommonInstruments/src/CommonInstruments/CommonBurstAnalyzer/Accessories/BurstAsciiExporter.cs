@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Branelor.MeaConfigurations;
 using Branelor.NeuroTools.BurstDetectorAlgorithm;
-using Branelor.NeuroTools;
 using CaldaNor;
 
 namespace CommonInstruments.CommonBurstAnalyzer.Accessories
