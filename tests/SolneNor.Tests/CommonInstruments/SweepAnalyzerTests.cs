@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Branelor.DeviceTools;
 using BranelorDisplayControls.Common;
 using CommonInstruments.CommonSweepAnalyzer;
 using GalteLio.Parameter;
@@ -8,7 +9,8 @@ namespace SolneNor.Tests.CommonInstruments
 {
     /// <summary>
     /// Job 7: the values of the regions of interest in a sweep, as SweepAnalyzerBase.AnalyzeSweep computes them for every
-    /// channel and sweep, with the default ROIs of the settings' <see cref="RoiMap"/> (paired pulse: two ROIs).
+    /// channel and sweep, with the default ROIs of the settings' <see cref="RoiMap"/> (paired pulse: two ROIs), the samples
+    /// converted with the stream's factor as SweepAnalyzerBase.AnalyzeAndPlotData hands it on (the unit info gives pV per step).
     /// </summary>
     public class SweepAnalyzerTests
     {
@@ -35,7 +37,10 @@ namespace SolneNor.Tests.CommonInstruments
             settings.RoiDictionary["MEA"] = new RoiMap { RoisPerChannel = SweepAnalyzerSettings.MakeRois(settings.NumberOfRois, new List<int> { 5 }) };
             List<Roi> rois = settings.RoiDictionary["MEA"].RoisPerChannel[5];
 
-            List<Dictionary<EnSweepAnalyzerParameter, double>> values = SweepRoiValues.Compute(Sweep(), Tick, 0.5, rois);
+            var unitInfo = new PhysicalUnitInfoHandler { Unit = "V", Exponent = -12 };
+            unitInfo.ConversionFactors.ConversionFactor = 500_000m; // 0.5 µV per step
+
+            List<Dictionary<EnSweepAnalyzerParameter, double>> values = SweepRoiValues.Compute(Sweep(), Tick, SweepRoiValues.MicroVoltsPerStep(unitInfo), rois);
 
             Assert.Equal(2, values.Count);
             Dictionary<EnSweepAnalyzerParameter, double> first = values[0];

@@ -71,7 +71,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
             PhysicalUnitInfoHandler unitInfo = streamSettings?.PhysicalUnitInfoHandler;
             decimal sampleRate = unitInfo?.GetSampleRate() ?? 0;
             long tick = sampleRate > 0 ? (long)(1e9m / sampleRate) : 50000;
-            double microVoltsPerStep = unitInfo != null ? (double)unitInfo.GetConversionFactor() : 1.0;
+            double microVoltsPerStep = SweepRoiValues.MicroVoltsPerStep(unitInfo);
 
             AnalyzeSweep(dataSegment, GetRois(streamSettings?.SelectedArrayIndex ?? 0), tick, microVoltsPerStep);
         }
@@ -157,6 +157,18 @@ namespace CommonInstruments.CommonSweepAnalyzer
         public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
         {
             notifyOutPort = false;
+            switch (changedAction)
+            {
+                case EnStreamSettingsChangedAction.Added:
+                    progressHandler.AddStream(args.StreamSettings);
+                    break;
+                case EnStreamSettingsChangedAction.Attached:
+                    progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
+                    break;
+                case EnStreamSettingsChangedAction.Removed:
+                    progressHandler.RemoveStream(args.StreamSettings.StreamID);
+                    return;
+            }
             MeaLayout layout = args.StreamSettings?.MeaLayout;
             if (layout == null || !SweepAnalyzerSettings.RoiDictionary.Any())
             {
@@ -192,7 +204,11 @@ namespace CommonInstruments.CommonSweepAnalyzer
 
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
-            if (dataEventArgs is DataSegmentEventArgs segmentArgs)
+            if (dataEventArgs is StopPacketEventsArgs)
+            {
+                progressHandler.SetStreamFinished(GetInPortStreamSettings().StreamID);
+            }
+            else if (dataEventArgs is DataSegmentEventArgs segmentArgs)
             {
                 AnalyzeAndPlotData(segmentArgs.Segment);
             }

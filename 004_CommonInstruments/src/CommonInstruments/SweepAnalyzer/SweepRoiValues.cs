@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Branelor.DeviceTools;
 using BranelorDisplayControls.Common;
 using GalteLio.Parameter;
 
@@ -17,6 +18,14 @@ namespace CommonInstruments.CommonSweepAnalyzer
             EnSweepAnalyzerParameter.TimeMinimum, EnSweepAnalyzerParameter.TimeMaximum, EnSweepAnalyzerParameter.Slope,
             EnSweepAnalyzerParameter.Slope1090, EnSweepAnalyzerParameter.Slope2080, EnSweepAnalyzerParameter.Slope3070
         };
+
+        /// <summary>
+        /// Conversion factor of a stream's samples in µV per step (its unit info gives pV per step); 1 without unit info.
+        /// </summary>
+        public static double MicroVoltsPerStep(PhysicalUnitInfoHandler unitInfo)
+        {
+            return unitInfo != null ? (double)(unitInfo.GetConversionFactor() / 1000000) : 1.0;
+        }
 
         /// <summary>
         /// Values of each ROI of a channel's sweep, and the paired pulse ratios (in the second ROI's values) when there are two ROIs.
