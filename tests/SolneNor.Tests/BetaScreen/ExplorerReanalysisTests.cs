@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Branelor.DataStream;
+using ClosedXML.Excel;
 using global::BetaScreen;
 using NorneMex.Core.Instruments.Accessories;
 using Xunit;
@@ -94,7 +95,10 @@ namespace SolneNor.Tests.BetaScreen
 
             string exportPath = Path.Combine(directory, "results");
             Assert.True(explorer.ExportToExcel(exportPath));
-            Assert.True(File.Exists(exportPath + Export.ExcelExtension));
+            using (var workbook = new XLWorkbook(exportPath + Export.ExcelExtension))
+            {
+                Assert.Contains(workbook.Worksheet("Log").CellsUsed(), cell => cell.GetString() == "pump");
+            }
         }
     }
 }

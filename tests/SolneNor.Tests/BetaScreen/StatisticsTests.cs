@@ -47,6 +47,31 @@ namespace SolneNor.Tests.BetaScreen
         }
 
         [Fact]
+        public void TheResultsComputedWhenTheExperimentStopsStayWhenTheDataGoesOn()
+        {
+            // the series stops itself at 10 s, inside the measurement 1 s .. 20 s; the data stream goes on to 25 s
+            var data = new Dictionary<int, int[]> { { 1, Signals.Make(25000000, new long[] { 3000000, 5000000, 7000000 }, 11) } };
+            var analyzer = new Analyzer(new PropertyAnalysis(0));
+            analyzer.SetInputStreamInfo(Signals.StreamInfo(1));
+            analyzer.AddChannel(1);
+            analyzer.StartAnalysis();
+            analyzer.StartExperiment();
+            analyzer.AddMeasurementInfo(1000000, 20000000);
+            foreach (var packet in Signals.Packets(data))
+            {
+                if (packet.From == 10000000)
+                {
+                    analyzer.StopExperiment();
+                    Assert.Equal(3, analyzer.Results.Channels[1].SpikeCountPerMeasurement[0]);
+                }
+                analyzer.AddData(packet);
+            }
+
+            Assert.Equal(3, analyzer.Results.Channels[1].SpikeCountPerMeasurement[0]);
+            Assert.Equal(3, analyzer.Results.MetaPerMeasurement[0].SpikeCount.Mean);
+        }
+
+        [Fact]
         public void MetaAnalysisTakesTheChosenValueOfEachElectrode()
         {
             var input = new MetaAnalysis.MetaInput(0);

@@ -189,6 +189,10 @@ namespace BetaScreen.Analysis
             {
                 _measurementResults[interval.Index] = getMetaResult(interval.Index);
             }
+            lock (_intervalsLock)
+            {
+                _activeIntervals.Clear();
+            }
             Notify();
         }
 

@@ -307,6 +307,11 @@ namespace BetaScreen
                 newCycle.DeepCopy(pair.Value);
                 this.ExperimentCycles.Add(pair.Key, newCycle);
             }
+            this.Markers.Clear();
+            foreach (PropertyMarker marker in other.Markers.Values)
+            {
+                this.Markers.Add(marker.Index, new PropertyMarker(marker.Index, marker.ExperimentID, marker.TimeStampDacq, marker.TimeStampExperiment) { Title = marker.Title, Note = marker.Note });
+            }
             this.ExperimentSettings.DeepCopy(other.ExperimentSettings);
             this.SoftwareInfo.DeepCopy(other.SoftwareInfo);
             this.HardwareInfo.DeepCopy(other.HardwareInfo);
