@@ -80,8 +80,10 @@ namespace SolneNor.Tests.DataInterface
             folder.WriteSettingsFile("A", SettingsRecording.Settings(SettingsRecording.Mea60()), guidA);
             long sizeA = new FileInfo(folder.WriteRawDataFile("A.msrd")).Length;
             folder.WriteSettingsFile("B", SettingsRecording.Settings(SettingsRecording.Mea60()), Guid.NewGuid());
-            // one raw data file per well: C_HS-A.msrd and C_HS-B.msrd
-            folder.WriteSettingsFile("C", SettingsRecording.Settings(TwoWellLayout(), false, 1, new[] { 1, 64 }), Guid.NewGuid());
+            // one raw data file per well: C_HS-A.msrd and C_HS-B.msrd; electrode raw data only, no spike streams
+            StreamSettingsPersistent settingsC = SettingsRecording.Settings(TwoWellLayout(), false, 1, new[] { 1, 64 });
+            settingsC.AllSettings.RemoveAll(stream => stream.StreamID.StreamType == EnStreamType.SpikeTimestamps);
+            folder.WriteSettingsFile("C", settingsC, Guid.NewGuid());
             long sizeC = new FileInfo(folder.WriteRawDataFile("C_HS-A.msrd")).Length + new FileInfo(folder.WriteRawDataFile("C_HS-B.msrd")).Length;
             folder.WriteSettingsFile("D", SettingsRecording.Settings(TwoWellLayout(), false, 1, new[] { 1, 64 }), Guid.NewGuid());
             folder.WriteRawDataFile("D_HS-A.msrd");

@@ -16,7 +16,6 @@ namespace NorneMex.Core.Streams
         AUX_ANALOG,
         ChannelMapping,
         Client,
-        ConstantSweeps,
         CrossChannelData,
         DACq,
         DataStreamType_Videolystore,
@@ -41,7 +40,6 @@ namespace NorneMex.Core.Streams
         EventStore,
         ExtEventChange,
         FilteredData,
-        FilteredSignals,
         Gyroscope,
         GyroscopeData,
         HighpassFiltered,
@@ -67,7 +65,6 @@ namespace NorneMex.Core.Streams
         Quality,
         QualityData,
         RawData,
-        RawSignals,
         ScuSidebandData,
         Server,
         Short,
@@ -103,6 +100,10 @@ namespace NorneMex.Core.Streams
         AnalogData = ElectrodeData,
         SingleChannel = ElectrodeData,
         FilterUnits = FilteredData,
+        // the electrode streams of a recording as StreamSettings.GetMeaLayout looks for them (015 writes them as above)
+        RawSignals = ElectrodeData,
+        FilteredSignals = FilteredData,
+        ConstantSweeps = Sweeps,
         // out of the cross-channel instrument
         Sampled_XC = CrossChannelData,
         // spike timestamps out of the spike detector and the SpikeExplorer, into the spike and burst analyzers
