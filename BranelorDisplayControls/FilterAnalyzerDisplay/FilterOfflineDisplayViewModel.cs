@@ -77,7 +77,7 @@ namespace BranelorDisplayControls.FilterAnalyzerDisplay
         public void AddFilterData(RawDataPacket<int> filteredDataPacket)
         {
             FilteredData = filteredDataPacket;
-            if (FocusedDisplay != null && filteredDataPacket.Data.TryGetValue(FocusedDisplay.HardwareID, out var chunk))
+            if (FocusedDisplay != null && filteredDataPacket != null && filteredDataPacket.Data.TryGetValue(FocusedDisplay.HardwareID, out var chunk))
             {
                 AppendSamples(FilterOfflineZoomDisplayViewModel.FilteredDataSeries, chunk.TimeStamp, chunk.Data, FilteredElectrodeSampleRate);
             }

@@ -70,6 +70,16 @@ namespace SolneNor.Tests.CommonInstruments
         }
 
         [Fact]
+        public void BeforeTheFirstPacketThereIsNothingToFilter()
+        {
+            // a filter setting changed, or a recording connected, before any data: the filter recalculates the packet it last kept
+            var bank = new DspFilterBank();
+            bank.Set(new FilterParameter { FilterFamilyType = FamilyType.Butterworth, FilterPassType = FilterType.LowPass, Order = 4, Frequency = 100 }, null, (decimal)SampleRate);
+
+            Assert.Null(bank.Process(null));
+        }
+
+        [Fact]
         public void NewSampleRateMovesCutOffsAboveHalfTheSampleRateBelowIt()
         {
             var settings = new FilterSettings();

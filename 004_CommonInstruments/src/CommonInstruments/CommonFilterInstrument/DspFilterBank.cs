@@ -36,10 +36,15 @@ namespace CommonInstruments.CommonFilterInstrument
         }
 
         /// <summary>
-        /// Filters the channels of the packet.
+        /// Filters the channels of the packet; no packet (no data yet) gives no packet.
         /// </summary>
         public RawDataPacket<int> Process(RawDataPacket<int> packet)
         {
+            if (packet == null)
+            {
+                return null;
+            }
+
             var filtered = new Dictionary<int, DataChunk<int>>();
             foreach (var pair in packet.Data)
             {
