@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Branelor.DataInterface;
 using Branelor.DataStream;
 using Branelor.RawDataFileIO;
 using CommonInstruments.CommonRecorder;
 using GalteLio.Persistance;
 using SolneNor.Tests.DataInterface;
+using SolneNor.Tests.MeaConfigurations;
 using Xunit;
 
 namespace SolneNor.Tests.CommonInstruments
@@ -15,7 +16,8 @@ namespace SolneNor.Tests.CommonInstruments
     /// <summary>
     /// Job 6: record. The recorder writes the packets it receives with the <see cref="RecordingFileWriter"/>
     /// (RecorderBase.DoContinuousWork, StartRecorder/StopRecorder) into a recording that 020's Reader and 015's
-    /// settings file handler read back; the recording is named by the recorder settings; the settings page by HtmlHelper.
+    /// settings file handler read back, with the device the data came from; the recording is named by the recorder settings;
+    /// the settings page beside it links the raw data file and shows the instruments' settings.
     /// </summary>
     public class RecorderTests
     {
@@ -35,7 +37,10 @@ namespace SolneNor.Tests.CommonInstruments
                 var data = SettingsRecording.SelectedChannels.ToDictionary(ch => ch, ch => new DataChunk<int>(ch, from, false, Enumerable.Range(0, 10).Select(i => ch * 100 + packet * 10 + i).ToArray()));
                 writer.WritePacket(SettingsRecording.Electrodes, new RawDataPacket<int>(from, from + 1000, data));
             }
-            writer.Close(new DataFileInfo { AllInOneFile = true, DateTimeRecorderStart = SettingsRecording.Start }, new RecorderSettingsXmlHeader { ProgramName = "SolneNor Analyzer", FileDate = SettingsRecording.Start }, null);
+            var dataFileInfo = new DataFileInfo { AllInOneFile = true, DateTimeRecorderStart = SettingsRecording.Start, DeviceID = ConfigFolder.Mea2100(Branelor.DeviceTools.DeviceID.EnAdapterType.None) };
+            writer.Close(dataFileInfo, new RecorderSettingsXmlHeader { ProgramName = "SolneNor Analyzer", FileDate = SettingsRecording.Start }, null);
+            // instruments without settings to show give an empty snippet
+            writer.WriteSettingsHtml("rec", new List<string> { string.Empty, "<div>Filter: 100 Hz</div>" });
 
             Assert.Equal(Path.Combine(folder.Folder, "rec.msrd"), writer.DataFileName);
             var reader = new Reader();
@@ -53,10 +58,16 @@ namespace SolneNor.Tests.CommonInstruments
             Assert.True(handler.OpenSettingsFile("rec", out StreamSettingsPersistent read).IsOK());
             Assert.Equal(fileGuid, read.RecorderDataFileSettings.FileGuid);
             Assert.Equal(SettingsRecording.SelectedChannels, read.GetElectrodeRawDataSettings().ChannelStateMap.GetSelectedChannelIDs());
+            Assert.Equal("MEA2100-System", read.RecorderDataFileSettings.DeviceID.DeviceName);
+
+            string html = File.ReadAllText(Path.Combine(folder.Folder, "rec.html"));
+            Assert.StartsWith("<!DOCTYPE html", html);
+            Assert.Contains("<a href=\"rec.msrd\">rec.msrd</a>", html);
+            Assert.Contains("<div>Filter: 100 Hz</div>", html);
         }
 
         [Fact]
-        public void SettingsNameTheRecordingAndTheSettingsPageLinksIt()
+        public void SettingsNameTheRecording()
         {
             var settings = new RecorderSettings { PathToDataFiles = Path.GetTempPath(), BaseFileName = "My/Rec", Prefix = EnFilenamePrefixSuffix.Date };
             string path = settings.CreateActualFileNameWithPath();
@@ -64,23 +75,6 @@ namespace SolneNor.Tests.CommonInstruments
             settings.SkipFileNameCreation = true;
             settings.ActualFileName = "fixed";
             Assert.Equal(Path.Combine(Path.GetTempPath(), "fixed"), settings.CreateActualFileNameWithPath());
-
-            var list = new XElement("ul");
-            HtmlHelper.AddListElementLink(list, "rec.msrd", "rec.msrd");
-            HtmlHelper.AddListElementValue(list, "<div>Filter: 100 Hz</div>");
-            string file = Path.Combine(Path.GetTempPath(), "SolneNorSettings_" + Guid.NewGuid().ToString("N") + ".html");
-            try
-            {
-                HtmlHelper.WriteHtmlDocument(new XDocument(new XElement("html", new XElement("body", list))), file);
-                string html = File.ReadAllText(file);
-                Assert.StartsWith("<!DOCTYPE html", html);
-                Assert.Contains("<a href=\"rec.msrd\">rec.msrd</a>", html);
-                Assert.Contains("<div>Filter: 100 Hz</div>", html);
-            }
-            finally
-            {
-                File.Delete(file);
-            }
         }
     }
 }

@@ -43,7 +43,7 @@ namespace SolneNor.Tests.MellaNo
             // senders: RawDataExplorer's electrode stream (DlgOpenFileViewModel), FilterInstrumentBase, CrossChannelInstrumentBase,
             // SpikeDetectorBase, SpikeExplorer, SweepExplorer
             var rawData = (EnStreamType.Analog, EnStreamSpecificType.ElectrodeRaw);
-            var filtered = (EnStreamType.AnalogData, EnStreamSpecificType.Sampled_Voltage);
+            var filtered = (EnStreamType.AnalogData, EnStreamSpecificType.FilteredData);
             var crossChannel = (EnStreamType.Sampled, EnStreamSpecificType.Sampled_XC);
             var detectorTimestamps = (EnStreamType.TimeStamp, EnStreamSpecificType.IntegerTimeStamp);
             var detectorCutouts = (EnStreamType.Segment, EnStreamSpecificType.IntegerSegment);

@@ -39,7 +39,7 @@ namespace CommonInstruments.CommonFilterInstrument
         {
             AddDataInPort(new StreamSettings(EnStreamType.AnalogData, EnStreamSpecificType.Sampled_Voltage, "Raw Data", true) { InfoStream = new InfoStreamAnalog() });
 
-            filterStreamSettings = new SampledDataStreamSettings(EnStreamType.AnalogData, EnStreamSpecificType.Sampled_Voltage, "Filtered Data", true) { InfoStream = new InfoStreamAnalog(), DoesNotSendProgress = true };
+            filterStreamSettings = new SampledDataStreamSettings(EnStreamType.AnalogData, EnStreamSpecificType.FilteredData, "Filtered Data", true) { InfoStream = new InfoStreamAnalog(), DoesNotSendProgress = true };
             AddDataOutPort(filterStreamSettings);
         }
 

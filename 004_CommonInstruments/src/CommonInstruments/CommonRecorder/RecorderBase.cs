@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Branelor.DataInterface;
+using Branelor.DataStream;
 using Branelor.DeviceTools;
 using CaldaNor;
 using CommonInstruments.CommonRecorder.StreamInfoControl;
@@ -31,6 +32,7 @@ namespace CommonInstruments.CommonRecorder
         private string experimentXmlString;
         private List<string> instrumentSettingsHtml = new List<string>();
         private string dataSourceName;
+        private DeviceID dataSourceDeviceID;
         private List<ReRecordingInfo> reRecordingInfos;
         private DateTime recorderStart;
         private string programVersion;
@@ -121,6 +123,7 @@ namespace CommonInstruments.CommonRecorder
         public void SetDataAcquisitionInfo(string name, DeviceID deviceID, List<ReRecordingInfo> reRecInfo = null)
         {
             dataSourceName = name;
+            dataSourceDeviceID = deviceID;
             reRecordingInfos = reRecInfo;
         }
 
@@ -209,6 +212,7 @@ namespace CommonInstruments.CommonRecorder
                 DateTimeRecorderStop = DateTime.Now,
                 SwVersion = ProgramVersion,
                 DataSource = dataSourceName,
+                DeviceID = dataSourceDeviceID,
                 ReRecordingInfos = reRecordingInfos,
             };
             var header = new RecorderSettingsXmlHeader
@@ -231,7 +235,7 @@ namespace CommonInstruments.CommonRecorder
             try
             {
                 writer.Close(dataFileInfo, header, experiment);
-                WriteSettingsHtml(writer.PathWithBaseFileName + "." + RecorderSettings.HtmlFileExtension, Path.GetFileName(writer.DataFileName));
+                writer.WriteSettingsHtml(RecorderSettings.ActualFileName, instrumentSettingsHtml);
             }
             catch (IOException e)
             {
@@ -240,18 +244,6 @@ namespace CommonInstruments.CommonRecorder
             }
 
             return ResultTuple.CreateOkTuple();
-        }
-
-        private void WriteSettingsHtml(string fileName, string dataFileName)
-        {
-            var list = new XElement("ul");
-            HtmlHelper.AddListElementLink(list, dataFileName, dataFileName);
-            foreach (string html in instrumentSettingsHtml)
-            {
-                HtmlHelper.AddListElementValue(list, html);
-            }
-            var doc = new XDocument(new XElement("html", new XElement("body", new XElement("h1", RecorderSettings.ActualFileName), list)));
-            HtmlHelper.WriteHtmlDocument(doc, fileName);
         }
 
         public ResultTuple HandleStart(bool fromTrigger)
@@ -306,13 +298,74 @@ namespace CommonInstruments.CommonRecorder
         public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
         {
             notifyOutPort = false;
+            StreamSettings stream = args.StreamSettings;
+            TriggerSetup triggerSetup = RecorderSettings.TriggerSetup;
+            switch (changedAction)
+            {
+                case EnStreamSettingsChangedAction.Added:
+                    if (!triggerSetup.TriggerStreamConfigurationCollection.Contains(stream.StreamID))
+                    {
+                        triggerSetup.AddContinuousStream(stream.StreamID);
+                    }
+                    // an event stream is offered as a trigger; it sends no progress and no stop packet
+                    if (stream.InfoStream is InfoStreamEvent events)
+                    {
+                        triggerSetup.AddAvailableTriggerStream(stream.StreamID, stream.StreamID.SourceInstrumentID, events);
+                        UpdateTriggerStreamInfos();
+                    }
+                    else
+                    {
+                        progressHandler.AddStream(stream);
+                    }
+                    UpdateStreamInfos();
+                    break;
+
+                case EnStreamSettingsChangedAction.SettingsChanged:
+                    progressHandler.UpdateDoesNotSendProgress(stream.StreamID, stream.DoesNotSendProgress);
+                    break;
+
+                case EnStreamSettingsChangedAction.Removed:
+                    progressHandler.RemoveStream(stream.StreamID);
+                    triggerSetup.RemoveStream(stream.StreamID);
+                    if (stream.InfoStream is InfoStreamEvent)
+                    {
+                        triggerSetup.RemoveAvailableTriggerStream(stream.StreamID, stream.StreamID.SourceInstrumentID);
+                        UpdateTriggerStreamInfos();
+                    }
+                    UpdateStreamInfos();
+                    break;
+            }
             recorderViewModel.IsMultiwell = GetNumberOfMultiwellArrays() > 1;
+        }
+
+        /// <summary> Lists the recorded streams (each recorded continuously unless the trigger setup says otherwise). </summary>
+        private void UpdateStreamInfos()
+        {
+            TriggerSetup triggerSetup = RecorderSettings.TriggerSetup;
+            recorderViewModel.StreamInfoCtrlViewModel.Clear();
+            foreach (TriggerStreamConfiguration configuration in triggerSetup.GetAllStreamIDs())
+            {
+                recorderViewModel.StreamInfoCtrlViewModel.AddStreamInfo(configuration.StreamID.SourceInstrumentID, configuration, triggerSetup.GetTriggerConfigurations(), triggerSetup.AvailableTriggerStreams);
+            }
+        }
+
+        /// <summary> Offers the event streams among the recorded streams as start and stop triggers. </summary>
+        private void UpdateTriggerStreamInfos()
+        {
+            TriggerSetup triggerSetup = RecorderSettings.TriggerSetup;
+            var entityInfos = new TriggerStreamEntityInfos();
+            foreach (TriggerStreamInfo triggerStream in triggerSetup.AvailableTriggerStreams.AvailableTriggerStreams)
+            {
+                entityInfos.AddInfo(triggerStream, triggerStream.InfoTriggerStream);
+            }
+            recorderViewModel.TriggerSetupViewModel.AddStreamInfo(triggerSetup.AvailableTriggerStreams, entityInfos, true);
         }
 
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
         {
             recorderViewModel.IsDataAcquisitionRunning = true;
-            return isStartStopTriggerEnabled ? ResultTuple.CreateOkTuple() : StartRecorder(false, null);
+            bool waitForStartTrigger = isStartStopTriggerEnabled && RecorderSettings.TriggerSetup.StartTriggerConfiguration.GetTriggerMode() != EnTriggerMode.None;
+            return waitForStartTrigger ? ResultTuple.CreateOkTuple() : StartRecorder(false, null);
         }
 
         protected override ResultTuple DoStopDataProcessing()
@@ -334,6 +387,12 @@ namespace CommonInstruments.CommonRecorder
         /// <summary> Writes the data received into the recording. </summary>
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
+            if (dataEventArgs is StopPacketEventsArgs)
+            {
+                progressHandler.SetStreamFinished(dataEventArgs.StreamID);
+                return;
+            }
+
             string writeError = null;
             lock (recordingLock)
             {

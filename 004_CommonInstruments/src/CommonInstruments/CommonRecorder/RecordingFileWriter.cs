@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Branelor.DataInterface;
 using Branelor.DataStream;
@@ -151,6 +153,23 @@ namespace CommonInstruments.CommonRecorder
                 root.Add(XElement.Parse(experimentXml));
             }
             new XDocument(root).Save(SettingsFileName);
+        }
+
+        /// <summary>
+        /// Writes the settings page beside the recording (<c>base.html</c>): a link to the raw data file and the settings
+        /// of each instrument (html snippets; an instrument without settings to show gives an empty one).
+        /// </summary>
+        public void WriteSettingsHtml(string title, IEnumerable<string> instrumentSettingsHtml)
+        {
+            string dataFileName = Path.GetFileName(DataFileName);
+            var list = new XElement("ul");
+            HtmlHelper.AddListElementLink(list, dataFileName, dataFileName);
+            foreach (string html in instrumentSettingsHtml.Where(html => !string.IsNullOrEmpty(html)))
+            {
+                HtmlHelper.AddListElementValue(list, html);
+            }
+            var doc = new XDocument(new XElement("html", new XElement("body", new XElement("h1", title), list)));
+            HtmlHelper.WriteHtmlDocument(doc, PathWithBaseFileName + "." + RecorderSettings.HtmlFileExtension);
         }
     }
 }
