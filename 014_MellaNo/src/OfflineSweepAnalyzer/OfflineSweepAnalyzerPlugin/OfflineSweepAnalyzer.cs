@@ -74,6 +74,7 @@ namespace MellaNo.BranelorOfflineSweepAnalyzer
             sweepAnalyzerViewModel.IsEnabled = false;
             sweepAnalyzerViewModel.sweepAnalyzerDisplayViewModel.ClearAllData();
             this.sweepAnalyzerViewModel.SweepAnalyzerParameterDisplayViewModel.ClearAllData();
+            this.resultsPerChannel.Clear();
         }
 
         protected override void HandleEvtExplorerXAxisPosition(ExplorerXAxisPositionEventArgs evtExplorerXAxisPosition)
