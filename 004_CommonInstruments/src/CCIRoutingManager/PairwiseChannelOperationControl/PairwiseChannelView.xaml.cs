@@ -30,7 +30,7 @@ namespace CommonInstruments.CommonCrossChannelInstrument
 
         private void BindProperty(ChannelElectrode property)
         {
-            if (!property.Equals(FirstSelectedElectrodeProperty))
+            if (!object.Equals(property, this.FirstSelecteChannelElectrode))
                 this.FirstSelecteChannelElectrode = property;
         }
 
