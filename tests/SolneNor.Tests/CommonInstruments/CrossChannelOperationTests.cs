@@ -101,5 +101,14 @@ namespace SolneNor.Tests.CommonInstruments
             Assert.Equal("1 * ch1 - 0.5 * ch2", pair.OperationExpression);
             // (its output layout is laid out by WelraTra's ChannelLayout, which needs WindowsBase: not run here)
         }
+
+        [Fact]
+        public void APairwiseDifferenceWithANegativeFirstFactorIsReadBack()
+        {
+            var pair = new SinglePairwiseChannelOperation { Channel1 = new ChannelIdentifier(1, "E1"), Channel2 = new ChannelIdentifier(2, "E2"), OperationExpression = "-1 * ch1 - 0.5 * ch2" };
+
+            Assert.Equal(-105.0, pair.Operation.Compile()(100, 10));
+            Assert.Equal("-1 * ch1 - 0.5 * ch2", pair.OperationExpression);
+        }
     }
 }

@@ -235,7 +235,9 @@ namespace CommonInstruments.CommonCrossChannelInstrument
             else if (ch.Contains(Token[TokenTypes.Subtract]))
             {
                 op = Token[TokenTypes.Subtract];
-                var seq = ch.Split(Token[TokenTypes.Subtract].ToCharArray());
+                var start = ch.TrimStart().StartsWith(Token[TokenTypes.Subtract]) ? ch.IndexOf(Token[TokenTypes.Subtract]) + 1 : 0;
+                var idx = ch.IndexOf(Token[TokenTypes.Subtract], start);
+                var seq = idx < 0 ? new[] { ch, string.Empty } : new[] { ch.Substring(0, idx), ch.Substring(idx + 1) };
                 f1 = ExtractFactor(seq[0], Token[TokenTypes.ChannelId1]);
                 f2 = ExtractFactor(seq[1], Token[TokenTypes.ChannelId2]);
             }
