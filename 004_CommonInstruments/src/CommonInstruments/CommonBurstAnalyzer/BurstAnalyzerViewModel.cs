@@ -259,8 +259,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
 		/// </summary>
 		public bool ExportAnalyzerResults
 		{
-			get { return this.burstAnalyzer.BurstAnalyzerSettings.ExportAnalyzerResults; }
-			set { this.burstAnalyzer.BurstAnalyzerSettings.ExportAnalyzerResults = value; }
+			get { return this.BurstAnalyzerSettings.ExportAnalyzerResults; }
+			set { this.BurstAnalyzerSettings.ExportAnalyzerResults = value; }
 		}
 
 		/// <summary>
