@@ -55,5 +55,16 @@ namespace SolneNor.Tests.CommonInstruments
             Assert.Equal(2.0, second[EnSweepAnalyzerParameter.PairedPulseSlope], 9);
             Assert.Equal(35_000.0 / 15_000.0, second[EnSweepAnalyzerParameter.PairedPulseTimeMinimum], 9);
         }
+
+        [Fact]
+        public void ASecondRoiBeyondTheSweepHasNoValues()
+        {
+            var rois = new List<Roi> { new Roi(10_000_000, 20_000_000), new Roi(60_000_000, 70_000_000) };
+
+            List<Dictionary<EnSweepAnalyzerParameter, double>> values = SweepRoiValues.Compute(Sweep(), Tick, 1.0, rois);
+
+            Assert.Equal(-100.0, values[0][EnSweepAnalyzerParameter.Minimum]);
+            Assert.Empty(values[1]);
+        }
     }
 }

@@ -42,7 +42,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
                 result.Add(ComputeRoi(sweep, tickInNanoSeconds, microVoltsPerStep, roi));
             }
 
-            if (result.Count == 2)
+            if (result.Count == 2 && result[0].Count > 0 && result[1].Count > 0)
             {
                 for (int i = 0; i < SingleParameters.Length; i++)
                 {
