@@ -100,6 +100,7 @@ namespace CommonInstruments.CommonRecorder
 					IsInstrumentWindowOpen = recSettings.IsInstrumentWindowOpen;
 					UserDefinedName = recSettings.UserDefinedName;
 					TriggerSetup = recSettings.TriggerSetup;
+					SubtractFirstTimeStamp = recSettings.SubtractFirstTimeStamp;
 
 				}
 			}
