@@ -246,7 +246,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
             DeadTimeIncrement = 0.1M;
             DeadTimeMaximum = 50M;
-            DeadTimeMinimum = 0M;
+            DeadTimeMinimum = 0.5M;
         }
 
         public abstract void ThemeChanged(Theme oldTheme, Theme newTheme);
