@@ -70,7 +70,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
             if (startTimeOfCurrentBin > to)
             {
-                tmpN += e.Timestamp.TimeStamps.Length;
+                tmpN += CalculateCurrentTimeInBin(startTimeOfCurrentBin, to, e.Timestamp.TimeStamps);
                 return analyzerData; // no further calculation necessary this dataframe was not reached yet
             }
 
