@@ -712,7 +712,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 InitialDirectory = exportDataPath,
                 OverwritePrompt = false
             };
-            if (saveFileDialog.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true && inPortStreamSettings.MeaLayout != null)
             {
                 mapArrayIndexToFilename = new Dictionary<int, string>();
                 for (var array = 0; array < inPortStreamSettings.MeaLayout.GetNumberOfArrays(); array++)
