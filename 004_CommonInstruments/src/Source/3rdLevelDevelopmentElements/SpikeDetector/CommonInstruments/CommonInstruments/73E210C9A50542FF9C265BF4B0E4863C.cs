@@ -234,7 +234,7 @@ namespace CommonInstruments.CommonSpikeDetector
 			{
 				if (analogInfo.ChannelStateMap == null || SpikeDetectorSettings.ChannelStateMap == null)
 				{
-					return true;
+					return SpikeDetectorSettings.ChannelStateMap != null || analogInfo.ChannelStateMap == null;
 				}
 				if (analogInfo.ChannelStateMap.GetNumberOfChannels() != SpikeDetectorSettings.ChannelStateMap.GetNumberOfChannels())
 				{
