@@ -81,6 +81,8 @@ namespace CommonInstruments.CommonRecorder.TriggerConfigurationDialog
                 OnChanged("DurationSeconds");
                 OnChanged("DurationMinutes");
                 OnChanged("DurationHours");
+                OnChanged("PreTrigger");
+                OnChanged("SweepMilliseconds");
                 OnChanged("SelectedTriggerStreamDisplayNameIndex");
                 OnChanged("SelectedTriggerStreamDisplayNameIndexStop");
             }
@@ -179,7 +181,7 @@ namespace CommonInstruments.CommonRecorder.TriggerConfigurationDialog
         {
             triggerStreamInfos = null;
             TriggerConfigurationIndices = new List<int> { 1, 2 };
-            SelectedTriggerConfigurationIndex = 0;
+            selectedTriggerConfigurationIndex = 0;
             triggerSetupTriggerConfigurations = new List<TriggerConfiguration>();
         }
 
@@ -208,12 +210,11 @@ namespace CommonInstruments.CommonRecorder.TriggerConfigurationDialog
             triggerStreamInfos = availableTriggerStreams;
             selectedTriggerConfigurationIndex = 0;
 
-            int selectedTriggerStreamIndex = getIndexOfStream();
-            SelectedTriggerStreamDisplayNameIndex = selectedTriggerStreamIndex;
-            SelectedTriggerStreamDisplayNameIndexStop = getIndexOfStreamStop();
-
             if (triggerSetupTriggerConfigurations.Count > 0)
             {
+                int selectedTriggerStreamIndex = getIndexOfStream();
+                SelectedTriggerStreamDisplayNameIndex = selectedTriggerStreamIndex;
+                SelectedTriggerStreamDisplayNameIndexStop = getIndexOfStreamStop();
                 setCurrentConfiguration(selectedTriggerConfigurationIndex);
             }
         }
