@@ -152,7 +152,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
             var existingSpikeCounts = spikeCounts.ToList();
             var minUncountedSpikeTimestamp = long.MinValue;
-            if (spikeCache.Count > 0)
+            if (spikeCache.Values.Any(e => e.Count > 0))
             {
                 minUncountedSpikeTimestamp = spikeCache.Values.Where(e => e.Count > 0).Select(e => e[0]).Min();
             }
@@ -171,7 +171,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
                     if (pending[i].Timestamp < minUncountedSpikeTimestamp) // skip if every spike would be 
                     {
-                        spikeCountIndex++;                              // counted multiple times.
+                        if (spikeCountIndex < existingSpikeCounts.Count - 1) spikeCountIndex++; // counted multiple times.
                         continue;
                     }
 
@@ -271,7 +271,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
         /// </summary>
         public override void UpdateEndCount()
         {
-            if (spikeCache.Count > 0)
+            if (spikeCache.Values.Any(e => e.Count > 0))
             {
                 var countTimestamp = new CountAtTimeStamp(spikeCache.Values.SelectMany(e => e).Max());
 
