@@ -33,6 +33,11 @@ namespace ExplorerPlugins.Common.ExplorationCache
         private int currentPreviewChannel;
 
         /// <summary>
+        /// Synchronizes access to the preview data.
+        /// </summary>
+        private readonly object previewLock = new object();
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ConcurrentRawDataExplorationCache{T}"/> class.
         /// </summary>
         /// <param name="reader">The file reader.</param>
@@ -330,14 +335,34 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 }
                 catch (OperationCanceledException)
                 { }
+                catch
+                {
+                    observer.Dispose();
+                    lock (this.previewLock)
+                    {
+                        this.observerDataPreview = null;
+                    }
+                    throw;
+                }
 
                 observer.Dispose();
+
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    lock (this.previewLock)
+                    {
+                        this.observerDataPreview = null;
+                    }
+                }
             }
 
-            if (this.observerDataPreview != null && this.observerDataPreview.ContainsKey(this.currentPreviewChannel) && !cancellationToken.IsCancellationRequested)
+            lock (this.previewLock)
             {
-                var ret = new List<ResampleMinMaxPoint<int>[]>() { this.observerDataPreview[this.currentPreviewChannel].ToArray() };
-                return ret;
+                if (this.observerDataPreview != null && this.observerDataPreview.ContainsKey(this.currentPreviewChannel) && !cancellationToken.IsCancellationRequested)
+                {
+                    var ret = new List<ResampleMinMaxPoint<int>[]>() { this.observerDataPreview[this.currentPreviewChannel].ToArray() };
+                    return ret;
+                }
             }
 
             return null;
@@ -371,21 +396,35 @@ namespace ExplorerPlugins.Common.ExplorationCache
 
             public void OnNext(Dictionary<int, List<ResampleMinMaxPoint<int>>> data)
             {
-                foreach (var d in data)
+                List<ResampleMinMaxPoint<int>[]> previewData = null;
+                var previewChannel = this.explorationCache.currentPreviewChannel;
+
+                lock (this.explorationCache.previewLock)
                 {
-                    if (!this.explorationCache.observerDataPreview.ContainsKey(d.Key))
+                    if (this.explorationCache.observerDataPreview == null)
                     {
-                        this.explorationCache.observerDataPreview[d.Key] = new List<ResampleMinMaxPoint<int>>();
+                        return;
                     }
 
-                    this.explorationCache.observerDataPreview[d.Key].AddRange(d.Value);
+                    foreach (var d in data)
+                    {
+                        if (!this.explorationCache.observerDataPreview.ContainsKey(d.Key))
+                        {
+                            this.explorationCache.observerDataPreview[d.Key] = new List<ResampleMinMaxPoint<int>>();
+                        }
+
+                        this.explorationCache.observerDataPreview[d.Key].AddRange(d.Value);
+                    }
+
+                    if (this.explorationCache.observerDataPreview.Keys.Contains(previewChannel))
+                    {
+                        previewData = new List<ResampleMinMaxPoint<int>[]>() { this.explorationCache.observerDataPreview[previewChannel].ToArray() };
+                    }
                 }
 
-                if (this.explorationCache.observerDataPreview.Keys.Contains(this.explorationCache.currentPreviewChannel))
+                if (previewData != null)
                 {
-                    var previewData = new List<ResampleMinMaxPoint<int>[]>() { this.explorationCache.observerDataPreview[this.explorationCache.currentPreviewChannel].ToArray() };
-
-                    this.uiUpdateAction.Invoke(this.explorationCache.currentPreviewChannel, previewData);
+                    this.uiUpdateAction.Invoke(previewChannel, previewData);
                 }
             }
 
