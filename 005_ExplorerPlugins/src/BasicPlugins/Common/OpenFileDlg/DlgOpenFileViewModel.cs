@@ -251,7 +251,7 @@ namespace ExplorerPlugins.Common.OpenFileDlg
                             if (exists != null)
                             {
                                 if (streamID.SpecificType == EnStreamSpecificType.ValuesInt32)
-                                    exists.StreamIDCutouts = streamID;
+                                    exists.StreamIDSweeps = streamID;
                             }
                             else
                             {
