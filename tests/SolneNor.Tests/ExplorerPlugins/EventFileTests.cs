@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using CaldaNor;
 using ExplorerPlugins.Common.Panlab;
+using ExplorerPlugins.Common.Panlab.PanlabUI;
 using ExplorerPlugins.Common.VideoSyncToTimeMapper;
 using Xunit;
 
@@ -69,6 +70,18 @@ namespace SolneNor.Tests.ExplorerPlugins
             Assert.Equal(new[] { 1, 1, 2, 3, 3, 7, 8 }, new long[] { 500, 1100, 1500, 1900, 2100, 4000, 4500 }.Select(mapper.GetNearestTCForTimeStampInMicroSec));
             Assert.Equal(new long[] { 1000, 2000, 4000, 4000 }, new[] { 1, 3, 7, 9 }.Select(mapper.GetTimeStampForTCinMicroSecs));
             Assert.Equal((4, 4000L), (mapper.SyncEventCount, mapper.LastSyncTimeStamp));
+        }
+
+        [Fact]
+        public void OkWithoutSmartEventFilesClosesTheDialog()
+        {
+            var viewModel = new DlgSelectSmartEventFilesViewModel(new PanlabSmartEventFiles());
+            bool closed = false;
+            viewModel.CloseAction = () => closed = true;
+
+            viewModel.CmdOkButtonClicked.Execute(null);
+
+            Assert.True(closed);
         }
     }
 }

@@ -162,6 +162,10 @@ namespace ExplorerPlugins.Common.Panlab.PanlabUI
 
 		internal void SaveChanges()
 		{
+			if (SelectedHeadstage == null)
+			{
+				return;
+			}
 			eventFiles.SmartEventFiles[SelectedHeadstage] = new PanlabSmartEventFile();
 			foreach (var smartEventFileRecord in FileInfos)
 			{
@@ -210,7 +214,10 @@ namespace ExplorerPlugins.Common.Panlab.PanlabUI
 			if (dialog.ShowDialog() == true)
 			{
 				VideoFilename = Path.GetFileName(dialog.FileName);
-				eventFiles.SmartEventFiles[SelectedHeadstage].VideoFilename = VideoFilename;
+				if (SelectedHeadstage != null)
+				{
+					eventFiles.SmartEventFiles[SelectedHeadstage].VideoFilename = VideoFilename;
+				}
 			}
 		}
 	}
