@@ -421,6 +421,9 @@ namespace ExplorerPlugins.SyreNor
         {
             var result = ResultTuple.CreateOkTuple();
 
+            if (reader == null)
+                return ResultTuple.CreateFailTuple("No data file open");
+
             Dictionary<int, List<DataSegment<int>>> segments = new Dictionary<int, List<DataSegment<int>>>();
 
             foreach ( var channel in channels)
