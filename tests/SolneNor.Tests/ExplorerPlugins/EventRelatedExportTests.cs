@@ -92,7 +92,7 @@ namespace SolneNor.Tests.ExplorerPlugins
             Assert.Equal("#Event: Stim; Pre: 0 ms; Post: 0 ms; Sample Rate: 10000 Hz", header[2]);
             string names = string.Join("\t", new[] { 3, 4, 5 }.Select(id => settings.MeaLayout.GetElectrodeFromHardwareID(id).Name)) + "\t";
             Assert.Equal("#Ev Start\tEv Dur\tTime\t" + names, header[3]);
-            Assert.Equal("#[s]\t[ms]\t[µV]\t[µV]\t[µV]\t", header[4]);
+            Assert.Equal("#[s]\t[s]\t[ms]\t[µV]\t[µV]\t[µV]\t", header[4]);
             Assert.Equal(2, blocks.Count);
             Assert.Equal(Rows("0.001000\t0.000200\t", 1000, 800, 1500), blocks[0]);
             // the second event's post time is cut at the end of the recording

@@ -122,7 +122,7 @@ namespace ExplorerPlugins.ValreMex
             switch (method)
             {
                 case EnExportMethod.AroundEvents:
-                    headerLine2 = string.Format("{0}[s]{1}[ms]{1}", Comment, Separator);
+                    headerLine2 = string.Format("{0}[s]{1}[s]{1}[ms]{1}", Comment, Separator);
                     break;
                 case EnExportMethod.BetweenEvents:
                 case EnExportMethod.BetweenPairedEvents:
