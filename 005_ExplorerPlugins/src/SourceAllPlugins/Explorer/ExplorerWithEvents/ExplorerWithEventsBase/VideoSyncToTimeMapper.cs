@@ -121,7 +121,7 @@ namespace ExplorerPlugins.Common.VideoSyncToTimeMapper
                 return -1;
             }
 
-            if(syncTimeStamps == null)
+            if(syncTimeStamps == null || syncTimeStamps.Length == 0)
             {
                 string notFoundExplanation = "Campden Video: Sync timestamps not found";
                 Trace.TraceWarning(notFoundExplanation);
@@ -168,7 +168,7 @@ namespace ExplorerPlugins.Common.VideoSyncToTimeMapper
                 return 0;
             }
 
-            if(syncTimeStamps == null)
+            if(syncTimeStamps == null || syncTimeStamps.Length == 0)
             {
                 return 0;
             }            
