@@ -260,6 +260,10 @@ namespace ExplorerPlugins.ValreMex.ExportDialog
         {
             BranelorSpinnerState = 0;
             IsExportActionEnabled = true;
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         private void BackgroundWorkerDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
