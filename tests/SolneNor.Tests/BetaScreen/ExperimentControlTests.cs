@@ -83,6 +83,30 @@ namespace SolneNor.Tests.BetaScreen
         }
 
         [Fact]
+        public void AMarkerSetAfterAnEarlierOneWasCancelledGetsAnIndexOfItsOwn()
+        {
+            var settings = new SettingsExperiment(1);
+            settings.ExperimentFlow.ExperimentMode = PropertyExperimentFlow.enExperimentMode.Manual;
+            var control = new ControlExperiment(1, settings, new InfoHeadstage());
+            var markers = new List<PropertyMarker>();
+            control.EvtMarker += e => markers.Add(e.Marker);
+
+            control.StartStopExperiment();
+            for (long from = 0; from < 400000; from += Signals.PacketDuration)
+            {
+                if (from == 300000)
+                {
+                    markers[1].Cancel(); // the user cancels the second of three markers
+                }
+
+                control.InitMarker();
+                control.UpdateProgress(from, from + Signals.PacketDuration);
+            }
+
+            Assert.Equal(new[] { 0, 2, 3 }, control.Log.Markers.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
         public void AnEventIDGivesBackItsHeadstageAndEventType()
         {
             const int eventsPerHeadstage = 11; // the event entities the instrument declares per headstage (all but Undefined)
