@@ -179,9 +179,9 @@ namespace BetaScreen.Analysis {
         }
         else if(    (reader.NodeType == System.Xml.XmlNodeType.Element) 
                  && !reader.IsEmptyElement) {
-          if      (c_szNameTarget       == reader.Name) Target    = (enTarget)Enum.Parse(typeof(enTarget), reader.ReadElementContentAsString());
-          else if (c_szNameStdDevFactor == reader.Name) StdDevFactor    = reader.ReadElementContentAsInt();
-          else if (c_szNameDeadTime     == reader.Name) DeadTime        = reader.ReadElementContentAsLong();
+          if      (c_szNameTarget       == reader.Name) Target    = (enTarget)Enum.Parse(typeof(enTarget), reader.ReadString());
+          else if (c_szNameStdDevFactor == reader.Name) StdDevFactor    = System.Xml.XmlConvert.ToInt32(reader.ReadString());
+          else if (c_szNameDeadTime     == reader.Name) DeadTime        = System.Xml.XmlConvert.ToInt64(reader.ReadString());
         }
       }
     }
