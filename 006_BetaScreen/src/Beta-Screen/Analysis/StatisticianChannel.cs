@@ -199,7 +199,7 @@ namespace BetaScreen.Analysis
                 #endregion
 
                 //Remove spikes before this start mark for the next segment
-                temporarySpikes.RemoveRange(0, removeFrom + spikeCount);
+                temporarySpikes.RemoveRange(0, removeFrom);
 
                 for (int indexRemove = burstIndicesToRemove.Count - 1;indexRemove >= 0;--indexRemove)
                 {
