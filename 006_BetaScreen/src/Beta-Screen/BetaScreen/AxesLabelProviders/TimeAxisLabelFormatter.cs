@@ -92,7 +92,7 @@ namespace BetaScreen
             {
                 int min = (int) Math.Floor(t/60.0);
                 t -= min*60;
-                return $"{min}:{t}";
+                return $"{min}:{t:00.###}";
             }
 
             // if t >= 1 hour
@@ -100,7 +100,7 @@ namespace BetaScreen
             t -= h*3600;
             int m = (int) Math.Floor(t/60.0);
             t -= m*60;
-            return $"{h}:{m}:{t}";
+            return $"{h}:{m:00}:{t:00.###}";
         }
 
         private static string FormatTimeIntoMilliseconds(double t)
