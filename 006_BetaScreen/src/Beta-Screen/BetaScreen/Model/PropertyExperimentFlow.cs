@@ -136,7 +136,8 @@ namespace BetaScreen
             }
 
             int xmlVersion = int.Parse(reader.GetAttribute(cVersionAttributeTag));
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == cXMLTag)
                 {
@@ -158,6 +159,14 @@ namespace BetaScreen
                     {
                         this.PredefinedMeasurementDuration = reader.ReadElementContentAsInt();
                     }
+                    else
+                    {
+                        reader.Read();
+                    }
+                }
+                else
+                {
+                    reader.Read();
                 }
             }
         }
