@@ -78,9 +78,9 @@ namespace WelraTra.Helper
                         {
                             action();
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-                            ex = e;
+                            throw;
                         }
                     }));
 
