@@ -89,7 +89,7 @@ namespace BetaScreen.TemperatureControl
             get => _xVisibleInterval;
             set
             {
-                var oldValue = (double)XVisibleRange.Diff;
+                var oldValue = _xVisibleInterval;
                 if (value == oldValue) return;
                 _xVisibleInterval = value;
                 RecalculateXVisibleRange();
