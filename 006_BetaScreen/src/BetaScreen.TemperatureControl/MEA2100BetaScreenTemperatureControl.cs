@@ -137,10 +137,11 @@ namespace BetaScreen.TemperatureControl
         {
             try
             {
-                if (dev.IsConnected())
+                var deviceID = DeviceID;
+                if (deviceID != null && dev.IsConnected())
                 {
-                    uint index = (uint)(DeviceID.IsScuMultiInstance()
-                        ? DeviceID.GetScuMultiInstanceHeadstageConnectorIndex() : HeadstageIndex);
+                    uint index = (uint)(deviceID.IsScuMultiInstance()
+                        ? deviceID.GetScuMultiInstanceHeadstageConnectorIndex() : HeadstageIndex);
 
                     double actualTemperature = dev.GetValueHires(index) / 100.0;
 
@@ -217,7 +218,6 @@ namespace BetaScreen.TemperatureControl
             }
             catch (CUsbExceptionNet) { }
 
-            DeviceID = null;
             IsConnected = false;
             FirmwareInfo.Clear();
 
@@ -244,6 +244,7 @@ namespace BetaScreen.TemperatureControl
             }
 
             OnDeviceRemovedFromSystem();
+            DeviceID = null;
         }
 
         #endregion Connection handling
