@@ -111,7 +111,8 @@ namespace BetaScreen.TemperatureControl
 
             int.Parse(reader.GetAttribute(MeaConfigurations.XmlConstants.C_VersionStr));
 
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == c_XmlElementName)
                     break;
@@ -127,7 +128,11 @@ namespace BetaScreen.TemperatureControl
                         HardwareWithIntegratedTemperatureControl = bool.Parse(reader.ReadElementContentAsString());
                     else if (XmlConstants.C_XmlIsConnected == reader.Name)
                         IsConnected = bool.Parse(reader.ReadElementContentAsString());
+                    else
+                        reader.Read();
                 }
+                else
+                    reader.Read();
             }
         }
 
