@@ -129,11 +129,11 @@ namespace BetaScreen
                 {
                     for (int channel = 0; channel < NumberOfHeadstages; channel++)
                     {
-                        int[] data = stack[electrode].GetRange(0, auo).ToArray();
                         int id = electrode + (channel * ChannelOffsetPerHeadstage);
+                        int[] data = stack[id].GetRange(0, auo).ToArray();
                         dc.Add(id, new DataChunk<int>(id, timePosition, false, data));
+                        stack[id].RemoveRange(0, auo);
                     }
-                    stack[electrode].RemoveRange(0, auo);
                 }
             }
 
