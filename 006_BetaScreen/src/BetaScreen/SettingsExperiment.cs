@@ -140,7 +140,7 @@ namespace BetaScreen
         public void CopyUserConfigFrom(SettingsExperiment settings)
         {
             ExperimentFlow.CopyUserConfigFrom(settings.ExperimentFlow);
-            PredefinedSeries = new Dictionary<int, PropertyCompound>(settings.PredefinedSeries);
+            PredefinedSeries = settings.PredefinedSeries.ToDictionary(s => s.Key, s => { PropertyCompound clone = new PropertyCompound(); clone.DeepCopy(s.Value); return clone; });
             EvtSeriesChanged?.Invoke();
 
             TemperatureControl.CopyUserConfigFrom(settings.TemperatureControl);
