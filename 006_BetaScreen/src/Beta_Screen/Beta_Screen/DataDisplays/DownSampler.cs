@@ -30,6 +30,9 @@ namespace BetaScreen.DataDisplays
         // one down-sampled list
         private List<(long tick, int data)> extremaListCustomSampleRate = new List<(long tick, int data)>();
 
+        // raw samples left over from the previous data chunk, not yet forming a full sub-chunk
+        private List<(long tick, int data)> pendingSamples = new List<(long tick, int data)>();
+
         private readonly object threadLockObject = new object();
 
         // for performance reasons I can set a fixed frequency. testing could show that it is possible to set this maximum to a higher or lower value than 100 Hz
@@ -86,6 +89,7 @@ namespace BetaScreen.DataDisplays
                 extremaList10Hz.Clear();
                 extremaList2Hz.Clear();
                 extremaListCustomSampleRate.Clear();
+                pendingSamples.Clear();
             }
         }
 
@@ -148,7 +152,11 @@ namespace BetaScreen.DataDisplays
 
             int newDataSize = (int)(20000L / tickInMICROsecs);
 
-            int nSubChunks = dataChunk.Data.Length / newDataSize;
+            var samples = new List<(long tick, int data)>(pendingSamples);
+            for (int i = 0; i < dataChunk.Data.Length; i++)
+                samples.Add((dataChunk.TimeStamp + i * tickInMICROsecs, (int)dataChunk.Data[i]));
+
+            int nSubChunks = samples.Count / newDataSize;
 
             // for each sub-chunk
             for (int currentSubchunkIndex = 0; currentSubchunkIndex < nSubChunks; ++currentSubchunkIndex)
@@ -160,7 +168,7 @@ namespace BetaScreen.DataDisplays
 
                 for (int currentSample = subChunkStart; currentSample <= subChunkEnd; currentSample++)
                 {
-                    subChunkSamples.Add((dataChunk.TimeStamp + currentSample * tickInMICROsecs, (int)dataChunk.Data[currentSample]));
+                    subChunkSamples.Add(samples[currentSample]);
                 }
 
                 var (minTick, minData, maxTick, maxData) = GetSampleLocationOfExtrema(subChunkSamples);
@@ -180,6 +188,8 @@ namespace BetaScreen.DataDisplays
                     extremaList.Add((minTick, minData));
                 }
             }
+
+            pendingSamples = samples.GetRange(nSubChunks * newDataSize, samples.Count - nSubChunks * newDataSize);
 
             return extremaList;
         }
@@ -237,8 +247,8 @@ namespace BetaScreen.DataDisplays
             long maxTick = -1;
             int maxData = Int32.MinValue;
 
-            // bug fix for odd subchunks where takes max value count as min value count
-            if (extremasPerSubchunk.Count % 2 == 0)
+            // search every non-empty subchunk, odd or even sized
+            if (extremasPerSubchunk.Count > 0)
             {
                 foreach (var sample in extremasPerSubchunk)
                 {
