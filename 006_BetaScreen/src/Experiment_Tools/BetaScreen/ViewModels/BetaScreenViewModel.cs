@@ -2055,11 +2055,11 @@ namespace BetaScreen
         {
             if (minBurstDurationUnit == c_unitMilliSeconds
                 && settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration >= 1 * 1000000
-                && settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration % 1000 == 0)
+                && settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration % 1000000 == 0)
             {
                 minBurstDurationUnit = c_unitSeconds;
             }
-            else if ((settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration >= 1 * 1000000 && settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration % 1000 != 0)
+            else if ((settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration >= 1 * 1000000 && settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration % 1000000 != 0)
                 || settingsExperiment.Analysis.BurstAnalyzer.MinBurstDuration < 1 * 1000000)
             {
                 minBurstDurationUnit = c_unitMilliSeconds;
@@ -2068,11 +2068,11 @@ namespace BetaScreen
 
             if (maxBurstMergeIntervalUnit == c_unitMilliSeconds
                 && settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval >= 1 * 1000000
-                && settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval % 1000 == 0)
+                && settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval % 1000000 == 0)
             {
                 maxBurstMergeIntervalUnit = c_unitSeconds;
             }
-            else if ((settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval >= 1 * 1000000 && settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval % 1000 != 0)
+            else if ((settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval >= 1 * 1000000 && settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval % 1000000 != 0)
                 || settingsExperiment.Analysis.BurstAnalyzer.MaxMergeInterval < 1 * 1000000)
             {
                 maxBurstMergeIntervalUnit = c_unitMilliSeconds;
