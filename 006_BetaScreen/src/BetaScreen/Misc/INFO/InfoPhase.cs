@@ -99,11 +99,11 @@ namespace BetaScreen
 						if (WellKnown.Xml.E_INDEX == reader.Name && 1 == verInput
 							|| WellKnown.Xml.E_PHASE_CYCLE_INDEX == reader.Name && verInput > 1)
 						{
-							CycleIndex = reader.ReadElementContentAsInt();
+							CycleIndex = XmlConvert.ToInt32(reader.ReadString());
 						}
-						else if (WellKnown.Xml.E_PHASE_TYPE == reader.Name)					{ Type = (enPhase)System.Enum.Parse(typeof(enPhase), reader.ReadElementContentAsString()); }
-						else if (WellKnown.Xml.E_PHASE_TIMESTAMP_FROM == reader.Name)		{ TimestampFrom = reader.ReadElementContentAsLong(); }
-						else if (WellKnown.Xml.E_PHASE_TIMESTAMP_TO == reader.Name)		{ TimestampTo = reader.ReadElementContentAsLong(); }
+						else if (WellKnown.Xml.E_PHASE_TYPE == reader.Name)					{ Type = (enPhase)System.Enum.Parse(typeof(enPhase), reader.ReadString()); }
+						else if (WellKnown.Xml.E_PHASE_TIMESTAMP_FROM == reader.Name)		{ TimestampFrom = XmlConvert.ToInt64(reader.ReadString()); }
+						else if (WellKnown.Xml.E_PHASE_TIMESTAMP_TO == reader.Name)		{ TimestampTo = XmlConvert.ToInt64(reader.ReadString()); }
 					}
 				}
 			}

@@ -82,6 +82,11 @@ namespace BetaScreen
 
         public bool Equals(InfoCycle infoCycle)
         {
+            if (this.Index != infoCycle.Index || this.Phases.Count != infoCycle.Phases.Count)
+            {
+                return false;
+            }
+
             foreach (var innerCycle in this.Phases)
             {
                 bool isEqualInnerPhase = infoCycle.Phases.ContainsKey(innerCycle.Key);
@@ -155,8 +160,10 @@ namespace BetaScreen
             }
 
             int xmlVersion = int.Parse(reader.GetAttribute(cVersionAttributeTag));
-            while (reader.Read())
+            var advanced = false;
+            while (advanced || reader.Read())
             {
+                advanced = false;
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == cXmlTag)
                 {
                     break;
@@ -167,6 +174,7 @@ namespace BetaScreen
                     if (cXmlTagCycleIndex == reader.Name)
                     {
                         this.Index = reader.ReadElementContentAsInt();
+                        advanced = true;
                     }
                     else if (cXmlTagIPhases == reader.Name)
                     {
