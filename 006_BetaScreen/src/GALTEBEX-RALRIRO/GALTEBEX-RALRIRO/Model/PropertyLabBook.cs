@@ -78,8 +78,10 @@ namespace BetaScreen
             }
 
             int xmlVersion = int.Parse(reader.GetAttribute(cVersionAttributeTag));
-            while (reader.Read())
+            bool consumed = false;
+            while (consumed || reader.Read())
             {
+                consumed = false;
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == cXMLTag)
                 {
                     break;
@@ -87,6 +89,7 @@ namespace BetaScreen
 
                 if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
                 {
+                    consumed = true;
                     if (cXmlTagProject      == reader.Name)
                     {
                         this.Project     = reader.ReadElementContentAsString();
@@ -118,6 +121,10 @@ namespace BetaScreen
                     else if (cXMLTagLabBookNotes       == reader.Name)
                     {
                         this.Notes       = reader.ReadElementContentAsString();
+                    }
+                    else
+                    {
+                        consumed = false;
                     }
                 }
             }
