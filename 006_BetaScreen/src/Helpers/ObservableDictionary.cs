@@ -328,7 +328,7 @@ namespace BetaScreen
         {
             if (this.CollectionChanged != null)
             {
-                this.CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move, (IList)null, 0, 0));
+                this.CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
         }
 
