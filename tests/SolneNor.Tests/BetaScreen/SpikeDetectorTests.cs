@@ -48,6 +48,40 @@ namespace SolneNor.Tests.BetaScreen
         }
 
         [Fact]
+        public void ASpikeIsPlacedAtItsPeakAndEndsWhenTheSignalComesBackBetweenTheThresholds()
+        {
+            long[] spikeTimes = { 1000000, 1300000, 1650000 };
+            var data = Signals.Make(2000000, new long[0], 1);
+            foreach (long time in spikeTimes)
+            {
+                data[time / Signals.Tick] = 400; // rises over two samples, no downward part
+                data[time / Signals.Tick + 1] = 900;
+            }
+
+            List<Spike> detected = Detect(data, new PropertySpikeDetector { Tick = Signals.Tick });
+
+            Assert.Equal(spikeTimes.Select(t => t + Signals.Tick), detected.Select(s => s.TimeStamp));
+            Assert.All(detected, s => Assert.Equal(900, s.Amplitude));
+        }
+
+        [Fact]
+        public void TheThresholdsAreMeasuredOverTheMeasuringTimeAlsoWhenTheDataStartsLater()
+        {
+            var detected = new List<Spike>();
+            var detector = new SpikeDetector(3, new PropertySpikeDetector { Tick = Signals.Tick }, new ResultsChannel(3));
+            detector.EvtAnalysis += e => detected.AddRange(e.NewSpikes);
+            detector.StartAnalysis();
+            foreach (var packet in Signals.Packets(new Dictionary<int, int[]> { { 3, Signals.Make(2000000, new long[] { 1000000, 1300000 }, 2) } }))
+            {
+                detector.AddData(packet.Data[3].Data, packet.From + 60000000, packet.To + 60000000); // the analysis starts a minute into the recording
+            }
+
+            detector.Finish();
+
+            Assert.Equal(new long[] { 61000000, 61300000 }, detected.Select(s => s.TimeStamp));
+        }
+
+        [Fact]
         public void ASpikeWithinTheDeadTimeOfTheLastOneIsNotCounted()
         {
             var settings = new PropertySpikeDetector { Tick = Signals.Tick };

@@ -239,7 +239,7 @@ namespace BetaScreen.Analysis {
             for (int idx = 0; idx < ch.Length; ++idx) {
               int val = ch[idx];
               _observationWindow.Add(val);
-              if (_dataFrom + Settings.Tick * _observationWindow.Count >= Settings.MeasureTime) {
+              if (Settings.Tick * _observationWindow.Count >= Settings.MeasureTime) {
                 _inFirstPass = false;
                 break;
               }
@@ -277,8 +277,9 @@ namespace BetaScreen.Analysis {
               ///  If Threshold is crossed and no spike exists yet
               ///     create a new spike instance
               ///  
-              if (IsAnyThresholdCrossed(_currSpike, _amplitudeLast.Value, amplitude, 
-                      _thresholdRising.Value, _thresholdFalling.Value, Settings.Target)) {
+              bool spikeCreated = IsAnyThresholdCrossed(_currSpike, _amplitudeLast.Value, amplitude, 
+                      _thresholdRising.Value, _thresholdFalling.Value, Settings.Target);
+              if (spikeCreated) {
                 _currSpike = new Spike();
                 _currSpike.ChannelID = ID;
                 _currSpike.Amplitude = amplitude;
@@ -298,7 +299,7 @@ namespace BetaScreen.Analysis {
               ///    Falling Egde of the spike will seperate subsequent 
               ///    negative and positive part
               /// 
-              if (IsSpikeCompleted(_currSpike, _amplitudeLast.Value, amplitude, 
+              if (!spikeCreated && IsSpikeCompleted(_currSpike, _amplitudeLast.Value, amplitude, 
                       _thresholdRising.Value, _thresholdFalling.Value)) {
                 if(_currSpike.TimeStamp > _tLastSpike + Settings.DeadTime) {
                   // detected valid spike, deep copy because spike instance is reused
@@ -369,7 +370,8 @@ namespace BetaScreen.Analysis {
 
 
     private bool IsSpikeCompleted(Spike aSpikeCandidateAccum, int aAmplitudeLast, int aAmplitudeCurrent, int aThresholdRising, int aThresholdFalling) {
-      return aSpikeCandidateAccum != null && WasThresholdCrossed(aAmplitudeLast, aAmplitudeCurrent, aThresholdRising, aThresholdFalling);
+      return aSpikeCandidateAccum != null && (WasThresholdCrossed(aAmplitudeLast, aAmplitudeCurrent, aThresholdRising, aThresholdFalling)
+                                              || (aThresholdFalling <= aAmplitudeCurrent && aAmplitudeCurrent <= aThresholdRising));   // retraced between the thresholds
     }
 
 
