@@ -51,7 +51,7 @@ namespace BetaScreen.Dialogs
             set
             {
                 this.seriesAsString = value;
-                OnChanged("IsValid");
+                OnChanged("SeriesIsValid");
                 OnChanged("SeriesAsString");
             }
         }
