@@ -49,7 +49,7 @@ namespace BetaScreen
         {
             if (seconds < 1M)
             {
-                return $"{seconds} ms";
+                return $"{seconds * 1000M:0.###} ms";
             }
 
             if (seconds < 60M)
