@@ -47,6 +47,22 @@ namespace SolneNor.Tests.BetaScreen
         }
 
         [Fact]
+        public void SpikesKeptForAFollowingBurstAreNotAnalyzedAgainWithTheNextSpikes()
+        {
+            // a burst, then three spikes within its merge interval, too few for a burst; one more spike comes with the next call
+            var reported = new List<Burst>();
+            var analyzer = new BurstAnalyzer(4, new PropertyBurstAnalyzer(), new ResultsChannel(4));
+            analyzer.EvtAnalysis += e => reported.AddRange(e.Bursts);
+            analyzer.StartAnalysis();
+            analyzer.AddSpikes(Spikes(Signals.Burst(10000000, 10, 800000).Concat(new long[] { 19500000, 20000000, 20500000 })), 21000000);
+            analyzer.AddSpikes(Spikes(new long[] { 30000000 }), 31000000);
+            analyzer.Finish();
+
+            Burst burst = Assert.Single(reported);
+            Assert.Equal((10000000L, 17200000L, 10), (burst.From, burst.To, burst.NumberOfSpikes));
+        }
+
+        [Fact]
         public void AGroupShorterThanTheMinimumBurstDurationIsNoBurst()
         {
             List<Burst> bursts = Analyze(Signals.Burst(10000000, 8, 500000), 30000000, new PropertyBurstAnalyzer());

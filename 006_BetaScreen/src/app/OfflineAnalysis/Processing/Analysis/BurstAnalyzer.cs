@@ -204,6 +204,8 @@ namespace BetaScreen.Analysis {
 
             this.analysTo = spikeAnalysisTo;
 
+            int keptCount = this.spikes.Count;
+
             if (spikes?.Count > 0) {
                 this.spikes.AddRange(spikes);
             }
@@ -211,6 +213,12 @@ namespace BetaScreen.Analysis {
             if (this.spikes.Count > 0) {
                 long? prevTimeStamp = null;
                 foreach (Spike spike in this.spikes) {
+                    if (keptCount > 0) {
+                        keptCount--;
+                        prevTimeStamp = spike.TimeStamp;
+                        continue;
+                    }
+
                     if (this.burstStarted) {
                         if (this.Isspike(this.burstFuture, prevTimeStamp,
                             spike.TimeStamp)) {
