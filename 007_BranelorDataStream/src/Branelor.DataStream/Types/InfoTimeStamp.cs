@@ -23,7 +23,7 @@ namespace Branelor.DataStream
             InfoTimeStamp stamp = (InfoTimeStamp)info;
             base.Copy(stamp);
             this.Label = stamp.Label;
-            this.Unit = stamp.Unit;
+            this.Unit = new Unit(stamp.Unit.Type, stamp.Unit.Exponent);
             this.SourceChannels.Clear();
             foreach (int id in stamp.SourceChannels.Keys)
             {
