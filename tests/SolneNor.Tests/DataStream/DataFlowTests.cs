@@ -55,5 +55,17 @@ namespace SolneNor.Tests.DataStream
             Assert.Null(ring.Read(0, 20));
             Assert.Equal(0, ring.Read(0));
         }
+
+        [Fact]
+        public void RingBufferReadsNoSampleOfTheDataBeforeAReset()
+        {
+            var ring = new RingBuffer<int> { Size = 3, Tick = 10 };
+            ring.Write(new DataChunk<int>(1, 0, false, new[] { 100, 101, 102 }));
+            Assert.Equal(101, ring.Read(10));
+
+            ring.Reset();
+
+            Assert.Equal(0, ring.Read(20));
+        }
     }
 }

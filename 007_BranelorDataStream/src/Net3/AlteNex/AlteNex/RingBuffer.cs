@@ -98,6 +98,7 @@ namespace Branelor.DataStream
                 readStartIndex = 0;
                 readFrom = 0;
                 readTo = 0;
+                lastReadDataChunk = null;
             }
         }
 
@@ -178,9 +179,9 @@ namespace Branelor.DataStream
 
         public T[] Read(long from, long to)
         {
-            if (from >= readFrom && to <= readTo)
+            lock (syncLock)
             {
-                lock (syncLock)
+                if (from >= readFrom && to <= readTo)
                 {
                     int count = (int)((to - from) / Tick);
                     T[] data = new T[count];
