@@ -28,15 +28,20 @@ namespace CyriVan
         protected override Size MeasureOverride(Size availableSize)
         {
             Size infiniteSize = new Size();
+            Size desiredSize = new Size();
+            int rows = Rows > 0 ? Rows : 6;
+            int cols = Cols > 0 ? Cols : 8;
 
             foreach (UIElement child in InternalChildren)
             {
-                infiniteSize.Height = availableSize.Height / Rows;
-                infiniteSize.Width = availableSize.Width / Cols;
+                infiniteSize.Height = availableSize.Height / rows;
+                infiniteSize.Width = availableSize.Width / cols;
                 child.Measure(infiniteSize);
+                if (child.DesiredSize.Width * cols > desiredSize.Width) desiredSize.Width = child.DesiredSize.Width * cols;
+                if (child.DesiredSize.Height * rows > desiredSize.Height) desiredSize.Height = child.DesiredSize.Height * rows;
             }
 
-            return base.MeasureOverride(availableSize);
+            return desiredSize;
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
