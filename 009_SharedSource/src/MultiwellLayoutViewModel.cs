@@ -273,7 +273,11 @@ namespace CyriVan
         {
             // Hardware ID's has to be transformed...
             var electrode = GetMeaLayout().GetElectrodeFromHardwareID(hardwareID);
-            MultiwellPanels[arrayIndex].ButtonPanelViewModel.SetButtonSelected(electrode, state);
+            foreach (var panel in MultiwellPanels)
+            {
+                if (panel.MultiwellIndex == arrayIndex)
+                    panel.ButtonPanelViewModel.SetButtonSelected(electrode, state);
+            }
             multiwellLayoutSettings.SetMeaButtonState(arrayIndex, electrode.ID, state);
         }
 
