@@ -46,6 +46,11 @@ namespace CyriVan.LedStateControl
             get { return ledState; }
             set { ledState = value;
                 OnChanged("LedState");
+                OnChanged("LedInvalid");
+                OnChanged("LedUnknown");
+                OnChanged("LedOff");
+                OnChanged("LedOn");
+                OnChanged("LedBlink");
             }
         }
 
