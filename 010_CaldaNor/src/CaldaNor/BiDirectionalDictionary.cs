@@ -24,7 +24,15 @@ namespace CaldaNor
         public void Add(TKey key, TValue value)
         {
             reverse.Add(value, key);
-            forward.Add(key, value);
+            try
+            {
+                forward.Add(key, value);
+            }
+            catch
+            {
+                reverse.Remove(value);
+                throw;
+            }
         }
 
         public bool ContainsKey(TKey key)
