@@ -79,7 +79,7 @@ namespace CaldaNor
                     //если границы уже установлены (From не равен нулю), то нужно сделать перерасчет буфера
                     if (From != 0)
                         if (To != 0)
-                            ResizeBuffer(this.From, this.To);
+                            ResizeBuffer(this.From, this.To, true);
                 }
             }
         }

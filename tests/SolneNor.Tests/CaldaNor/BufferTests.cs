@@ -38,5 +38,22 @@ namespace SolneNor.Tests.CaldaNor
             Assert.Equal((-4, 9), (buffer.Min(1, 0, 100), buffer.Max(1, 0, 100)));
             Assert.Equal((-4, 9), (buffer.Min(0, 100), buffer.Max(0, 100)));
         }
+
+        [Fact]
+        public void ANewTickAfterTheWindowIsSetResizesTheChannelsAndAsksForTheirData()
+        {
+            var buffer = new global::CaldaNor.Buffer();
+            buffer.Tick = 10;
+            buffer.ResizeBuffer(100, 200, true);
+            buffer.AddChannel(1);
+            buffer.AddData(1, 100, new[] { 5, -3 });
+            long from = 0, to = 0;
+            buffer.EvtNeedUpdate += (o, args) => (from, to) = (args.From, args.To);
+
+            buffer.Tick = 5;
+
+            Assert.Equal(20, buffer.Get(1).Length);
+            Assert.Equal((100L, 200L), (from, to));
+        }
     }
 }
