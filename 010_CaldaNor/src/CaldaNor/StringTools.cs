@@ -78,7 +78,7 @@ namespace CaldaNor
                 if (nCurrentLength <= maxLength) break;
                 if (nFirstIndex < nLength)
                 {
-                    nCurrentLength -= pathParts[++nFirstIndex].Length - 1;
+                    nCurrentLength -= pathParts[nFirstIndex++].Length - 1;
                 }
 
                 if ((nMaxIndex == 0) && (nFirstIndex == nLength)) break;
