@@ -398,7 +398,7 @@ namespace CaldaNor
             else if (datareceiver == 2)
             {
                 datareceiver = 0;
-                while (tmp >= 60 && datareceiver < 3)
+                while (tmp >= 60 && datareceiver < 2)
                 {
                     if ((tmp % 60) > 0)
                         break;
