@@ -61,7 +61,15 @@ namespace TorlaNia
             {
                 if (IsValidAnnotationFile(file))
                 {
-                    XElement root = XElement.Load(file);
+                    XElement root;
+                    try
+                    {
+                        root = XElement.Load(file);
+                    }
+                    catch (XmlException)
+                    {
+                        continue;
+                    }
                     if (fileGuid == AnnotationFileHeader.GetFileGuid(root))
                     {
                         annotationFile = file;
