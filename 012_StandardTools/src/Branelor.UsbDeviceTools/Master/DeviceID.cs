@@ -622,7 +622,7 @@ namespace Branelor.DeviceTools
 
         public int GetMeaVirtualDeviceOrScuHeadstageConnectorIndex()
         {
-            if (IsScuMultiInstance())
+            if (IsScuMultiInstance() && Me2100Settings != null)
             {
                 return Me2100Settings.HeadstageSettings[Me2100Settings.SelectedMultiInstanceSerialNumber]
                     .HeadstageConnectorIndex;
@@ -810,7 +810,7 @@ namespace Branelor.DeviceTools
 
         public int GetScuMultiInstanceHeadstageConnectorIndex()
         {
-            if (IsScuMultiInstance())
+            if (IsScuMultiInstance() && Me2100Settings != null)
             {
                 return Me2100Settings.HeadstageSettings[Me2100Settings.SelectedMultiInstanceSerialNumber]
                     .HeadstageConnectorIndex;
