@@ -99,6 +99,28 @@ namespace SolneNor.Tests.DeviceTools
         }
 
         [Fact]
+        public void SettingsWrittenWithoutIndentationReadBack()
+        {
+            var settings = new Me2100ScuSettings("ME2100-System");
+            Assert.True(settings.CreateHeadstageSettingsFromScan(new List<Me2100HeadstageSetting> { Headstage("4711"), Headstage("4712") }).IsOK());
+            settings.SetChannelSelected("4712", false, 3);
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                settings.Write(writer);
+            }
+            var read = new Me2100ScuSettings();
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                read.Read(reader);
+            }
+
+            Assert.Equal(new[] { "4711", "4712" }, read.HeadstageSettings.Keys);
+            Assert.Equal(new[] { 3 }, Enumerable.Range(0, 32).Where(i => !read.HeadstageSettings["4712"].ChannelSelection[i]));
+            Assert.Equal("HS 32", read.HeadstageSettings["4712"].Label);
+        }
+
+        [Fact]
         public void HeadstageScanWithADuplicateSerialIsRejected()
         {
             var settings = new Me2100ScuSettings("ME2100-System");

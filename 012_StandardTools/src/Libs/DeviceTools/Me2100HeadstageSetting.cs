@@ -323,7 +323,8 @@ namespace Branelor.DeviceTools
                                     Int32.TryParse(reader.GetAttribute("Size"), out size);
                                     for (c = 0; c < size; c++)
                                     {
-                                        reader.Read();
+                                        if (c == 0)
+                                            reader.Read();
                                         var s = Int32.Parse(reader.ReadElementString());
                                         ChannelSelection.Add(s != 0);
                                     }
@@ -378,6 +379,11 @@ namespace Branelor.DeviceTools
                         break;
                     default:
                         break;
+                }
+
+                if (reader.Name == Name && reader.NodeType == XmlNodeType.EndElement)
+                {
+                    break;
                 }
             }
         }
