@@ -184,7 +184,8 @@ namespace Branelor.DeviceTools
                     string countStr = reader.GetAttribute("Count");
                     if (countStr == null) continue;
                     int count = Int32.Parse(countStr);
-                    reader.Read();
+                    if (!reader.IsEmptyElement)
+                        reader.Read();
                     for (int i = 0; i < count; i++)
                     {
                         reader.ReadStartElement("item");
