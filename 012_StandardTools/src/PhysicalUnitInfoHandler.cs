@@ -109,10 +109,10 @@ namespace Branelor.DeviceTools
             writer.WriteElementString("UserDefinedGain", UserDefinedGain.ToString());
             writer.WriteElementString("AdcZero", AdcZero.ToString());
             writer.WriteElementString("NumberOfAdcBits", NumberOfAdcBits.ToString());
-            writer.WriteElementString("VoltageRangeMinimumInMicroVolt", VoltageRangeMinimumInMicroVolt.ToString());
-            writer.WriteElementString("VoltageRangeMaximumInMicroVolt", VoltageRangeMaximumInMicroVolt.ToString());
-            writer.WriteElementString("RangeMaximum", RangeMaximum.ToString());
-            writer.WriteElementString("RangeMinimum", RangeMinimum.ToString());
+            writer.WriteElementString("VoltageRangeMinimumInMicroVolt", XmlConvert.ToString(VoltageRangeMinimumInMicroVolt));
+            writer.WriteElementString("VoltageRangeMaximumInMicroVolt", XmlConvert.ToString(VoltageRangeMaximumInMicroVolt));
+            writer.WriteElementString("RangeMaximum", XmlConvert.ToString(RangeMaximum));
+            writer.WriteElementString("RangeMinimum", XmlConvert.ToString(RangeMinimum));
             writer.WriteEndElement(); // PhysicalUnitInfoHandler
 
         }
