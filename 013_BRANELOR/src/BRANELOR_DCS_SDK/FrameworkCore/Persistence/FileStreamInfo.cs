@@ -115,14 +115,19 @@ namespace GalteLio.Persistence
         {
             unchecked
             {
-                var hashCode = (this.StreamID != null ? this.StreamID.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.StreamIDCutouts != null ? this.StreamIDCutouts.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.StreamIDTimestamps != null ? this.StreamIDTimestamps.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.StreamIDSweeps != null ? this.StreamIDSweeps.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.Description != null ? this.Description.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ this.SourceInstrumentGuid.GetHashCode();
-                hashCode = (hashCode * 397) ^ this.SourceInstrumentInstance;
-                return hashCode;
+                if (this.StreamID != null)
+                {
+                    return this.StreamID.GetHashCode();
+                }
+                else if (this.StreamIDCutouts != null)
+                {
+                    return this.StreamIDCutouts.GetHashCode();
+                }
+                else if (this.StreamIDTimestamps != null)
+                {
+                    return this.StreamIDTimestamps.GetHashCode();
+                }
+                return 0;
             }
         }
     }
