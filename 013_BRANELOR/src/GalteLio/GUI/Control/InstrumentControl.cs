@@ -977,7 +977,7 @@ namespace GalteLio.InstrumentManagement
 				var inInstr = this.instruments.FindFromID(connection.InInstrument);
 				if (inInstr != null && this.connections.ConnectionList.Contains(connection))
 				{
-					var dataOut = outInstr.Ports.GetDataOutPort(connection.OutPortID.StreamType);
+					var dataOut = outInstr.Ports.GetDataOutPort(connection.OutPortID.StreamType, connection.OutPortID.StreamSpecificType);
 					if (dataOut != null)
 					{
 						InputPort dataIn;
