@@ -707,7 +707,7 @@ namespace MellaNo.NorsaRo
                             arrayIndex
                         );
 
-                        if (mapArrayIndexToFilename != null && mapArrayIndexToFilename.TryGetValue(arrayIndex, out string fileName))
+                        if (sortedChannelsIDs.Count > 0 && mapArrayIndexToFilename != null && mapArrayIndexToFilename.TryGetValue(arrayIndex, out string fileName))
                         {
                             var stringBuilder = new StringBuilder();
 
