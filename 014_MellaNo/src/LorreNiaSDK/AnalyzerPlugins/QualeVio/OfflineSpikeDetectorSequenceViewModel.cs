@@ -109,8 +109,11 @@ namespace MellaNo.QualeVio
             this.spikeDetector = spikeDetector;
             spikeDetectorDisplayVMI = SpikeTsDisplayViewModel;
 
-            MultiwellLayoutViewModel = new MultiwellLayoutViewModel(spikeDetector.SpikeDetectorSettings.MultiwellLayoutSettings);
-            MultiwellLayoutViewModel.EvtChannelButtonChanged += MultiwellLayoutViewModelEvtChannelButtonChanged;
+            if (spikeDetector != null)
+            {
+                MultiwellLayoutViewModel = new MultiwellLayoutViewModel(spikeDetector.SpikeDetectorSettings.MultiwellLayoutSettings);
+                MultiwellLayoutViewModel.EvtChannelButtonChanged += MultiwellLayoutViewModelEvtChannelButtonChanged;
+            }
         }
 
         private void MultiwellLayoutViewModelEvtChannelButtonChanged(ButtonChangedEventArgs args)
