@@ -353,7 +353,7 @@ namespace MellaNo.SolneRia
 
                 if (this.CrossChannelInstrumentSettings.CrossChannelOperationSettingsPerArray.ContainsKey(pair.Key))
                 {
-                    if (this.CrossChannelInstrumentSettings.HeadstageOffsetDictionary[pair.Key] != pair.Value.First().Offset)
+                    if (this.CrossChannelInstrumentSettings.HeadstageOffsetDictionary[pair.Key] != (pair.Value.Any() ? pair.Value.First().Offset : -1))
                     {
                         this.CrossChannelInstrumentSettings.CrossChannelOperationSettingsPerArray[pair.Key] = new SimpleReferenceSettings();
                     }
