@@ -791,7 +791,11 @@ namespace Branelor.DataInterface
             {
                 var fileInfo = xmlFileInfos[i];
 
-                if (fileInfo.Extension == ".xml")
+                var xmlBaseName = Path.GetFileNameWithoutExtension(fileInfo.Name);
+
+                if (fileInfo.Extension == ".xml"
+                    && (string.Equals(xmlBaseName, BaseFileName, StringComparison.OrdinalIgnoreCase)
+                        || xmlBaseName.StartsWith(staticPath, StringComparison.OrdinalIgnoreCase)))
                 {
                     deleteAssets.Add(fileInfo.FullName);
                 }
