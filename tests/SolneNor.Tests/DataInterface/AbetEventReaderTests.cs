@@ -73,6 +73,21 @@ namespace SolneNor.Tests.DataInterface
         }
 
         [Fact]
+        public void ReadingPastTheLastAbetEventGivesNullAndRepositioningStartsAgain()
+        {
+            using var folder = new SettingsRecording();
+            SettingsFileInfo info = WriteRecordingWithAbetFile(folder);
+            var reader = new AbetEventDataReader(Path.Combine(folder.Folder, "R.csv"), info.StartTriggerStreamGuid, info.StopTriggerStreamGuid);
+            reader.FileOpen(Path.Combine(folder.Folder, "R.msrd"));
+
+            Assert.Equal(1200L, reader.ReadNextEvent<int>(Tone, 0, sizeof(int)).TimeStamp);
+            Assert.Null(reader.ReadNextEvent<int>(Tone, 0, sizeof(int)));
+            reader.SetReaderPosition(0, Tone);
+            Assert.Equal(1200L, reader.ReadNextEvent<int>(Tone, 0, sizeof(int)).TimeStamp);
+            reader.FileClose();
+        }
+
+        [Fact]
         public void WithoutTheRecordersTriggersTheAbetTimesStayUnscaled()
         {
             using var folder = new SettingsRecording();

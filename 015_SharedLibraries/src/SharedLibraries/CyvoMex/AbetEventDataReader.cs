@@ -206,11 +206,19 @@ namespace Branelor.DataInterface
 
         public bool SetReaderPosition(int recording, Guid stream, int id)
         {
+            if (currentReadingIndices.ContainsKey(stream))
+            {
+                currentReadingIndices[stream] = 0;
+            }
             return rawDataReader.SetReaderPosition(recording, stream, id);
         }
 
         public bool SetReaderPosition(int recording, Guid stream)
         {
+            if (currentReadingIndices.ContainsKey(stream))
+            {
+                currentReadingIndices[stream] = 0;
+            }
             return rawDataReader.SetReaderPosition(recording, stream);
         }
 
@@ -247,6 +255,10 @@ namespace Branelor.DataInterface
             }
 
             int index = currentReadingIndices[stream];
+            if (index >= allAbetEvents[stream].Count)
+            {
+                return null;
+            }
             Tuple<long, long> abetEvent = allAbetEvents[stream][index];
             currentReadingIndices[stream]++;
             bool isLastEvent = index == allAbetEvents[stream].Count - 1;
