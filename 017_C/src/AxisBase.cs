@@ -300,14 +300,14 @@ namespace WelraTra.Plots.Axes
 
 		public IComparable MinorDelta
 		{
-			get { return minorDelta; }
-			set { minorDelta = value; }
+			get { return (IComparable)GetValue(MinorDeltaProperty); }
+			set { SetValue(MinorDeltaProperty, value); }
 		}
 
 		public IComparable MajorDelta
 		{
-			get { return majorDelta; }
-			set { majorDelta = value; }
+			get { return (IComparable)GetValue(MajorDeltaProperty); }
+			set { SetValue(MajorDeltaProperty, value); }
 		}
 
 		public int MinorsPerMajor
