@@ -189,6 +189,9 @@ namespace WelraTra.Plots.Numerics
                     if (instance.dirty > 1)
                     {
                         instance.dirty--;
+                        instance.resampleStartDataPackage = 0;
+                        instance.resampleEndDataPackage = instance.dataPackageQueue.Count;
+                        instance.startResampling.Set();
                         continue;
                     }
                     else if (instance.dirty == 1)
