@@ -721,12 +721,12 @@ namespace WelraTra.Plots
         static void FocusedChannelChanged ( DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
             var rs = (ChannelPlot)d;
-            if ( rs.MarkFocusedChannel )
+            if ( rs.MarkFocusedChannel && rs.gridPanel != null )
             {
                 var id = (int?)e.NewValue;
                 if ( id.HasValue )
                 {
-                    if ( rs.ChannelSeriesSet.ChannelLayout.Channels.Contains ( id.Value ) )
+                    if ( rs.ChannelSeriesSet != null && rs.ChannelSeriesSet.ChannelLayout.Channels.Contains ( id.Value ) )
                     {
                         rs.gridPanel.FocusedChannel = id;
                         return;
@@ -811,13 +811,13 @@ namespace WelraTra.Plots
                 }
                     break;
             }
-            if ( e.NewItems != null )
-            {
-                e.NewItems.Cast<IRenderableChannelSeries> ().EnumerableForEach ( AddChannelSeries );
-            }
             if ( e.OldItems != null )
             {
                 e.OldItems.Cast<IRenderableChannelSeries> ().EnumerableForEach ( RemoveChannelSeries );
+            }
+            if ( e.NewItems != null )
+            {
+                e.NewItems.Cast<IRenderableChannelSeries> ().EnumerableForEach ( AddChannelSeries );
             }
         }
 
@@ -863,7 +863,7 @@ namespace WelraTra.Plots
             }
             if ( e.NewValue is IAxis newValue )
             {
-                ic.ApplyAxis ( newValue );
+                ic?.ApplyAxis ( newValue );
                 var iu = newValue.SuspendUpdates ();
                 try
                 {
@@ -936,7 +936,7 @@ namespace WelraTra.Plots
         {
             var carea = FindAxisArea ( axis );
 
-            carea.ApplyAxis ( axis );
+            carea?.ApplyAxis ( axis );
             axis.AssociatedPlot = this;
             axis.Orientation = Orientation.Vertical;
             axis.HorizontalAlignment = axis.AxisAlignment == AxisAlignment.Left ?
