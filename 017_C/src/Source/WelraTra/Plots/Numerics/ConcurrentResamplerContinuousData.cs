@@ -293,6 +293,7 @@ namespace WelraTra.Plots.Numerics
             if (!this.VerifySamplingParameters(tickRange, samplingRate, valuesPerPixel)
                 || this.resamplingType != resamplingType)
             {
+                this.resamplingType = resamplingType;
                 if (Interlocked.CompareExchange(ref this.dirty, 1, 0) == 0)
                 {
                     var awaiter = this.GenerateReSampledChannelDataAsync(tickRange).GetAwaiter();
@@ -301,7 +302,10 @@ namespace WelraTra.Plots.Numerics
             }
             else if (this.dirty == 0)
             {
-                this.RemoveOldData(tickRange.LowerBound);
+                lock (this.syncRoot)
+                {
+                    this.RemoveOldData(tickRange.LowerBound);
+                }
             }
 
             return this.ExtractResampledData(tickRange, valuesPerPixel);
@@ -381,6 +385,7 @@ namespace WelraTra.Plots.Numerics
                                 }
                             }
 
+                            this.resampledChannels = newResampledChannels;
                             Interlocked.Exchange(ref this.dirty, 0);
                         }
 
