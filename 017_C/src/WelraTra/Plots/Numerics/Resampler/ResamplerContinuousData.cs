@@ -200,18 +200,21 @@ namespace WelraTra.Plots.Numerics
 
     public IChannelPointSeries ResampleSignal(Int64Range tickRange, ResamplingType resamplingType, Decimal samplingRate, Double channelViewportWidth, Decimal adcStepFactor = 1.0M)
     {
-      var viewportWidth = (int)Math.Floor(channelViewportWidth);
-      microUnitsPerADStep = (Double)adcStepFactor;
-      if(this.SignalViewportUnchanged(tickRange, samplingRate, viewportWidth) && 
-        (this.resamplingType == resamplingType))
+      lock (syncRoot)
       {
-        // Viewport did not change
-        RemoveElements(tickRange.LowerBound);
+        var viewportWidth = (int)Math.Floor(channelViewportWidth);
+        microUnitsPerADStep = (Double)adcStepFactor;
+        if(this.SignalViewportUnchanged(tickRange, samplingRate, viewportWidth) && 
+          (this.resamplingType == resamplingType))
+        {
+          // Viewport did not change
+          RemoveElements(tickRange.LowerBound);
+          return CollectBucketValues(tickRange, viewportWidth);
+        }
+
+        RemoveAllBefore(tickRange);
         return CollectBucketValues(tickRange, viewportWidth);
       }
-
-      RemoveAllBefore(tickRange);
-      return CollectBucketValues(tickRange, viewportWidth);
     }
 
     private void RemoveElements(Int64 fromTick)
