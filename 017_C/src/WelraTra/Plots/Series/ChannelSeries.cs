@@ -92,12 +92,12 @@ namespace WelraTra.Plots.Series
         protected TY yMax;
         protected abstract void ClearData();
 
-        public IComparable YMin { get; private set; }
+        public IComparable YMin { get { return this.GetWindowedYRange(new IndexRange(0, int.MaxValue)).LowerBound; } }
 
         /// <summary>
         /// Gets the point at which the Y value is at its highest value. 
         /// </summary>
-        public IComparable YMax { get; private set; }
+        public IComparable YMax { get { return this.GetWindowedYRange(new IndexRange(0, int.MaxValue)).UpperBound; } }
 
         /// <summary>
         /// Gets the point at which the X value is at its lowest value.
