@@ -248,8 +248,11 @@ namespace WelraTra.Plots.Series
         {
             get
             {
-                this.ComputeXMinMax(this.InnerSeries);
-                return CreateXRange(this.xMin, this.xMax);
+                lock (this.SyncRoot)
+                {
+                    this.ComputeXMinMax(this.InnerSeries);
+                    return CreateXRange(this.xMin, this.xMax);
+                }
             }
         }
 
