@@ -102,8 +102,13 @@ namespace Branelor.MathTools.Clustering {
                 foreach (var column in observations.EnumerateColumnsIndexed()) {
                     newCentroids[assignments[column.Item1]].Add(column.Item2, newCentroids[assignments[column.Item1]]);
                 }
-                foreach (var newCentroid in newCentroids)
-                    newCentroid.Value.Divide(assignments.Count(x => x == newCentroid.Key), newCentroid.Value);
+                foreach (var newCentroid in newCentroids) {
+                    int memberCount = assignments.Count(x => x == newCentroid.Key);
+                    if (memberCount > 0)
+                        newCentroid.Value.Divide(memberCount, newCentroid.Value);
+                    else
+                        Clusters[newCentroid.Key].Centroid.CopyTo(newCentroid.Value);
+                }
 
                 // check convergence
                 iteration++;
@@ -130,7 +135,9 @@ namespace Branelor.MathTools.Clustering {
         /// <param name="assignments"></param>
         private void ComputeCovariances(Matrix<double> observations, List<int> assignments) {
             foreach (var cluster in Clusters) {
-                var clusterMembers = observations.EnumerateColumnsIndexed().Where(x => assignments[x.Item1] == cluster.Key).Select(x => x.Item2);
+                var clusterMembers = observations.EnumerateColumnsIndexed().Where(x => assignments[x.Item1] == cluster.Key).Select(x => x.Item2).ToList();
+                if (clusterMembers.Count == 0)
+                    continue;
                 var denseMatrix = DenseMatrix.OfColumnVectors(clusterMembers);
                 cluster.Value.CovarianceMatrix = denseMatrix.CovarianceMatrixAlongRow();
             }
