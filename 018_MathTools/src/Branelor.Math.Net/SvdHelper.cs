@@ -15,7 +15,7 @@ namespace Branelor.MathTools.MathNetHelpers
 
             // Preallocate the correct sizes here, we use Svd computation in provider directly.
             u = new DenseMatrix(matrix.RowCount);
-            s = new DenseVector(svdMatrix.RowCount);
+            s = new DenseVector(System.Math.Min(svdMatrix.RowCount, svdMatrix.ColumnCount));
 
             // MathNet.Numerics just provides one entry for data, which might result in
             // exceptions if two subsequent SVD computations are executed.
