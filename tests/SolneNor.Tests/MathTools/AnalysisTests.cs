@@ -90,6 +90,22 @@ namespace SolneNor.Tests.MathTools
         }
 
         [Fact]
+        public void FastIcaGivesFewerComponentsThanColumns()
+        {
+            int n = 1000;
+            var square = Enumerable.Range(0, n).Select(i => Math.Sign(Math.Sin(i * 0.05)) * 1.0).ToArray();
+            var saw = Enumerable.Range(0, n).Select(i => (i % 37) / 18.0 - 1).ToArray();
+            var data = Matrix<double>.Build.Dense(n, 2, (i, j) => j == 0 ? square[i] + 0.6 * saw[i] : 0.4 * square[i] + saw[i]);
+
+            // one component of two columns: it is one of the sources
+            var result = new FastICA().Process(data, CancellationToken.None, 1, Matrix<double>.Build.DenseOfArray(new double[,] { { 1, 0.3 } }));
+
+            Assert.Equal(1, result.ComponentCount);
+            var s = result.SourceSignal[0].ToArray();
+            Assert.True(Math.Max(Math.Abs(Correlation(s, square)), Math.Abs(Correlation(s, saw))) > 0.99);
+        }
+
+        [Fact]
         public void SvdFeatureSpaceProjectsSamplesOfAllBatches()
         {
             // two batches of row samples; stacked, X^T X = [[7,3],[3,7]]: singular values sqrt10 and 2,

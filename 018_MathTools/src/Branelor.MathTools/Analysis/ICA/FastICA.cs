@@ -72,7 +72,7 @@ namespace Branelor.MathTools.Analysis.ICA
             ica = whiteningMatrix.TransposeAndMultiply(ica);
 
             result.DemixingMatrix = ica;
-            var az = result.DemixingMatrix.Inverse();
+            var az = result.DemixingMatrix.PseudoInverse();
 
             result.MixingMatrix = az;
             
@@ -117,11 +117,11 @@ namespace Branelor.MathTools.Analysis.ICA
             this.numIterations = 0;
 
             // wx_i and gwx_i, respectively, of the original algorithm, stated in one line each
-            var WX = this.BuildSameAs(data);
-            var GWX = this.BuildSameAs(data);
-            var mGWX = DenseMatrix.Create(nFeatures, nFeatures, 0);
+            var WX = Matrix<double>.Build.Dense(nSamples, components);
+            var GWX = Matrix<double>.Build.Dense(nSamples, components);
+            var mGWX = DenseMatrix.Create(nFeatures, components, 0);
 
-            var EDGWX = DenseVector.Create(initial.ColumnCount, 0);
+            var EDGWX = DenseVector.Create(components, 0);
 
             do
             {
@@ -263,7 +263,7 @@ namespace Branelor.MathTools.Analysis.ICA
             ica = whiteningMatrix.TransposeAndMultiply(ica);
 
             result.DemixingMatrix = ica;
-            var az = result.DemixingMatrix.Inverse();
+            var az = result.DemixingMatrix.PseudoInverse();
 
             result.MixingMatrix = az;
 
@@ -281,13 +281,13 @@ namespace Branelor.MathTools.Analysis.ICA
             return result;
         }
 
-        private TallMatrix BuildSameAs(TallMatrix data)
+        private TallMatrix BuildSameAs(TallMatrix data, int columnCount)
         {
             TallMatrix similar = new TallMatrix();
 
             foreach (var m in data.GetMatrices())
             {
-                similar.Append(DenseMatrix.Create(m.RowCount, m.ColumnCount, 0));
+                similar.Append(DenseMatrix.Create(m.RowCount, columnCount, 0));
             }
 
             return similar;
@@ -315,11 +315,11 @@ namespace Branelor.MathTools.Analysis.ICA
             this.numIterations = 0;
 
             // wx_i and gwx_i, respectively, of the original algorithm, stated in one line each
-            var WX = this.BuildSameAs(data);
-            var GWX = this.BuildSameAs(data);
-            var mGWX = DenseMatrix.Create(nFeatures, nFeatures, 0);
+            var WX = this.BuildSameAs(data, components);
+            var GWX = this.BuildSameAs(data, components);
+            var mGWX = DenseMatrix.Create(nFeatures, components, 0);
 
-            var EDGWX = DenseVector.Create(initial.ColumnCount, 0);
+            var EDGWX = DenseVector.Create(components, 0);
 
             do
             {
@@ -396,9 +396,9 @@ namespace Branelor.MathTools.Analysis.ICA
             this.hasConverged = false;
             this.numIterations = 0;
 
-            var mGWX = DenseMatrix.Create(nFeatures, nFeatures, 0);
+            var mGWX = DenseMatrix.Create(nFeatures, components, 0);
 
-            var EDGWX = DenseVector.Create(initial.ColumnCount, 0);
+            var EDGWX = DenseVector.Create(components, 0);
 
             // wx_i and gwx_i, respectively, of the original algorithm, per batch
             Matrix<double> wx = null;
@@ -441,12 +441,12 @@ namespace Branelor.MathTools.Analysis.ICA
                 EDGWX.Clear();
                 foreach (Matrix<double> matrix in data.GetMatrices())
                 {
-                    CheckMatrixSize(matrix, ref wx);
+                    CheckMatrixSize(matrix, components, ref wx);
 
                     matrix.TransposeAndMultiply(W, wx);
 
                     // evaluate the kurtosis contrast function C
-                    CheckMatrixSize(matrix, ref gwx);
+                    CheckMatrixSize(matrix, components, ref gwx);
                     EDGWX.Add(EvaluateKurtosisContrastBatched(wx, gwx), EDGWX);
 
                     mGWX.Add(matrix.TransposeThisAndMultiply(gwx), mGWX);
@@ -471,13 +471,13 @@ namespace Branelor.MathTools.Analysis.ICA
             return Wnew;
         }
 
-        private static void CheckMatrixSize(Matrix<double> input, ref Matrix<double> output)
+        private static void CheckMatrixSize(Matrix<double> input, int columnCount, ref Matrix<double> output)
         {
             if (output == null
-                || input.ColumnCount != output.ColumnCount
+                || columnCount != output.ColumnCount
                 || input.RowCount != output.RowCount)
             {
-                output = Matrix<double>.Build.SameAs(input);
+                output = Matrix<double>.Build.SameAs(input, input.RowCount, columnCount);
             }
         }
 
