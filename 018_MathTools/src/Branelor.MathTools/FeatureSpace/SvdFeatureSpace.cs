@@ -78,6 +78,7 @@ namespace Branelor.MathTools.FeatureSpace
         public void AddDataMatrix(Matrix<double> data)
         {
             this.data = this.data == null ? data : this.data.Stack(data);
+            this.svd = null;
         }
 
         /// <summary>
