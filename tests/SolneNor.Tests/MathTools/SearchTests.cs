@@ -31,6 +31,16 @@ namespace SolneNor.Tests.MathTools
         }
 
         [Fact]
+        public void DijkstraReachesATargetWithoutOutgoingEdges()
+        {
+            // node 3 has no entry of its own
+            var graph = Graph();
+            graph.Remove(3);
+
+            Assert.Equal(new[] { 0, 2, 1, 3 }, Dijkstra.FindShortestPath(graph, 0, 3));
+        }
+
+        [Fact]
         public void DijkstraRejectsBadGraphs()
         {
             var graph = Graph();

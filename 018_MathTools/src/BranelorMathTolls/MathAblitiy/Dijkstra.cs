@@ -97,7 +97,7 @@ namespace Branelor.MathTools
         private static Dictionary<int, NodeState> RunDijkstra(Dictionary<int, List<Tuple<int, double>>> edges, int startNode, List<int> targetNodes)
         {
             //initialize node state for each node
-            var nodeState = edges.Keys.ToDictionary(x => x, x => new NodeState());
+            var nodeState = edges.Keys.Concat(edges.Values.SelectMany(x => x).Select(x => x.Item1)).Distinct().ToDictionary(x => x, x => new NodeState());
 
             var activeNode = startNode;
 
@@ -114,7 +114,7 @@ namespace Branelor.MathTools
                 nodeState[activeNode].Cost = double.NaN;
 
                 //update all other (not settled) labels to min of current value or current node + edge cost
-                foreach (var next in edges[activeNode]) {
+                foreach (var next in edges.ContainsKey(activeNode) ? edges[activeNode] : new List<Tuple<int, double>>()) {
                     var nextNode = next.Item1;
                     if (nodeState[nextNode].IsSettled) { continue; }
 
