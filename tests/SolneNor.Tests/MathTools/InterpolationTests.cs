@@ -86,5 +86,20 @@ namespace SolneNor.Tests.MathTools
             Assert.Equal(100, filled[1].Value);
             Assert.Equal(5, filled[1].X);
         }
+
+        [Fact]
+        public void ADiagonalNeighbourIsFartherThanAnOrthogonalOne()
+        {
+            var data = new List<DataXY>
+            {
+                new DataXY { ChID = 1, X = 1, Y = 0, Value = 4 },
+                new DataXY { ChID = 2, X = 1, Y = 1, Value = 10 }
+            };
+
+            // (0,0): (1,0) is 1 away, (1,1) about 1.41
+            var filled = Interpolate.InterpolateMissingData(data, new List<DataXY> { new DataXY { ChID = 7, X = 0, Y = 0 } });
+
+            Assert.Equal(4, filled[0].Value);
+        }
     }
 }

@@ -173,7 +173,7 @@ namespace Branelor.MathTools
                 {
                     int xDiff = interpolate[i].X - data[k].X;
                     int yDiff = interpolate[i].Y - data[k].Y;
-                    int distance = (int)Math.Sqrt(xDiff * xDiff + yDiff * yDiff);
+                    int distance = xDiff * xDiff + yDiff * yDiff;
                     distanceToInterpolate.Add(distance);
                     if (distance < minRadiusOfNeighbors)
                     {
