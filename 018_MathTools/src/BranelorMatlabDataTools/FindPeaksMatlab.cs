@@ -496,10 +496,10 @@ namespace Branelor.MathTools.PeakDetection
                 {
                     result[i].IsFinite = false;
                     result[i].Base = 0;
-                    result[i].LeftProminenceX = 0.5 * (x[result[i].Index] + x[Math.Max(result[i].Index - 1, 0)]);
-                    result[i].RightProminenceX = 0.5 * (x[result[i].Index] + x[Math.Min(result[i].Index + 1, x.Count-1)]);
-                    result[i].LeftProminenceY = data[Math.Max(result[i].Index - 1, 0)];
-                    result[i].RightProminenceY = data[Math.Min(result[i].Index + 1, x.Count - 1)];
+                    result[i].LeftProminenceX = 0.5 * (x[iPkOut[i]] + x[Math.Max(iPkOut[i] - 1, 0)]);
+                    result[i].RightProminenceX = 0.5 * (x[iPkOut[i]] + x[Math.Min(iPkOut[i] + 1, x.Count-1)]);
+                    result[i].LeftProminenceY = data[Math.Max(iPkOut[i] - 1, 0)];
+                    result[i].RightProminenceY = data[Math.Min(iPkOut[i] + 1, x.Count - 1)];
                     result[i].LeftWidthBorderX = result[i].LeftProminenceX;
                     result[i].RightWidthBorderX = result[i].RightProminenceX;
                 }
