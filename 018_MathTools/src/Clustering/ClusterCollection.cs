@@ -67,7 +67,7 @@ namespace Branelor.MathTools.Clustering
 
             // determine boundaries
             var indices = new List<int>();
-            var centroidKeys = Centroids.ToDictionary(x => x.Value[0], x => x.Key);
+            var centroidKeys = Centroids.OrderBy(x => x.Value[0]).Select(x => x.Key).ToList();
             var centers = Centroids.Values.Select(x => x[0]).ToList();
             centers.Sort();
 
@@ -75,7 +75,7 @@ namespace Branelor.MathTools.Clustering
             for (var b = 0; b < centers.Count - 1; b++)
                 boundaries.Add((centers[b] + centers[b + 1]) / 2);
             boundaries.Add(double.MaxValue);
-            var keys = centers.Select(x => centroidKeys[x]).ToList();
+            var keys = centroidKeys;
             foreach (var val in observations)
             {
                 for (var b = 0; b < boundaries.Count; b++)

@@ -51,6 +51,20 @@ namespace SolneNor.Tests.MathTools
         }
 
         [Fact]
+        public void KMeansOfFewerDistinctValuesThanClusters()
+        {
+            // 1-D values 0 and 5 in three clusters: two centroids are seeded on the same value, one cluster stays empty
+            var kmeans = new KMeans(3) { Seeding = ClusterCollection.enSeeding.KMeansPlusPlusFixed };
+
+            var assignment = kmeans.PerformClustering(new List<double> { 0, 0, 0, 5, 5, 5 });
+
+            Assert.All(assignment.Take(3), a => Assert.Equal(assignment[0], a));
+            Assert.All(assignment.Skip(3), a => Assert.Equal(assignment[3], a));
+            Assert.NotEqual(assignment[0], assignment[3]);
+            Assert.Equal(5, kmeans.Clusters[assignment[3]].Centroid[0]);
+        }
+
+        [Fact]
         public void ClusterCountOptimizationPicksThreeGroups()
         {
             var best = ClusterCountOptimization.FindOptimalClustering(6, Samples(0.001));
