@@ -408,6 +408,7 @@ namespace Branelor.ProcessCommunication
             if (readThreadRunning)
                 StopReadThread();
 
+            waitReadThreadStop.Reset();
             Task.Factory.StartNew(ReadPackets, TaskCreationOptions.LongRunning);
         }
 
