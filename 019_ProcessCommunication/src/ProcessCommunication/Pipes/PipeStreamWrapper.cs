@@ -34,8 +34,9 @@ namespace Branelor.ProcessCommunication.Pipes
           return;
         }
         var ss = new PipeSecurity();
-        var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+        var sid = WindowsIdentity.GetCurrent().User;
         ss.AddAccessRule(new PipeAccessRule(sid, PipeAccessRights.FullControl, AccessControlType.Allow));
+        ss.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
         pipeStream = NamedPipeServerStreamAcl.Create(pipeName, PipeDirection.InOut, maxNumInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 131072, 131072, ss);
       }
