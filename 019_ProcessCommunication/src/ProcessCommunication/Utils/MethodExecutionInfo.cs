@@ -14,7 +14,7 @@ namespace Branelor.ProcessCommunication.Utils
         public bool ValidParameterForEncoding(object[] parameters)
         {            
             var paramCount = parameters != null ? parameters.Length : 0;
-            return (paramCount == 0 && ParameterConverter == null) || ParameterConverter.Count() == paramCount;
+            return (paramCount == 0 && ParameterConverter == null) || (ParameterConverter != null && ParameterConverter.Count() == paramCount);
         }
 
         public bool ValidParameterForDecoding(byte[] parameter)
