@@ -64,7 +64,13 @@ namespace Branelor.ProcessCommunication.Streams
         public Packet ReadPacket()
         {
             byte[] dataBlock = new byte[PacketHeader.BaseHeaderSize];
-            int numBytesRead = ioStream.Read(dataBlock, 0, PacketHeader.BaseHeaderSize);
+            int headerBytesRead = 0;
+            int numBytesRead;
+            do
+            {
+                numBytesRead = ioStream.Read(dataBlock, headerBytesRead, PacketHeader.BaseHeaderSize - headerBytesRead);
+                headerBytesRead += numBytesRead;
+            } while (numBytesRead > 0 && headerBytesRead < PacketHeader.BaseHeaderSize);
             if (numBytesRead == 0)
             {
                 return null;
@@ -73,6 +79,11 @@ namespace Branelor.ProcessCommunication.Streams
             PacketHeader hdr = new PacketHeader();
             hdr.FromArray(dataBlock);
             Packet result = PacketFactory.CreateNew(hdr);
+
+            if (hdr.DataBlockSize < 0)
+            {
+                return null;
+            }
 
             dataBlock = new byte[hdr.DataBlockSize];
             int totalBytesReaded = 0;
@@ -99,7 +110,13 @@ namespace Branelor.ProcessCommunication.Streams
         public async Task<Packet> ReadPacketAsync(CancellationToken token)
         {
             byte[] dataBlock = new byte[PacketHeader.BaseHeaderSize];
-            int numBytesRead = await ioStream.ReadAsync(dataBlock, 0, PacketHeader.BaseHeaderSize, token);
+            int headerBytesRead = 0;
+            int numBytesRead;
+            do
+            {
+                numBytesRead = await ioStream.ReadAsync(dataBlock, headerBytesRead, PacketHeader.BaseHeaderSize - headerBytesRead, token);
+                headerBytesRead += numBytesRead;
+            } while (numBytesRead > 0 && headerBytesRead < PacketHeader.BaseHeaderSize && !token.IsCancellationRequested);
 
             if (token.IsCancellationRequested || numBytesRead == 0)
             {
@@ -109,6 +126,11 @@ namespace Branelor.ProcessCommunication.Streams
             PacketHeader hdr = new PacketHeader();
             hdr.FromArray(dataBlock);
             Packet packet = PacketFactory.CreateNew(hdr);
+
+            if (hdr.DataBlockSize < 0)
+            {
+                return null;
+            }
 
             dataBlock = new byte[hdr.DataBlockSize];
             int totalBytesRead = 0;
