@@ -112,7 +112,7 @@ namespace Branelor.RawDataFileIO
         /// <summary> Starts the replay of recorded raw data of a BranelorRawFile in real time. Raw data is dispatched through the associated events. Optionally regions of interest can be dispatched. </summary>
         public override void Replay(int recording, List<Guid> streams)
         {
-            dispatchRois.Clear();
+            var dispatchRois = new List<RegionOfInterest>();
             RegionOfInterest dispatchRoi = new RegionOfInterest();
             dispatchRoi.From = 0;
             dispatchRoi.To = reader.RecordingHdr[recording].Duration;
@@ -165,7 +165,7 @@ namespace Branelor.RawDataFileIO
 
                 isDispatching = true;
                 DispatchEvtState(replayRecording, enState.NextRecording);
-                DispatchEvtState(dispatchRecording, enState.NextROI);
+                DispatchEvtState(replayRecording, enState.NextROI);
                 //machinetime - filetime: comparison of data packets
                 replayTimer = new Timer((state) =>
                 {
@@ -185,7 +185,7 @@ namespace Branelor.RawDataFileIO
                             var stream = replayStreams[i];
                             if (reader.RecordingHdr[replayRecording].GetStreamType(stream) == enStreamType.Analog)
                             {
-                                anyLeft = ReadDispatchPacketAnalog(replayRecording, stream, out long streamOffset);
+                                anyLeft &= ReadDispatchPacketAnalog(replayRecording, stream, out long streamOffset);
 
                                 if (tsOffset == -1)
                                 {
@@ -195,7 +195,7 @@ namespace Branelor.RawDataFileIO
                             }
                             else if (reader.RecordingHdr[replayRecording].GetStreamType(stream) == enStreamType.Frame)
                             {
-                                anyLeft = ReadDispatchPacketFrame(replayRecording, stream, dataPacketDuration);
+                                anyLeft &= ReadDispatchPacketFrame(replayRecording, stream, dataPacketDuration);
                             }
 
                         }
@@ -205,7 +205,7 @@ namespace Branelor.RawDataFileIO
                     //stop/rewind replay
                     if (anyLeft == false)
                     {
-                        DispatchEvtState(dispatchRecording, enState.FinishROI);
+                        DispatchEvtState(replayRecording, enState.FinishROI);
 
                         if (currentRoiIndex < dispatchRois.Count - 1)
                         {
@@ -220,7 +220,7 @@ namespace Branelor.RawDataFileIO
                                 reader.SetReaderPosition(replayRecording, stream, dispatchFrom);
                             }
 
-                            DispatchEvtState(dispatchRecording, enState.NextROI);
+                            DispatchEvtState(replayRecording, enState.NextROI);
                         }
                         else if (ReplayUntilStop == true)
                         {
@@ -235,7 +235,7 @@ namespace Branelor.RawDataFileIO
                                 reader.SetReaderPosition(replayRecording, stream, dispatchFrom);
                             }
 
-                            DispatchEvtState(dispatchRecording, enState.NextROI);
+                            DispatchEvtState(replayRecording, enState.NextROI);
 
                         }
                         else
@@ -248,7 +248,7 @@ namespace Branelor.RawDataFileIO
                     //timerstuff
                     if (stop == true)
                     {
-                        DispatchEvtState(dispatchRecording, enState.FinishRecording);
+                        DispatchEvtState(replayRecording, enState.FinishRecording);
                         replayTimer.Dispose();
                         isDispatching = false;
                     }
@@ -290,7 +290,7 @@ namespace Branelor.RawDataFileIO
         ///           Before dispatching data the metadata of the streams is dispatched first. Afterwards the channel data is dispatched. </summary>
         public override void Start(int recording, Guid stream)
         {
-            dispatchRois.Clear();
+            var dispatchRois = new List<RegionOfInterest>();
             RegionOfInterest dispatchRoi = new RegionOfInterest();
             dispatchRoi.From = 0;
             dispatchRoi.To = reader.RecordingHdr[recording].Duration;
@@ -312,7 +312,7 @@ namespace Branelor.RawDataFileIO
         ///           Before dispatching data the metadata of the streams is dispatched first. Afterwards the channel data is dispatched. </summary>
         public override void Start(int recording, List<Guid> streams)
         {
-            dispatchRois.Clear();
+            var dispatchRois = new List<RegionOfInterest>();
             RegionOfInterest dispatchRoi = new RegionOfInterest();
             dispatchRoi.From = 0;
             dispatchRoi.To = reader.RecordingHdr[recording].Duration;
