@@ -80,6 +80,20 @@ namespace SolneNor.Tests.RawDataFileIO
         }
 
         [Fact]
+        public void AskingForFileInfoLeavesTheOpenFileReadable()
+        {
+            using var rec = new RawRecording();
+            rec.Write();
+            var reader = new Reader();
+            reader.FileOpen(rec.File);
+
+            Assert.Equal(RawRecording.Magic, reader.GetFileInfo(rec.File).Magic);
+            var data = reader.GetChannelData<int>(0, RawRecording.Analog, new[] { 1 }, 1500, 3500);
+            Assert.Equal(Enumerable.Range(15, 20).Select(n => RawRecording.Sample(1, n / 10, n % 10)), data[1][1500]);
+            reader.FileClose();
+        }
+
+        [Fact]
         public void WrongMagicAndTruncatedFileAreReported()
         {
             using var rec = new RawRecording();

@@ -139,12 +139,20 @@ namespace Branelor.RawDataFileIO
             InfoFile info = new InfoFile("", -1);
             if (File.Exists(fileName))
             {
-                using (file = new BinaryReader(File.OpenRead(fileName)))
+                BinaryReader openFile = file;
+                try
                 {
-                    string fileID = ReadStringField("FileID", 50);
-                    int fileVersion = ReadIntField("FileVersion", 50);
+                    using (file = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        string fileID = ReadStringField("FileID", 50);
+                        int fileVersion = ReadIntField("FileVersion", 50);
 
-                    info = new InfoFile(fileID.Replace(eol, "").TrimEnd(new char[] { ' ', '\r', '\n' }), fileVersion);
+                        info = new InfoFile(fileID.Replace(eol, "").TrimEnd(new char[] { ' ', '\r', '\n' }), fileVersion);
+                    }
+                }
+                finally
+                {
+                    file = openFile;
                 }
             }
 
@@ -1501,7 +1509,7 @@ namespace Branelor.RawDataFileIO
             do
             {
                 dataValues.Add(chunk.Data[frameChannelIndex]);
-                endTime = chunk.TimeStamp;
+                endTime = chunk.TimeStamp + infoFrame.Tick;
 
                 chunk = ReadNextAnalog<T>(stream, frameID, infoFrame.RawDataBytes);
 
