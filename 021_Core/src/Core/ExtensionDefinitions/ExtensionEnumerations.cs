@@ -63,6 +63,18 @@ namespace NorneMex.Core.ExtensionDefinitions
                     return DeviceCategory.LiquidHandling;
                 case "Other":
                     return DeviceCategory.Other;
+                case "Rack":
+                    return DeviceCategory.Rack;
+                case "VideoPlayer":
+                    return DeviceCategory.VideoPlayer;
+                case "ExchangeInstruments":
+                    return DeviceCategory.ExchangeInstruments;
+                case "AlgorithmInstruments":
+                    return DeviceCategory.AlgorithmInstruments;
+                case "CommunicationInstruments":
+                    return DeviceCategory.CommunicationInstruments;
+                case "ComplexMaths":
+                    return DeviceCategory.ComplexMaths;
                 case "None":
                 case null:
                     return DeviceCategory.None;
