@@ -48,9 +48,12 @@ namespace NorneMex.Core.Instruments.Accessories
 
         public void ClearAllData()
         {
-            foreach (var s in dataList)
+            lock (syncLock)
             {
-                s.Value.Clear();
+                foreach (var s in dataList)
+                {
+                    s.Value.Clear();
+                }
             }
         }
 
