@@ -240,12 +240,12 @@ namespace NorneMex.Core.Instruments.Contracts
                     {
                         if (this.triggerSetups.First().StartTriggerConfiguration.GetTriggerMode() == default(EnTriggerMode))
                         {
-                            this.recorderStartTime = currentTimeStampInNanoSeconds;
+                            this.recorderStartTime = currentTimeStampInNanoSeconds / 1000L; // in mu
                             this.recorderStopTime = this.recorderStartTime + this.triggerSetups.First().StopTriggerConfiguration.StopTime / 1000; // in mu
                         }
                         else
                         {
-                            this.recorderStartTime = currentTimeStampInNanoSeconds + this.triggerSetups.First().StartTriggerConfiguration.StartTime / 1000; // in mu
+                            this.recorderStartTime = currentTimeStampInNanoSeconds / 1000L + this.triggerSetups.First().StartTriggerConfiguration.StartTime / 1000; // in mu
                             this.recorderStopTime = this.recorderStartTime + this.triggerSetups.First().StopTriggerConfiguration.StopTime / 1000; // in mu
                         }
                     }
@@ -750,7 +750,8 @@ namespace NorneMex.Core.Instruments.Contracts
                         }
                     }
 
-                    if (this.triggerSetups[i].TriggerConfig2.GetTriggerMode() == Core.Instruments.TriggerHandling.EnTriggerMode.Event)
+                    if (this.triggerSetups[i].TriggerConfig2.GetTriggerMode() == Core.Instruments.TriggerHandling.EnTriggerMode.Event
+                        && this.triggerSetups[i].TriggerConfig1.GetTriggerMode() != Core.Instruments.TriggerHandling.EnTriggerMode.Event)
                     {
                         if (this.triggerSetups[i].IsTrigger(args.StreamID, args.EventID, out bool trigger1, out bool trigger2))
                         {
