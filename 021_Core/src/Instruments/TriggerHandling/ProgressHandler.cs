@@ -27,21 +27,27 @@ namespace NorneMex.Core.Instruments.TriggerHandling
 
         public void AddStream(StreamSettings streamSettings)
         {
-            if (!ContainsStreamID(streamSettings.StreamID))
+            lock (syncLock)
             {
-                progressDictionary.Add(streamSettings.StreamID, 0);
-                streamFinished.Add(streamSettings.StreamID, false);
-                doesNotSendProgress.Add(streamSettings.StreamID, streamSettings.DoesNotSendProgress);
+                if (!ContainsStreamID(streamSettings.StreamID))
+                {
+                    progressDictionary.Add(streamSettings.StreamID, 0);
+                    streamFinished.Add(streamSettings.StreamID, false);
+                    doesNotSendProgress.Add(streamSettings.StreamID, streamSettings.DoesNotSendProgress);
+                }
             }
         }
 
         public void RemoveStream(StreamID streamID)
         {
-            if (ContainsStreamID(streamID))
+            lock (syncLock)
             {
-                progressDictionary.Remove(streamID);
-                streamFinished.Remove(streamID);
-                doesNotSendProgress.Remove(streamID);
+                if (ContainsStreamID(streamID))
+                {
+                    progressDictionary.Remove(streamID);
+                    streamFinished.Remove(streamID);
+                    doesNotSendProgress.Remove(streamID);
+                }
             }
         }
 
