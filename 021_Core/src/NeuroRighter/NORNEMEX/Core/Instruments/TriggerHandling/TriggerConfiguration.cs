@@ -281,13 +281,13 @@ namespace NorneMex.Core.Instruments.TriggerHandling
 
         public bool IsEventStreamUsed(StreamID streamID)
         {
-            if (this.EventStreamIDStart != null && this.EventStreamIDStop != null)
+            if (this.EventStreamIDStart != null || this.EventStreamIDStop != null)
             {
-                if (this.EventStreamIDStart.Equals(streamID))
+                if (this.EventStreamIDStart != null && this.EventStreamIDStart.Equals(streamID))
                 {
                     return true;
                 }
-                if (this.EventStreamIDStop.Equals(streamID))
+                if (this.EventStreamIDStop != null && this.EventStreamIDStop.Equals(streamID))
                 {
                     return true;
                 }
