@@ -82,6 +82,20 @@ namespace SolneNor.Tests.Core
         }
 
         [Fact]
+        public void AStreamWithoutChannelMapAndLayoutIsWrittenAndReadBack()
+        {
+            StreamSettings written = ElectrodeStream(new StreamSettings(EnStreamType.Analog, EnStreamSpecificType.ElectrodeData, "Electrodes", false), new ConnectionPorts());
+            written.ChannelStateMap = null;
+            written.MeaLayout = null;
+            var read = new StreamSettings();
+            read.SetVersion(1);
+            Assert.True(Read(Write(written), read).IsOK());
+            Assert.True(written.StreamID.Equals(read.StreamID));
+            Assert.Empty(read.ChannelStateMap.ChannelIDs);
+            Assert.Null(read.MeaLayout);
+        }
+
+        [Fact]
         public void ReadRefusesWhatIsNotAStreamDescription()
         {
             StreamSettings written = ElectrodeStream(new StreamSettings(EnStreamType.Analog, EnStreamSpecificType.ElectrodeData, "Electrodes", false), new ConnectionPorts());

@@ -159,11 +159,14 @@ namespace NorneMex.Core.Streams
             string s = StreamID.GetXmlString();
             writer.WriteRaw(s);
 
-            s = this.ChannelStateMap.GetXmlString();
+            s = (this.ChannelStateMap ?? new ChannelStateMap()).GetXmlString();
             writer.WriteRaw(s);
 
-            s = MeaLayout.GetXmlString();
-            writer.WriteRaw(s);
+            if (MeaLayout != null)
+            {
+                s = MeaLayout.GetXmlString();
+                writer.WriteRaw(s);
+            }
 
 
             s = this.OriginPortID.GetXmlString();
