@@ -58,6 +58,7 @@ namespace NorneMex.Core.Instruments.Accessories
                 if (reader.Name == nameof(UserDefinedName))
                 {
                     UserDefinedName = reader.ReadString();
+                    break;
                 }
             }
         }
