@@ -142,6 +142,18 @@ namespace SolneNor.Tests.Core
         }
 
         [Fact]
+        public void AStreamIDWithoutSourceInstrumentIsCopiedAndCompared()
+        {
+            var streamID = new StreamID(EnStreamType.Analog, EnStreamSpecificType.ElectrodeData, "Electrodes");
+            Assert.True(streamID.Copy().Equals(streamID));
+
+            StreamID placed = streamID.Copy();
+            placed.SetSourceInstrument(TestInstruments.Explorer());
+            Assert.False(streamID.Equals(placed));
+            Assert.False(placed.Equals(streamID));
+        }
+
+        [Fact]
         public void TriggerSetupRoundTripsThroughYax()
         {
             InstrumentIdentifier explorer = TestInstruments.Explorer();

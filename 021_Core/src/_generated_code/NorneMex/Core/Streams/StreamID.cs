@@ -2,6 +2,7 @@ using CaldaNor;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Utilities;
 using System;
+using System.Collections.Generic;
 using YAXLib;
 
 namespace NorneMex.Core.Streams
@@ -51,7 +52,7 @@ namespace NorneMex.Core.Streams
             return new StreamID
             {
                 Guid = this.Guid,
-                SourceInstrumentID = this.SourceInstrumentID.Copy(),
+                SourceInstrumentID = this.SourceInstrumentID?.Copy(),
                 StreamType = this.StreamType,
                 SpecificType = this.SpecificType,
                 Name = this.Name
@@ -91,7 +92,7 @@ namespace NorneMex.Core.Streams
             if (Guid != comparedPort.Guid)
                 return false;
 
-            if (false == SourceInstrumentID.Equals(comparedPort.SourceInstrumentID))
+            if (false == EqualityComparer<InstrumentIdentifier>.Default.Equals(SourceInstrumentID, comparedPort.SourceInstrumentID))
                 return false;
 
             if (StreamType != comparedPort.StreamType)
