@@ -104,6 +104,7 @@ namespace Branelor.MeaConfigurations
             if (value == "RecordingStimulation") { electrodeType = EnElectrodeType.RecordingStimulation; }
             if (value == "RecordingReference") { electrodeType = EnElectrodeType.RecordingReference; }
             if (value == "Void") { electrodeType = EnElectrodeType.Void; }
+            if (value == "STG") { electrodeType = EnElectrodeType.STG; }
             return electrodeType;
         }
 
