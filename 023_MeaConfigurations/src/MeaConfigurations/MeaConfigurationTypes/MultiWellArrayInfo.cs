@@ -115,6 +115,9 @@ namespace Branelor.MeaConfigurations
             data.ArrayGridColumns = this.ArrayGridColumns;
             data.ArrayGridRows = this.ArrayGridRows;
             data.ChannelRoutingName = this.ChannelRoutingName;
+            data.ChannelRoutingNumChannels = this.ChannelRoutingNumChannels;
+            data.ChannelRoutingOffset = this.ChannelRoutingOffset;
+            data.NamePrefix = this.NamePrefix;
 
             for (int a = 0; a < this.ElectrodeArrayInfos.Count; a++)
             {
