@@ -8,7 +8,7 @@ using Xunit;
 namespace SolneNor.Tests.WebUpdate
 {
     /// <summary>
-    /// Job 1 of issue 7: "check for updates" against a local update server (no request leaves 127.0.0.1).
+    /// "Check for updates" against a local update server (no request leaves 127.0.0.1).
     /// </summary>
     public class CheckForUpdateTests
     {

@@ -10,7 +10,7 @@ using static Branelor.WebUpdate.SoftwareName;
 namespace SolneNor.Tests.WebUpdate
 {
     /// <summary>
-    /// Job 2 of issue 7: version strings, the software path file and the software names.
+    /// Version strings, the software path file and the software names.
     /// </summary>
     public class VersionAndNameTests
     {
