@@ -320,7 +320,7 @@ namespace BetaScreen
                 // Prüfung auf neuen Marker:
                 if (performMarkStep)
                 {
-                    marker = new PropertyMarker(this.log.Markers.Count == 0 ? 0 : (int)this.log.Markers.Values.Max(m => m.Index) + 1, ID, currentDataPacketFrom, currentDataPacketFrom - startDataPacketIndex);
+                    marker = new PropertyMarker(this.log.Markers.Count == 0 ? 0 : this.log.Markers.Values.Max(m => m.Index) + 1, ID, currentDataPacketFrom, currentDataPacketFrom - startDataPacketIndex);
                     marker.EvtConfirmed += OnMarkerConfirmed;
                     marker.EvtCancelled += OnMarkerCancelled;
 
