@@ -87,8 +87,6 @@ namespace WelraTra.Plots.Axes
 		StackPanel axisContainer;
 		bool updatingVisibleRange;
 
-		IComparable minorDelta;
-		IComparable majorDelta;
 		bool rangeMode;
 		protected Size LastLabelSize;
 		Style majorTickLineStyle;

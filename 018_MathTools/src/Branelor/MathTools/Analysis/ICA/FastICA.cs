@@ -90,11 +90,6 @@ namespace Branelor.MathTools.Analysis.ICA
             return result;
         }
 
-        private Matrix<double> BuildSameAs(Matrix<double> data)
-        {
-            return Matrix<double>.Build.SameAs(data);
-        }
-
         private Matrix<double> ComputeSymmetric(Matrix<double> data, CancellationToken token,
             int components, Matrix<double> initial)
         {
