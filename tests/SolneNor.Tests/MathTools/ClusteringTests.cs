@@ -108,6 +108,21 @@ namespace SolneNor.Tests.MathTools
         }
 
         [Fact]
+        public void ExponentialGmmWeighsEachComponentByItsShareOfThePoints()
+        {
+            // 200 noise points (-20 minus exponential quantiles, mean 3) and 10 spikes around -45 (sd 5): the few spikes
+            // spread wide, so their normal density tops the noise's exponential one in the noise tail near -30
+            var noise = Enumerable.Range(0, 200).Select(k => -20 + 3 * Math.Log(1 - (k + 0.5) / 200)).ToList();
+            var spikes = Enumerable.Range(0, 10).Select(k => -45 + 5 * MathNet.Numerics.Distributions.Normal.InvCDF(0, 1, (k + 0.5) / 10)).ToList();
+
+            var gmm = new ExponentialGMMClustering { FixedSeed = true, NumRepetitions = 1 };
+            var labels = gmm.PerformClustering(noise.Concat(spikes).ToList());
+
+            Assert.All(labels.Take(200).Where((l, i) => noise[i] > -31), l => Assert.Equal(0, l));
+            Assert.All(labels.Skip(200).Where((l, i) => spikes[i] < -40), l => Assert.NotEqual(0, l));
+        }
+
+        [Fact]
         public void NetworkComponentsOfADirectedAdjacency()
         {
             // edges 0->1, 2->1, 4->3; 5 alone (self loop ignored)

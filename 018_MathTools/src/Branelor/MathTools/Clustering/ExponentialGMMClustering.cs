@@ -67,14 +67,15 @@ namespace Branelor.MathTools.Clustering
             var assignments = new List<int>();
             var exp = model.ExponentialComponent;
             var norms = model.NormalComponents.ToList();
+            var normCoefficients = model.NormalCoefficients.ToList();
 
             foreach (var feature in features)
             {
                 var maxIndex = 0;
-                var maxVal = exp.Density(feature);
+                var maxVal = model.ExponentialCoefficient * exp.Density(feature);
                 for (var i = 0; i < norms.Count; i++)
                 {
-                    var testVal = norms[i].Density(feature);
+                    var testVal = normCoefficients[i] * norms[i].Density(feature);
                     if (testVal > maxVal)
                     {
                         maxVal = testVal;
