@@ -2081,11 +2081,11 @@ namespace BetaScreen
 
             if (analysisBurstIntervalUnit == c_unitMilliSeconds
                 && settingsExperiment.Analysis.Statistics.DefaultRoiSize >= 1 * 1000000
-                && settingsExperiment.Analysis.Statistics.DefaultRoiSize % 1000 == 0)
+                && settingsExperiment.Analysis.Statistics.DefaultRoiSize % 1000000 == 0)
             {
                 analysisBurstIntervalUnit = c_unitSeconds;
             }
-            else if ((settingsExperiment.Analysis.Statistics.DefaultRoiSize >= 1 * 1000000 && settingsExperiment.Analysis.Statistics.DefaultRoiSize % 1000 != 0)
+            else if ((settingsExperiment.Analysis.Statistics.DefaultRoiSize >= 1 * 1000000 && settingsExperiment.Analysis.Statistics.DefaultRoiSize % 1000000 != 0)
                 || settingsExperiment.Analysis.Statistics.DefaultRoiSize < 1 * 1000000)
             {
                 analysisBurstIntervalUnit = c_unitMilliSeconds;
