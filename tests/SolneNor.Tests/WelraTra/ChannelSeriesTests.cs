@@ -62,6 +62,23 @@ namespace SolneNor.Tests.WelraTra
         }
 
         [Fact]
+        public void SeriesAddedWhileTheSetIsSuspendedAreAnnouncedWhenItResumes()
+        {
+            var set = new BufferedChannelSeriesSet<long, int>(null);
+            var updates = new List<ChannelSeriesUpdateType>();
+            set.SeriesUpdated += (sender, e) => updates.Add(e.ChannelSeriesUpdateType);
+
+            using (set.SuspendUpdates())
+            {
+                set.Add(SampledSeries());
+                set.Add(EventSeries());
+                Assert.Empty(updates);
+            }
+
+            Assert.Equal(new[] { ChannelSeriesUpdateType.SeriesDataChanged }, updates);
+        }
+
+        [Fact]
         public void TheSetKeepsBufferLengthSecondsInEachSeries()
         {
             var set = new BufferedChannelSeriesSet<long, int>(null);

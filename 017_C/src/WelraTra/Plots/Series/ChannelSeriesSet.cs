@@ -374,6 +374,7 @@ namespace WelraTra.Plots.Series
         {
             // Important to prevent multi threaded calls!
             System.Threading.Monitor.Exit(this);
+            this.OnChannelSeriesSetUpdated(new ChannelSeriesSetUpdatedEventArgs(ChannelSeriesUpdateType.SeriesDataChanged));
         }
 
         /// <summary>
