@@ -4,9 +4,15 @@ namespace CyriVan.BranelorSpinnerControl
 {
     public class BranelorSpinnerCtrlViewModel : ViewModelBase
     {
+        private int branelorSpinnerState;
+
         #region Public Properties
 
-        public int BranelorSpinnerState { get; set; }
+        public int BranelorSpinnerState
+        {
+            get { return this.branelorSpinnerState; }
+            set { this.branelorSpinnerState = value; this.OnChanged(); }
+        }
 
         #endregion
 
